@@ -19,16 +19,18 @@ using System.Configuration;
 
 namespace GenericUtilities
 {
-    public class CommonUtilities
+    public static class Utilities
     {
-        Hashtable _systemSymbols = new Hashtable();
-        Hashtable _userSymbols = new Hashtable();
+        static Hashtable _systemSymbols = new Hashtable();
+        static Hashtable _userSymbols = new Hashtable();
 
-        public CommonUtilities()
+        public enum PurchaseType { none, purchased, trial }
+
+        static Utilities()
         {
         }
 
-        public void WriteToConsole(EventNotification evt, string text, params object[] args)
+        public static void WriteToConsole(EventNotification evt, string text, params object[] args)
         {
             string line = string.Format(text, args);
             if (evt != null)
@@ -39,7 +41,7 @@ namespace GenericUtilities
             Console.WriteLine(line);
         }
 
-        public string TranslateText(string text, XmlNode node = null, int inx = 0, bool required = false, bool includeDosFormat = false, params Hashtable[] localSymbols)
+        public static string TranslateText(string text, XmlNode node = null, int inx = 0, bool required = false, bool includeDosFormat = false, params Hashtable[] localSymbols)
         {
             if (text == null)
                 return string.Empty;
@@ -100,7 +102,12 @@ namespace GenericUtilities
             return text;
         }
 
-        public string GetSymbolValue(string varName, bool required, string caller, params Hashtable[] localSymbols)
+        public static string TranslateText(string text, bool required, bool includeDosFormat)
+        {
+            return TranslateText(text, null, 0, required, includeDosFormat);
+        }
+
+        public static string GetSymbolValue(string varName, bool required, string caller, params Hashtable[] localSymbols)
         {
             if (caller == null)
                 caller = "GetSymbolValue";
@@ -189,7 +196,7 @@ namespace GenericUtilities
             return tranText;
         }
 
-        public string TranslateLogicalName(string logName)
+        public static string TranslateLogicalName(string logName)
         {
             logName = logName.Replace('/', Path.DirectorySeparatorChar).Replace('\\', Path.DirectorySeparatorChar).ToUpper();
 
@@ -241,7 +248,7 @@ namespace GenericUtilities
             return sb.ToString();
         }
 
-        public string ConvertFilePath(string path)
+        public static string ConvertFilePath(string path)
         {
             try
             {
@@ -255,7 +262,7 @@ namespace GenericUtilities
             return null;
         }
 
-        public string GetArgument(string arg, string key)
+        public static string GetArgument(string arg, string key)
         {
             int inx = arg.IndexOf(':');
             if (inx == -1)
@@ -271,7 +278,7 @@ namespace GenericUtilities
             return string.Empty;
         }
 
-        public bool IsArgument(string arg, string key)
+        public static bool IsArgument(string arg, string key)
         {
             bool res = arg.StartsWith(key + ":");
             if (!res)
@@ -280,7 +287,7 @@ namespace GenericUtilities
             return res;
         }
 
-        public void CheckFolders(string fileName)
+        public static void CheckFolders(string fileName)
         {
             string dirName = System.IO.Path.GetDirectoryName(fileName);
             if (dirName.Length == 0)
@@ -311,7 +318,7 @@ namespace GenericUtilities
             }
         }
 
-        public bool CheckFolder(string folderName)
+        public static bool CheckFolder(string folderName)
         {
             folderName = TranslateText(folderName);
 
@@ -330,7 +337,7 @@ namespace GenericUtilities
         /// <param name="fileName">Name of a file. May contain symbols when checking file and folder
         /// existance</param>
         /// <returns>True if file exists</returns>
-        public bool CheckFile(string fileName)
+        public static bool CheckFile(string fileName)
         {
             fileName = TranslateText(fileName);
             try
@@ -349,7 +356,7 @@ namespace GenericUtilities
         /// </summary>
         /// <param name="name">Folder's name</param>
         /// <returns>True if folder is empty or does not exist</returns>
-        public bool IsDirectoryEmpty(string name)
+        public static bool IsDirectoryEmpty(string name)
         {
             try
             {
@@ -366,13 +373,13 @@ namespace GenericUtilities
         /// Delete file. Exceptions are bubbled up to the caller
         /// </summary>
         /// <param name="fileName">File's un-qualified name</param>
-        public void DeleteFile(string fileName)
+        public static void DeleteFile(string fileName)
         {
             fileName = TranslateText(fileName);
             File.Delete(fileName);
         }
 
-        public void MoveFile(string src, string dest, bool required)
+        public static void MoveFile(string src, string dest, bool required)
         {
             // dest can be comma separated
             foreach (string d in dest.Split(new char[] { ',' }))
@@ -380,19 +387,19 @@ namespace GenericUtilities
             DeleteFile(src);
         }
 
-        public void CopyFile(string src, string dest, bool required)
+        public static void CopyFile(string src, string dest, bool required)
         {
             _copyFile(src, dest, required);
         }
 
-        public void CopyFileEx(string src, string dest, bool required)
+        public static void CopyFileEx(string src, string dest, bool required)
         {
             // dest can be comma separated
             foreach (string d in dest.Split(new char[] { ',' }))
                 _copyFile(src, d, required);
         }
 
-        private void _copyFile(string src, string dest, bool required)
+        private static void _copyFile(string src, string dest, bool required)
         {
             src = TranslateText(src);
             dest = TranslateText(dest);
@@ -419,7 +426,7 @@ namespace GenericUtilities
             }
         }
 
-        public void CopyWhenNoTarget(string src, string dest)
+        public static void CopyWhenNoTarget(string src, string dest)
         {
             foreach (string d in dest.Split(','))
             {
@@ -437,7 +444,7 @@ namespace GenericUtilities
             }
         }
 
-        public void CreateFile(string fileName, string output)
+        public static void CreateFile(string fileName, string output)
         {
             CheckFolders(fileName);
             using (StreamWriter sw = new StreamWriter(fileName))
@@ -447,7 +454,7 @@ namespace GenericUtilities
             }
         }
 
-        public void CreateFile(string fileName, byte[] output)
+        public static void CreateFile(string fileName, byte[] output)
         {
             CheckFolders(fileName);
 
@@ -462,7 +469,7 @@ namespace GenericUtilities
             }
         }
 
-        public string CreateTempFolder(string baseFolder, string subFolderName, bool overwrite, bool clearIfExists)
+        public static string CreateTempFolder(string baseFolder, string subFolderName, bool overwrite, bool clearIfExists)
         {
             if (subFolderName.Length == 0)
                 subFolderName = Guid.NewGuid().ToString();
@@ -486,7 +493,7 @@ namespace GenericUtilities
             return target;
         }
 
-        public void DeleteFile(string src, bool required)
+        public static void DeleteFile(string src, bool required)
         {
             src = TranslateText(src);
             try
@@ -511,7 +518,7 @@ namespace GenericUtilities
             }
         }
 
-        public void DeleteFolder(string src, bool required, bool noUI)
+        public static void DeleteFolder(string src, bool required, bool noUI)
         {
             src = TranslateText(src);
             while (true)
@@ -547,7 +554,7 @@ namespace GenericUtilities
             }
         }
 
-        public string RunProcess(string cmd, string logFileName, bool provideInput, params string[] args)
+        public static string RunProcess(string cmd, string logFileName, bool provideInput, params string[] args)
         {
             cmd = TranslateText(cmd);
             string folder = Path.GetDirectoryName(cmd);
@@ -594,7 +601,7 @@ namespace GenericUtilities
             return string.Empty;
         }
 
-        public void DoBackup(string fileName, string backupFolder)
+        public static void DoBackup(string fileName, string backupFolder)
         {
             fileName = TranslateText(fileName);
             string name = Path.GetFileName(fileName);
@@ -602,7 +609,7 @@ namespace GenericUtilities
             CopyFile(fileName, target, false);
         }
 
-        public void DoRestore(string fileName, string targetFolder)
+        public static void DoRestore(string fileName, string targetFolder)
         {
             fileName = TranslateText(fileName);
             string name = Path.GetFileName(fileName);
@@ -614,7 +621,7 @@ namespace GenericUtilities
         /// </summary>
         /// <param name="columns">Columns specs in the form of "colName;size"</param>
         /// <returns>DataTable as the result</returns>
-        public DataTable CreateTable(params string[] columns)
+        public static DataTable CreateTable(params string[] columns)
         {
             DataTable tab = new DataTable();
             foreach (string col in columns)
@@ -640,7 +647,7 @@ namespace GenericUtilities
         /// <param name="dv">Grid view</param>
         /// <param name="headerText">Cell's header name</param>
         /// <returns>Cell's actual name or empty string</returns>
-        public string FindCellByHeaderName(DataGridView dv, string headerText)
+        public static string FindCellByHeaderName(DataGridView dv, string headerText)
         {
             foreach (DataGridViewColumn col in dv.Columns)
             {
@@ -655,7 +662,7 @@ namespace GenericUtilities
         /// <param name="row">Grid view row</param>
         /// <param name="headerText">Header name</param>
         /// <returns>Cell's value or null</returns>
-        public object GetCellValueByHeaderName(DataGridViewRow row, string headerText)
+        public static object GetCellValueByHeaderName(DataGridViewRow row, string headerText)
         {
             DataGridView dv = row.DataGridView;
             string colName = FindCellByHeaderName(dv, headerText);
@@ -671,7 +678,7 @@ namespace GenericUtilities
         /// <param name="colName">Column's name</param>
         /// <param name="val">Value to look for</param>
         /// <returns>True if found</returns>
-        public bool FindColumnValue(DataGridView dv, string colName, string val)
+        public static bool FindColumnValue(DataGridView dv, string colName, string val)
         {
             foreach (DataGridViewRow row in dv.Rows)
             {
@@ -687,7 +694,7 @@ namespace GenericUtilities
         /// <param name="dt">Data</param>
         /// <param name="columnSpecs">Column specifications in the form of "targetCol=sourceCol". Alternatively numeric or
         /// bool or datetime source columns can be formatted in the form of "targetCol=sourceCol:[expanded]"</param>
-        public void PopulateGrid(DataGridView dv, DataTable dt, params string[] columnSpecs)
+        public static void PopulateGrid(DataGridView dv, DataTable dt, params string[] columnSpecs)
         {
             dv.Rows.Clear();
             if (dt == null)
@@ -737,7 +744,7 @@ namespace GenericUtilities
         /// <param name="dv">Grid view</param>
         /// <param name="userObj">Object</param>
         /// <param name="clearGrid">True = clear grid first</param>
-        public void PopulateGrid(DataGridView dv, object userObj, bool clearGrid = true)
+        public static void PopulateGrid(DataGridView dv, object userObj, bool clearGrid = true)
         {
             if (clearGrid)
                 dv.Rows.Clear();
@@ -827,7 +834,7 @@ namespace GenericUtilities
         /// <param name="cb">Combo box</param>
         /// <param name="dt">Data</param>
         /// <param name="columnSpecs">Names of the source columns whose values are added</param>
-        public void PopulateComboBox(ComboBox cb, DataTable dt, params string[] columnSpecs)
+        public static void PopulateComboBox(ComboBox cb, DataTable dt, params string[] columnSpecs)
         {
             cb.Items.Clear();
             if (dt == null)
@@ -847,7 +854,7 @@ namespace GenericUtilities
         /// <param name="cb">Combo box</param>
         /// <param name="dt">Data</param>
         /// <param name="columnSpecs">Names of the source columns whose values are added</param>
-        public void PopulateComboBox(ToolStripComboBox cb, DataTable dt, params string[] columnSpecs)
+        public static void PopulateComboBox(ToolStripComboBox cb, DataTable dt, params string[] columnSpecs)
         {
             cb.Items.Clear();
             if (dt == null)
@@ -867,7 +874,7 @@ namespace GenericUtilities
         /// <param name="lb">List box</param>
         /// <param name="dt">Data</param>
         /// <param name="columnSpecs">Names of the source columns whose values are added</param>
-        public void PopulateListBox(ListBox lb, DataTable dt, params string[] columnSpecs)
+        public static void PopulateListBox(ListBox lb, DataTable dt, params string[] columnSpecs)
         {
             lb.Items.Clear();
             if (dt == null)
@@ -882,7 +889,7 @@ namespace GenericUtilities
             }
         }
 
-        public int FindString(DataTable tab, string colName, string value)
+        public static int FindString(DataTable tab, string colName, string value)
         {
             int inx = 0;
             foreach (DataRow row in tab.Rows)
@@ -896,7 +903,7 @@ namespace GenericUtilities
             return -1;
         }
 
-        public int FindString(DataGridView grid, string colName, string value)
+        public static int FindString(DataGridView grid, string colName, string value)
         {
             foreach (DataGridViewRow row in grid.Rows)
             {
@@ -914,7 +921,7 @@ namespace GenericUtilities
         /// <param name="r">Data row</param>
         /// <param name="colName">Column's name</param>
         /// <returns>Value</returns>
-        public string GetStringValue(DataRow r, string colName)
+        public static string GetStringValue(DataRow r, string colName)
         {
             try
             {
@@ -937,7 +944,7 @@ namespace GenericUtilities
         /// <param name="r">Data row</param>
         /// <param name="colIndex">Column's index</param>
         /// <returns>Value</returns>
-        public string GetStringValue(DataRow r, int colIndex)
+        public static string GetStringValue(DataRow r, int colIndex)
         {
             try
             {
@@ -960,7 +967,7 @@ namespace GenericUtilities
         /// <param name="r">Data row</param>
         /// <param name="colName">Column's name</param>
         /// <returns>Value</returns>
-        public DateTime GetDatetimeValue(DataRow r, string colName)
+        public static DateTime GetDatetimeValue(DataRow r, string colName)
         {
             try
             {
@@ -981,7 +988,7 @@ namespace GenericUtilities
         /// <param name="r">Data row</param>
         /// <param name="colIndex">Column's index</param>
         /// <returns>Value</returns>
-        public DateTime GetDatetimeValue(DataRow r, int colIndex)
+        public static DateTime GetDatetimeValue(DataRow r, int colIndex)
         {
             try
             {
@@ -1002,7 +1009,7 @@ namespace GenericUtilities
         /// <param name="r">Grid row</param>
         /// <param name="colName">Column's name</param>
         /// <returns>Value</returns>
-        public string GetStringValue(DataGridViewRow r, string colName)
+        public static string GetStringValue(DataGridViewRow r, string colName)
         {
             string strVal;
             try
@@ -1028,7 +1035,7 @@ namespace GenericUtilities
         /// <param name="r">Grid row</param>
         /// <param name="colIndex">Column's index</param>
         /// <returns>Value</returns>
-        public string GetStringValue(DataGridViewRow r, int colIndex)
+        public static string GetStringValue(DataGridViewRow r, int colIndex)
         {
             string strVal;
             try
@@ -1054,7 +1061,7 @@ namespace GenericUtilities
         /// <param name="r">Data row</param>
         /// <param name="colName">Column's name</param>
         /// <returns>Value</returns>
-        public int GetNumericValue(DataRow r, string colName, int def)
+        public static int GetNumericValue(DataRow r, string colName, int def)
         {
             try
             {
@@ -1080,7 +1087,7 @@ namespace GenericUtilities
         /// <param name="r">Data row</param>
         /// <param name="colIndex">Column's index</param>
         /// <returns>Value</returns>
-        public int GetNumericValue(DataRow r, int colIndex, int def)
+        public static int GetNumericValue(DataRow r, int colIndex, int def)
         {
             try
             {
@@ -1108,7 +1115,7 @@ namespace GenericUtilities
         /// <param name="r">Data row</param>
         /// <param name="colIndex">Column's index</param>
         /// <returns>Value</returns>
-        public double GetDoubleValue(DataRow r, int colIndex, double def)
+        public static double GetDoubleValue(DataRow r, int colIndex, double def)
         {
             try
             {
@@ -1134,7 +1141,7 @@ namespace GenericUtilities
         /// <param name="r">Data row</param>
         /// <param name="colName">Column's name</param>
         /// <returns>Value</returns>
-        public double GetDoubleValue(DataRow r, string colName, double def)
+        public static double GetDoubleValue(DataRow r, string colName, double def)
         {
             try
             {
@@ -1158,7 +1165,7 @@ namespace GenericUtilities
         /// <param name="r">Data row</param>
         /// <param name="colIndex">Column's index</param>
         /// <returns>Value</returns>
-        public bool GetBooleanValue(DataRow r, int colIndex, bool def)
+        public static bool GetBooleanValue(DataRow r, int colIndex, bool def)
         {
             try
             {
@@ -1187,7 +1194,7 @@ namespace GenericUtilities
         /// <param name="r">Data row</param>
         /// <param name="colName">Column's name</param>
         /// <returns>Value</returns>
-        public bool GetBooleanValue(DataRow r, string colName, bool def)
+        public static bool GetBooleanValue(DataRow r, string colName, bool def)
         {
             try
             {
@@ -1217,7 +1224,7 @@ namespace GenericUtilities
         /// <param name="evt">Event to run</param>
         /// <param name="list">Event's arguments</param>
         /// <returns>Event's result or null</returns>
-        public object InvokeWindowsControl(Control ctrl, Delegate evt, params object[] list)
+        public static object InvokeWindowsControl(Control ctrl, Delegate evt, params object[] list)
         {
             object res = null;
             try
@@ -1231,7 +1238,7 @@ namespace GenericUtilities
                 return null;
             }
         }
-        public string ReadRegistryStringKey(string path, string key, string def)
+        public static string ReadRegistryStringKey(string path, string key, string def)
         {
             RegistryKey rk = Registry.CurrentUser.OpenSubKey(path);
             if (rk == null)
@@ -1247,7 +1254,7 @@ namespace GenericUtilities
 
             return def;
         }
-        public int ReadRegistryNumericKey(string path, string key, int def)
+        public static int ReadRegistryNumericKey(string path, string key, int def)
         {
             RegistryKey rk = Registry.CurrentUser.OpenSubKey(path);
             if (rk == null)
@@ -1263,14 +1270,14 @@ namespace GenericUtilities
 
             return def;
         }
-        public void WriteRegistryKey(string path, string key, object val)
+        public static void WriteRegistryKey(string path, string key, object val)
         {
             using (RegistryKey rk = Registry.CurrentUser.OpenSubKey(path, true))
             {
                 rk.SetValue(key, val);
             }
         }
-        public bool IsNumeric(string str)
+        public static bool IsNumeric(string str)
         {
             if (str == null)
                 return false;
@@ -1279,7 +1286,7 @@ namespace GenericUtilities
             int dummy;
             return int.TryParse(str, out dummy);
         }
-        public double GetNumericValue(string value)
+        public static double GetNumericValue(string value)
         {
             if (value == null || value.Length == 0)
                 return -1;
@@ -1294,7 +1301,7 @@ namespace GenericUtilities
             }
         }
 
-        public bool GetBooleanValue(string value)
+        public static bool GetBooleanValue(string value)
         {
             if (value == null || value.Length == 0)
                 return false;
@@ -1308,7 +1315,7 @@ namespace GenericUtilities
                 newVal));
         }
 
-        public bool IsResourceLocked(Exception ex)
+        public static bool IsResourceLocked(Exception ex)
         {
             if (ex.Message.IndexOf("The process cannot access the") != -1 &&
                 ex.Message.IndexOf("because it is being used by another process") != -1)
@@ -1316,7 +1323,7 @@ namespace GenericUtilities
             return false;
         }
 
-        public bool IsSingleInstance(string name)
+        public static bool IsSingleInstance(string name)
         {
             try
             {
@@ -1330,7 +1337,7 @@ namespace GenericUtilities
             return false;
         }
 
-        public bool IsDateTime(string txt)
+        public static bool IsDateTime(string txt)
         {
             if (txt.Length == 0)
                 return false;
@@ -1345,7 +1352,7 @@ namespace GenericUtilities
             return false;
         }
 
-        public string TranslateWildcard(string sourceFileNameString, string destFileNameString)
+        public static string TranslateWildcard(string sourceFileNameString, string destFileNameString)
         {
             char[] destFileNameChars = destFileNameString.ToCharArray();
             char[] sourceFileNameChars = sourceFileNameString.ToCharArray();
@@ -1418,7 +1425,7 @@ namespace GenericUtilities
             return destFileNameString;
         }
 
-        public string GetSystemSymbol(string name)
+        public static string GetSystemSymbol(string name)
         {
             if (name == "Guid")
                 return Guid.NewGuid().ToString();
@@ -1461,7 +1468,7 @@ namespace GenericUtilities
                 return string.Empty;
             return symVal;
         }
-        public void SetSystemSymbol(string name, string val)
+        public static void SetSystemSymbol(string name, string val)
         {
             if (val == null || val.Length == 0)
             {
@@ -1471,7 +1478,7 @@ namespace GenericUtilities
 
             _systemSymbols[name] = val;
         }
-        public string MatchSymbol(string str)
+        public static string MatchSymbol(string str)
         {
             foreach (string name in _systemSymbols.Keys)
             {
@@ -1494,11 +1501,11 @@ namespace GenericUtilities
             return str;
         }
 
-        public string GetUserSymbol(string name)
+        public static string GetUserSymbol(string name)
         {
             return GetUserSymbol(name, null);
         }
-        public string GetUserSymbol(string name, params Hashtable[] localSymbols)
+        public static string GetUserSymbol(string name, params Hashtable[] localSymbols)
         {
             string symVal = null;
 
@@ -1522,7 +1529,7 @@ namespace GenericUtilities
 
             return symVal;
         }
-        public void SetUserSymbol(string name, string val)
+        public static void SetUserSymbol(string name, string val)
         {
             if (val == null || val.Length == 0)
             {
@@ -1533,7 +1540,7 @@ namespace GenericUtilities
             _userSymbols[name] = val;
         }
 
-        public string GetConfigString(string key, string def, bool required)
+        public static string GetConfigString(string key, string def = null, bool required = true)
         {
             try
             {
@@ -1549,7 +1556,7 @@ namespace GenericUtilities
             return def;
         }
 
-        public bool GetConfigBoolean(string key, bool required)
+        public static bool GetConfigBoolean(string key, bool required)
         {
             try
             {
@@ -1565,7 +1572,7 @@ namespace GenericUtilities
             return false;
         }
 
-        public int GetConfigNumeric(string key, int def, bool required)
+        public static int GetConfigNumeric(string key, int def, bool required)
         {
             try
             {
@@ -1580,7 +1587,7 @@ namespace GenericUtilities
             }
             return def;
         }
-        public string ExtractText(string body, string st, string end)
+        public static string ExtractText(string body, string st, string end)
         {
             int stInx = body.IndexOf(st);
             if (stInx == -1)
@@ -1592,7 +1599,7 @@ namespace GenericUtilities
             return result;
         }
 
-        public string GetDirectoryName(string str)
+        public static string GetDirectoryName(string str)
         {
             int inx = str.LastIndexOfAny(new char[] { '\\', '/' });
             if (inx == -1)
@@ -1600,7 +1607,7 @@ namespace GenericUtilities
             return str.Substring(0, inx);
         }
 
-        public string GetFileName(string str)
+        public static string GetFileName(string str)
         {
             int inx = str.LastIndexOfAny(new char[] { '\\', '/' });
             if (inx == -1)
@@ -1608,7 +1615,7 @@ namespace GenericUtilities
             return str.Substring(inx + 1);
         }
 
-        public bool IsProperSymbolName(string name, bool allowSpace = false)
+        public static bool IsProperSymbolName(string name, bool allowSpace = false)
         {
             string pattern = "^[a-zA-Z0-9_]*$";
             if (allowSpace)
@@ -1619,7 +1626,7 @@ namespace GenericUtilities
             return false;
         }
 
-        public void SetGridColors(DataGridView grid, string colors)
+        public static void SetGridColors(DataGridView grid, string colors)
         {
             if (colors.Length == 0)
                 return;
@@ -1648,7 +1655,7 @@ namespace GenericUtilities
             }
         }
 
-        public void SetControlColors(Control ctrl, string colors)
+        public static void SetControlColors(Control ctrl, string colors)
         {
             if (colors.Length == 0)
                 return;
@@ -1675,7 +1682,7 @@ namespace GenericUtilities
             }
         }
 
-        public Color GetColor(string colors, Color def)
+        public static Color GetColor(string colors, Color def)
         {
             if (colors.Length == 0)
                 return def;
@@ -1693,7 +1700,7 @@ namespace GenericUtilities
             return def;
         }
 
-        public string FindValue(XmlNode node, string path, string type)
+        public static string FindValue(XmlNode node, string path, string type)
         {
             string value = null;
 
@@ -1720,7 +1727,7 @@ namespace GenericUtilities
             return value;
         }
 
-        public string FindValue(XmlNode node, string type)
+        public static string FindValue(XmlNode node, string type)
         {
             string value = null;
 
@@ -1745,7 +1752,7 @@ namespace GenericUtilities
             return value;
         }
 
-        public int FindValueNumber(XmlDocument xml, string path, string type, int def)
+        public static int FindValueNumber(XmlDocument xml, string path, string type, int def)
         {
             int n = -1;
             try
@@ -1767,7 +1774,7 @@ namespace GenericUtilities
             return n;
         }
 
-        public int FindValueNumber(XmlNode node, string type, int def)
+        public static int FindValueNumber(XmlNode node, string type, int def)
         {
             int n = -1;
             try
@@ -1788,7 +1795,7 @@ namespace GenericUtilities
             }
             return n;
         }
-        public bool FindValueBoolean(XmlDocument xml, string path, string type)
+        public static bool FindValueBoolean(XmlDocument xml, string path, string type)
         {
             bool b = false;
             try
@@ -1806,7 +1813,7 @@ namespace GenericUtilities
             return b;
         }
 
-        public bool FindValueBoolean(XmlNode node, string type)
+        public static bool FindValueBoolean(XmlNode node, string type)
         {
             bool b = false;
             try
@@ -1825,7 +1832,7 @@ namespace GenericUtilities
         }
         // returns true if val is a valid xml/html value ("[no]", "no", "[false]", "false", "[yes], "yes" etc..., returns related
         // value in 'b' and true. If invalid, returns false and doesn't affect 'b'. 
-        public bool IsValidBoolean(string val, ref bool b)
+        public static bool IsValidBoolean(string val, ref bool b)
         {
             if (val != null)
             {
@@ -1845,7 +1852,7 @@ namespace GenericUtilities
             return false;
         }
 
-        public DateTime FindValueDate(XmlDocument xml, string path, string type)
+        public static DateTime FindValueDate(XmlDocument xml, string path, string type)
         {
             DateTime date = DateTime.MinValue;
             try
@@ -1863,7 +1870,7 @@ namespace GenericUtilities
             }
             return date;
         }
-        public DateTime FindValueDate(XmlNode node, string type)
+        public static DateTime FindValueDate(XmlNode node, string type)
         {
             DateTime date = DateTime.MinValue;
             try
@@ -1882,7 +1889,7 @@ namespace GenericUtilities
             return date;
         }
 
-        public string GetFileData(string fName, bool required = false)
+        public static string GetFileData(string fName, bool required = false)
         {
             try
             {
@@ -1905,7 +1912,7 @@ namespace GenericUtilities
         // given an all upper case or an all lower case name, convert it to sentence case:
         //   SOME_NAME -> SomeName
         //   some_name -> SomeName
-        public string ConvertSymbolName(string name)
+        public static string ConvertSymbolName(string name)
         {
             StringBuilder sb = new StringBuilder();
 

@@ -1,6 +1,7 @@
 using System;
 using System.DirectoryServices.AccountManagement;
 using System.Security.Principal;
+using DatabaseUtilities;
 
 namespace GenericUtilities
 {
