@@ -368,9 +368,9 @@ namespace WelmeRa
 
             if (src.Symbol.sym_type != (int)TokenType.type_ident)
             {
-                if ( (src.Symbol.sym_data_type == (int)DATA_TYPES.INTEGER_DATA) ||
-                    (src.Symbol.sym_data_type == (int)DATA_TYPES.DOUBLE_DATA) ||
-                    (src.Symbol.sym_data_type == (int)DATA_TYPES.BOOLEAN_DATA))
+                if ( (src.Symbol.sym_data_type == (int)SymbolDataType.sym_dattyp_int) ||
+                    (src.Symbol.sym_data_type == (int)SymbolDataType.sym_dattyp_double) ||
+                    (src.Symbol.sym_data_type == (int)SymbolDataType.sym_dattyp_boolean))
                 {
                     dest.Active = false;
                     return;

@@ -3,7 +3,7 @@ using System.Data;
 using System.Text;
 using System.Windows.Forms;
 using GenericUtilities;
-using DatabaseServices;
+using DbServices;
 
 
 namespace WelmeRa

@@ -83,7 +83,7 @@ namespace WelmeRa
                 }
 
                 //the literal must be an array
-                if (parser.Kind != JSONParser.ObjectKind.Array)
+                if (parser.Kind != JSONParser.ObjectKind.arrayType)
                 {
                     throw new ApplicationException("Object type specified is not an array");
                 }
@@ -92,12 +92,12 @@ namespace WelmeRa
                 {                                           // we only care about the first level collection for now
                     switch (prop.Type)
                     {
-                        case JSONObjectBase.ValueType.String:
+                        case JSONObjectBase.ValueType.textValue:
                             var str = new MemoryObjectMorph((string)prop.Value);
                             _items.Add(str);
                             break;
 
-                        case JSONObjectBase.ValueType.Number:
+                        case JSONObjectBase.ValueType.numericValue:
                             var mom = new MemoryObjectMorph((double)prop.Value, SpecialLanguageValues.specialValueInvalid);
                             _items.Add(mom);
                             break;

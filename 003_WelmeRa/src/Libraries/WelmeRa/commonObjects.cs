@@ -308,18 +308,18 @@ namespace WelmeRa
             MemoryObjectMorph morphObj = null;
             switch (o.Type)
             {
-                case JSONObjectBase.ValueType.String:
+                case JSONObjectBase.ValueType.textValue:
                     morphObj = new MemoryObjectMorph((String)o.Value);
                     morphObj.SetObjectName(o.Name);
                     break;
 
-                case JSONObjectBase.ValueType.Number:
+                case JSONObjectBase.ValueType.numericValue:
                     double dbl = (Double)o.Value;
                     morphObj = new MemoryObjectMorph(dbl, SpecialLanguageValues.specialValueInvalid);
                     morphObj.SetObjectName(o.Name);
                     break;
 
-                case JSONObjectBase.ValueType.Boolean:
+                case JSONObjectBase.ValueType.symbolValue:
                     String str = (String)o.Value;
                     if (str == "true" || str == "false")
                     {
@@ -337,7 +337,7 @@ namespace WelmeRa
                     }
                     break;
 
-                case JSONObjectBase.ValueType.Object:
+                case JSONObjectBase.ValueType.objectValue:
                     SilBuiltInObject obj = new SilBuiltInObject(_runtime.SymbolCount, _runtime, true);
                     JSONObject jsonObj = (JSONObject)o.Value;
                     obj._createProperties(jsonObj);

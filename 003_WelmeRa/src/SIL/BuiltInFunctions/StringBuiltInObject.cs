@@ -274,7 +274,7 @@ namespace WelmeRa
             {
                 case 1:
                     argument = _getArgument(nArgs--);
-                    if (argument.DataType == TokenType.type_boolean)
+                    if (argument.DataType == (int)SymbolDataType.sym_dattyp_boolean)
                     {
                         if (argument.ValueObject != null)
                         {
@@ -683,7 +683,7 @@ namespace WelmeRa
             if (nArgs > 0)
             {
                 SilSymbol argument = _getArgument(nArgs--);
-                if (argument.DataType == TokenType.type_boolean)
+                if (argument.DataType == (int)SymbolDataType.sym_dattyp_boolean)
                 {
                     if (argument.ValueObject != null)
                     {

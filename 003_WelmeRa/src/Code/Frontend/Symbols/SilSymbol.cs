@@ -482,8 +482,6 @@ namespace WelmeRa
                     name = "null";
                 }
                 else if (convertName   && 
-                         _symbol.sym_type != (int)Values.ValueTypes.VT_FORWARD_REFERENCE_DATA &&
-                         _symbol.sym_type != (int)Values.ValueTypes.VT_LAYOUT_MEMORY &&
                          icode.Token.type != TokenType.type_exception     && 
                          !name.Equals("SQLERRM") && 
                          !name.Equals("SYSTIMESTAMP") && 

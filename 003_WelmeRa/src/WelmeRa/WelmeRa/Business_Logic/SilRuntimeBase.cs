@@ -1702,7 +1702,7 @@ public class SilRuntimeBase
 				_runningObject = new SilObject(++_symbolCount, icode.Token.sym, true);
 				_runningObject.SourceFileName = icode.Token.op1.Name;
 				_runningObject.BackEndActive = true;
-				_runningObject.InitializeStackFrame();
+				_runningObject.InitializeStackFrame(null);
 				_runningObject.ObjectFrame.Root = true;
 				_runningObject.ValueObject = new MemoryObjectMorph(_runningObject.Name, (SymbolDataType)icode.Token.sym.Symbol.sym_data_type);
 				_runningObject.ValueObject.Constant = true;
@@ -1878,7 +1878,7 @@ public class SilRuntimeBase
 			bGlobalScope = true;
 			symbols = _constantsText;
 		} else
-		if (sym.Symbol.sym_type == 101 || sym.Symbol.sym_data_type == (int)SymbolDataType.sym_dattyp_number || sym.Symbol.sym_data_type == (int)SymbolDataType.sym_dattyp_boolean) {
+		if (sym.Symbol.sym_type == 101 || sym.Symbol.sym_data_type == (int)SymbolDataType.sym_dattyp_con || sym.Symbol.sym_data_type == (int)SymbolDataType.sym_dattyp_boolean) {
 			bGlobalScope = true;
 			symbols = _constantsNumeric;
 		} else if (funcInfo != null) {
@@ -2149,7 +2149,7 @@ public class SilRuntimeBase
 			CloseEverything(true);
 		}
 		
-		ExceptionBlock eb = sf.TryCatch;
+		StackTryCatch eb = sf.TryCatch;
 		int inx_try = eb._try;
 		int inx_catch = eb._catch;
 		int sp_call = eb._sp;
