@@ -253,6 +253,7 @@ namespace GenericUtilities
       _roles.Clear();
 
       TokenString ts = new TokenString(setOfRoles,false,true);
+      ts.CaseSensitive = true;
       ts.Split(",");
 
       RoleProfile role;
@@ -390,6 +391,7 @@ namespace GenericUtilities
       _rights.Clear();
 
       TokenString ts = new TokenString(setOfRights,false,true);
+      ts.CaseSensitive = true;
       ts.Split(",");
 
       RightProfile right;

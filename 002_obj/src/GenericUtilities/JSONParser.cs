@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
+using System.Text.RegularExpressions;
 
 namespace GenericUtilities
 {
@@ -387,20 +388,7 @@ namespace GenericUtilities
             {
                 try
                 {
-                    FileInfo fi = new FileInfo(fileName);
-                    using (StreamReader reader = new StreamReader(fileName))
-                    {
-                        _buffer = new char[fi.Length];
-                        int readData = reader.Read(_buffer, 0, (int)fi.Length);
-                        if (readData != fi.Length)
-                        {
-                            _addError(string.Format("incorrect data size ({0}, expected {1}) read from [{2}]", readData, fi.Length, fileName));
-                            reader.Close();
-                            return null;
-                        }
-
-                        reader.Close();
-                    }
+                    _buffer = File.ReadAllText(fileName).ToCharArray();
                 }
                 catch (Exception)
                 {
@@ -440,7 +428,7 @@ namespace GenericUtilities
                 {
                     _addMessage(
                         string.Format("   array size = {0}",
-                                      _jsonObject.Properties[0].Values.Count
+                                      _jsonObject.Properties[0].Count
                             ));
                 }
                 _addMessage(string.Format("Time elapsed {0:g}", _elapsed));
@@ -599,7 +587,7 @@ namespace GenericUtilities
 
                             _brackets++;
 
-                            if (_brackets > 1)
+                            if (_brackets > 1 || action == ActionType.parsingArray)
                             {
                                 // read complex object
                                 if (prop == null)
@@ -915,7 +903,7 @@ namespace GenericUtilities
                                     }
                                 case 3:
                                     {
-                                        value = new string(_buffer, start, charCount);
+                                        value = Regex.Unescape(new string(_buffer, start, charCount));
                                         state = ParserState.undefined;
                                         break;
                                     }
@@ -946,11 +934,16 @@ namespace GenericUtilities
                             {
                                 if (valueType == JSONObjectBase.ValueType.textValue || valueType == JSONObjectBase.ValueType.symbolValue)
                                 {
+                                    if (ch == '\\' && valueType == JSONObjectBase.ValueType.textValue)
+                                    {   // an escaped character is taken with its backslash
+                                        charCount++;
+                                        _inx++;
+                                    }
                                     charCount++;
                                 }
                                 else if (valueType == JSONObjectBase.ValueType.numericValue)
                                 {
-                                    if (ch < '0' || ch > '9')
+                                    if ((ch < '0' || ch > '9') && "eE+-".IndexOf(ch) == -1)
                                     {
                                         _addError(string.Format("invalid numeric characters detected in value field at offset {0}", _inx));
                                         return null;
@@ -968,7 +961,7 @@ namespace GenericUtilities
                                 }
                                 else if (charCount == 0)
                                 {
-                                    if (ch >= '0' && ch <= '9')
+                                    if ((ch >= '0' && ch <= '9') || ch == '-')
                                     {
                                         state = ParserState.readingValue;
                                         valueType = JSONObjectBase.ValueType.numericValue;
@@ -1001,7 +994,7 @@ namespace GenericUtilities
                                         return null;
                                     }
 
-                                    if (ch >= '0' && ch <= '9')
+                                    if ((ch >= '0' && ch <= '9') || ch == '-')
                                     {
                                         state = ParserState.readingValue;
                                         valueType = JSONObjectBase.ValueType.numericValue;
@@ -1023,7 +1016,7 @@ namespace GenericUtilities
                         }
                 }
 
-                if (objectClosed && _brackets > 0)
+                if (objectClosed && (_brackets > 0 || action == ActionType.parsingObject))
                     break;
                 // ==========================================================================================================================================
 
@@ -1134,6 +1127,7 @@ namespace GenericUtilities
                     {
                         case JSONObjectBase.ValueType.textValue:
                         case JSONObjectBase.ValueType.numericValue:
+                        case JSONObjectBase.ValueType.objectValue:
                             {
                                 prop.Add(p);
                                 prop.Type = JSONObjectBase.ValueType.arrayOfValues;

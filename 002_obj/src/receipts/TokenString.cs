@@ -79,7 +79,7 @@ namespace GenericUtilities
             _includeDelFirst = false;
             _virtualDelimiter = (byte)0;
             _retainCase = false;
-            
+            Set(src);
         }
 
         //Now follow the extended constructors
@@ -293,11 +293,12 @@ namespace GenericUtilities
 
             _items.Clear();
             _delimiters.Clear();
-            _items.Add(Encoding.ASCII.GetString(_bufferEx, 0, _bufferSize));
+            _items.Add(Encoding.ASCII.GetString(_bufferEx, 0, _bufferSizeEx));
         }
 
         public int SplitByLine()
         {
+            _skipCompression = true;    // compression would drop the line breaks
             return _doSplit("\r\n", false, true, true);
         }
 
@@ -887,7 +888,7 @@ namespace GenericUtilities
                 return string.Empty;
             }
 
-            String str = Encoding.ASCII.GetString(_bufferEx, _bufferSizeEx - x, _bufferEx.Length - (_bufferSizeEx - x));
+            String str = Encoding.ASCII.GetString(_bufferEx, _bufferSizeEx - x, x);
 
             return str;
         }
@@ -906,7 +907,7 @@ namespace GenericUtilities
 
             if (cnt == 0)
             {
-                String st = Encoding.ASCII.GetString(_bufferEx, x, _bufferEx.Length - x);
+                String st = Encoding.ASCII.GetString(_bufferEx, x, _bufferSizeEx - x);
                 return st;
             }
 
@@ -1346,7 +1347,7 @@ namespace GenericUtilities
                 pB.Set((byte)0);
             }
 
-            return pB.Index;
+            return _bufferSizeEx = pB.Index;
         }
 
         private int Next(int inx, bool bAutoAdvance)
