@@ -110,6 +110,17 @@ namespace Oracle.ManagedDataAccess.Client
 
     public class OracleCommand
     {
+        internal readonly NpgsqlCommand _generated;
+
+        public OracleCommand()
+        {
+        }
+
+        internal OracleCommand(NpgsqlCommand generated)
+        {
+            _generated = generated;
+        }
+
         public OracleConnection Connection { get; set; }
         public string CommandText { get; set; } = string.Empty;
         public CommandType CommandType { get; set; } = CommandType.Text;
@@ -120,6 +131,8 @@ namespace Oracle.ManagedDataAccess.Client
         // a stored procedure becomes "select * from name(inputs in order)"
         internal NpgsqlCommand Build()
         {
+            if (_generated != null)
+                return _generated;
             var cmd = new NpgsqlCommand();
             cmd.Connection = Connection == null ? null : Connection.Inner;
             cmd.Transaction = Transaction == null ? null : Transaction.Inner;
@@ -131,6 +144,8 @@ namespace Oracle.ManagedDataAccess.Client
                 var np = new NpgsqlParameter("p" + i, inputs[i].Value ?? DBNull.Value);
                 if (inputs[i].DbType.HasValue && inputs[i].Value != null)
                     np.DbType = inputs[i].DbType.Value;
+                else if (inputs[i].Value is string)
+                    np.NpgsqlDbType = NpgsqlTypes.NpgsqlDbType.Unknown;   // the server infers the type, as Oracle converts text
                 cmd.Parameters.Add(np);
                 names.Add("@p" + i);
             }
@@ -189,12 +204,30 @@ namespace Oracle.ManagedDataAccess.Client
 
         private static NpgsqlCommand _build(OracleCommand cmd)
         {
-            return cmd == null || string.IsNullOrEmpty(cmd.CommandText) ? null : cmd.Build();
+            return cmd == null || (string.IsNullOrEmpty(cmd.CommandText) && cmd._generated == null) ? null : cmd.Build();
         }
 
         public int Fill(DataTable table) { using (var da = _adapter()) return da.Fill(table); }
         public int Fill(DataSet set) { using (var da = _adapter()) return da.Fill(set); }
         public int Update(DataTable table) { using (var da = _adapter()) return da.Update(table); }
         public int Update(DataSet set) { using (var da = _adapter()) return da.Update(set); }
+    }
+}
+
+namespace Oracle.ManagedDataAccess.Client
+{
+    // Generates insert, update and delete from the adapter's select (the table needs a primary key).
+    public class OracleCommandBuilder
+    {
+        private readonly NpgsqlCommandBuilder _builder;
+
+        public OracleCommandBuilder(OracleDataAdapter adapter)
+        {
+            _builder = new NpgsqlCommandBuilder(new NpgsqlDataAdapter(adapter.SelectCommand.Build()));
+        }
+
+        public OracleCommand GetInsertCommand() { return new OracleCommand(_builder.GetInsertCommand(true)); }
+        public OracleCommand GetUpdateCommand() { return new OracleCommand(_builder.GetUpdateCommand(true)); }
+        public OracleCommand GetDeleteCommand() { return new OracleCommand(_builder.GetDeleteCommand(true)); }
     }
 }

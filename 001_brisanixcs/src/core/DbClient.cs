@@ -343,7 +343,7 @@ namespace DbServices
         /// </summary>
         public int GetRecordCount(string tableName)
         {
-            var dt = ExecuteQuery(string.Format("select count(*) 'cnt' from {0}", tableName));
+            var dt = ExecuteQuery(string.Format("select count(*) as cnt from {0}", tableName));
             if (dt == null)
                 return 0;
             int cnt = GetIntegerValue(dt, 0, "cnt", 0);
@@ -485,6 +485,7 @@ namespace DbServices
                 _status = string.Format("ERROR: db_connect_error_generic: {0}", e1.Message);
                 _writeLog(_reportAllErrors);
                 _disconnect();
+                _lastErrorCode = e1.HResult;
                 _open = false;
             }
             return true;
@@ -665,7 +666,6 @@ namespace DbServices
         private DatabaseReturnValue _executeNonQueryWork(SpCallingSequence call, int lockTimeout, int cmdTimeout, bool reportError)
         {
             _lastErrorCode = 0;
-            _dbServer.StoredProcedure = true;
             var ret = _executeNonQueryWork(null, call, cmdTimeout, reportError);
             return ret;
         }
@@ -817,6 +817,7 @@ namespace DbServices
         }
         private bool _buildParameterList(SpCallingSequence call, bool query)
         {
+            _dbServer.StoredProcedure = true;
             _dbServer.CommandText(call.Name);
             _dbServer.CommandType(CommandType.StoredProcedure);
             _dbServer.ParametersClear();
@@ -946,9 +947,9 @@ namespace DbServices
                     } else if (obj.GetType() == typeof(byte[])) {
                         val = Encoding.ASCII.GetString((byte[])obj); typeStr = "binary";
                     } else {
-                        val = (string)obj;
+                        val = Convert.ToString(obj);
                     }
-                    buf.AppendFormat("{0}{1}<{2} type=\"{3}\">{4}</{2}>", lineBreak, indent2, col.ColumnName, typeStr, val);
+                    buf.AppendFormat("{0}{1}<{2} type=\"{3}\">{4}</{2}>", lineBreak, indent2, col.ColumnName, typeStr, System.Security.SecurityElement.Escape(val));
                 }
                 buf.AppendFormat("{0}{1}</row>", lineBreak, indent1);
             }
@@ -992,7 +993,7 @@ namespace DbServices
                     } else if (obj.GetType() == typeof(byte[])) {
                         val = Encoding.ASCII.GetString((byte[])obj); typeStr = "binary";
                     } else {
-                        val = (string)obj;
+                        val = Convert.ToString(obj);
                     }
                     buf.AppendFormat("{0}{1}{{\"colName\":\"{2}\", \"type\":\"{3}\", \"value\":\"{4}\"}}",
                         lineBreak, indent3, col.ColumnName, typeStr, val);
@@ -1041,7 +1042,7 @@ namespace DbServices
                     } else if (obj.GetType() == typeof(byte[])) {
                         val = Encoding.ASCII.GetString((byte[])obj);
                     } else {
-                        val = (string)obj; if (val.IndexOf("\"") != -1) val = val.Replace("\"", "&#34;");
+                        val = Convert.ToString(obj); if (val.IndexOf("\"") != -1) val = val.Replace("\"", "&#34;");
                     }
                     buf.AppendFormat("\"{0}\"", val);
                 }
@@ -1075,7 +1076,7 @@ namespace DbServices
                     } else if (obj.GetType() == typeof(byte[])) {
                         val = Encoding.ASCII.GetString((byte[])obj);
                     } else {
-                        val = (string)obj;
+                        val = Convert.ToString(obj);
                     }
                     if (cntc++ > 0) {
                         buf.AppendFormat(",{0}", lineBreak);
@@ -1109,7 +1110,7 @@ namespace DbServices
                 } else if (obj.GetType() == typeof(byte[])) {
                     val = Encoding.ASCII.GetString((byte[])obj);
                 } else {
-                    val = (string)obj;
+                    val = Convert.ToString(obj);
                 }
                 if (cntc > 0) {
                     buf.AppendFormat(",{0}", lineBreak);

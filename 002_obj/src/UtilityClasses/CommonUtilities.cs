@@ -930,7 +930,7 @@ namespace GenericUtilities
                     return string.Empty;
                 if (obj.GetType() == typeof(byte[]))
                     return Encoding.UTF8.GetString((byte[])obj);
-                return (string)obj;
+                return Convert.ToString(obj);
             }
             catch (Exception )
             {
@@ -953,7 +953,7 @@ namespace GenericUtilities
                     return string.Empty;
                 if (obj.GetType() == typeof(byte[]))
                     return Encoding.UTF8.GetString((byte[])obj);
-                return (string)obj;
+                return Convert.ToString(obj);
             }
             catch (Exception )
             {
@@ -1069,10 +1069,12 @@ namespace GenericUtilities
                 {
                     if (obj.GetType() == typeof(DBNull))
                         return def;
-                    if (obj.GetType() == typeof(int))
-                        return (int)obj;
+                    if (obj.GetType() == typeof(int) || obj.GetType() == typeof(long))
+                        return Convert.ToInt32(obj);
                     if (obj.GetType() == typeof(bool))
                         return (bool)obj ? 1 : 0;
+                    if (obj.GetType() == typeof(decimal))
+                        return decimal.ToInt32((decimal)obj);
                     return def;
                 }
             }
@@ -1125,7 +1127,7 @@ namespace GenericUtilities
                         return def;
                     if (obj.GetType() == typeof(decimal))
                         return decimal.ToDouble((decimal)obj);
-                    if (obj.GetType() == typeof(int) || obj.GetType() == typeof(long))
+                    if (obj.GetType() == typeof(int) || obj.GetType() == typeof(long) || obj.GetType() == typeof(double) || obj.GetType() == typeof(float))
                         return Convert.ToDouble(obj);
                     return def;
                 }
@@ -1151,6 +1153,8 @@ namespace GenericUtilities
                         return def;
                     if (obj.GetType() == typeof(decimal))
                         return decimal.ToDouble((decimal)obj);
+                    if (obj.GetType() == typeof(int) || obj.GetType() == typeof(long) || obj.GetType() == typeof(double) || obj.GetType() == typeof(float))
+                        return Convert.ToDouble(obj);
                     return def;
                 }
             }

@@ -292,6 +292,15 @@ namespace DbServices
 		}
 
 
+		// insert, update and delete are generated from the last query's select
+		private void _buildChangeCommands()
+		{
+			SqlCommandBuilder builder = new SqlCommandBuilder(_da);
+			_da.InsertCommand = builder.GetInsertCommand();
+			_da.UpdateCommand = builder.GetUpdateCommand();
+			_da.DeleteCommand = builder.GetDeleteCommand();
+		}
+
 		/// <summary>
 		/// Method for updating the underlying database via a DataSet.
 		/// </summary>
@@ -303,6 +312,7 @@ namespace DbServices
 			
 			try
 			{
+				_buildChangeCommands();
 				ret.ReturnValue = _da.Update(ds);
 			}
 			catch (UserCancelException)
@@ -324,6 +334,7 @@ namespace DbServices
 			
 			try
 			{
+				_buildChangeCommands();
 				ret.ReturnValue = _da.Update(dt);
 			}
 			catch (UserCancelException)

@@ -246,11 +246,21 @@ namespace DbServices
         }
 
 
+        // insert, update and delete are generated from the last query's select
+        private void _buildChangeCommands()
+        {
+            OleDbCommandBuilder builder = new OleDbCommandBuilder(_da);
+            _da.InsertCommand = builder.GetInsertCommand();
+            _da.UpdateCommand = builder.GetUpdateCommand();
+            _da.DeleteCommand = builder.GetDeleteCommand();
+        }
+
         override public DatabaseReturnValue CommitChanges(DataSet ds)
         {
             DatabaseReturnValue ret = new DatabaseReturnValue();
  
             try {
+                _buildChangeCommands();
                 ret.ReturnValue = _da.Update(ds);
             }
             catch (UserCancelException) {
@@ -268,6 +278,7 @@ namespace DbServices
             DatabaseReturnValue ret = new DatabaseReturnValue();
  
             try {
+                _buildChangeCommands();
                 ret.ReturnValue = _da.Update(dt);
             } 
             catch (UserCancelException) {

@@ -222,10 +222,20 @@ namespace DbServices
             return 0;
         }
 
+        // insert, update and delete are generated from the last query's select
+        private void _buildChangeCommands()
+        {
+            OracleCommandBuilder builder = new OracleCommandBuilder(_da);
+            _da.InsertCommand = builder.GetInsertCommand();
+            _da.UpdateCommand = builder.GetUpdateCommand();
+            _da.DeleteCommand = builder.GetDeleteCommand();
+        }
+
         public override DatabaseReturnValue CommitChanges(DataSet ds)
         {
             DatabaseReturnValue retVal = new DatabaseReturnValue();
             try {
+                _buildChangeCommands();
                 retVal.ReturnValue = _da.Update(ds);
             }
             catch (UserCancelException) {
@@ -240,6 +250,7 @@ namespace DbServices
         {
             DatabaseReturnValue retVal = new DatabaseReturnValue();
             try {
+                _buildChangeCommands();
                 retVal.ReturnValue = _da.Update(dt);
             }
             catch (UserCancelException) {
@@ -301,7 +312,7 @@ namespace DbServices
                     p = new OracleParameter(parameterName, par.Value);
                     if (par.Type == DbType.String || (int)par.Type == 0) {            // 0 for undefined
                         p.OracleDbType = OracleDbType.Varchar2;
-                        p.Size = ((string)par.Value).Length;
+                        p.Size = par.Value.ToString().Length;
                     }
                     else if (par.Type == DbType.Object) {
                         p.OracleDbType = OracleDbType.Varchar2;

@@ -357,7 +357,7 @@ namespace DbServices
             string tableName = t.Name;
 
             StringBuilder bld1 = new StringBuilder(string.Format("update {0} set ", tableName));
-            StringBuilder bld2 = new StringBuilder(") values (");
+            StringBuilder bld2 = new StringBuilder(" where ");  // the first field is the key
 
             FieldInfo[] fields = t.GetFields(BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance);
 
@@ -365,7 +365,6 @@ namespace DbServices
             foreach (FieldInfo f in fields) {
                 if (cnt++ > 0) {
                     bld1.Append(",");
-                    bld2.Append(",");
                 }
 
                 string name = f.Name;
@@ -375,10 +374,9 @@ namespace DbServices
                 //
                 // Create field description
                 //
-                bld1.Append(string.Format("[{0}] ", name));
-                bld2.Append(_formatFieldValue(ft, val));
+                bld1.Append(string.Format("[{0}] = {1}", name, _formatFieldValue(ft, val)));
+                if (cnt == 1) bld2.Append(string.Format("[{0}] = {1}", name, _formatFieldValue(ft, val)));
             }
-            bld2.Append(")");
             //
             // Execute SQL
             //
@@ -402,7 +400,7 @@ namespace DbServices
             int cnt = 0;
             foreach (FieldInfo f in fields) {
                 if (cnt++ > 0) {
-                    bld.Append(",");
+                    bld.Append(" and ");
                 }
 
                 string name = f.Name;
@@ -412,7 +410,7 @@ namespace DbServices
                 //
                 // Create field description
                 //
-                bld.Append(string.Format("[{0}] ", name));
+                bld.Append(string.Format("[{0}] = {1}", name, _formatFieldValue(ft, val)));
             }
             //
             // Execute SQL
