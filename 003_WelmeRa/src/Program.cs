@@ -9,13 +9,20 @@ namespace WelmeRa
     {
         public static int Main(string[] args)
         {
-            SilRuntime runtime = new SilRuntime();
-            runtime.ConsoleEvent = (kind, text) => { Console.Write((string)kind == "newLine" ? text + Environment.NewLine : (string)text); return null; };
-            runtime.GetUserEvent = (request, name) => { UserProfile user = new UserProfile(); user.GetSystemUser(); return user; };
-            return args.Length > 0 ? RunFile(runtime, args[0]) : RunCommands(runtime, Console.In);
+            SilRuntime runtime = CreateRuntime(Console.Out);
+            return args.Length > 0 ? RunFile(runtime, args[0], Console.Out) : RunCommands(runtime, Console.In, Console.Out);
         }
 
-        public static int RunFile(SilRuntime runtime, string path)
+        // the runtime with the host events: what the script writes goes to output; new User() is the system user
+        public static SilRuntime CreateRuntime(TextWriter output)
+        {
+            SilRuntime runtime = new SilRuntime();
+            runtime.ConsoleEvent = (kind, text) => { output.Write((string)kind == "newLine" ? text + Environment.NewLine : (string)text); return null; };
+            runtime.GetUserEvent = (request, name) => { UserProfile user = new UserProfile(); user.GetSystemUser(); return user; };
+            return runtime;
+        }
+
+        public static int RunFile(SilRuntime runtime, string path, TextWriter output)
         {
             if (!File.Exists(path))
                 return Fail(string.Format("Cannot find the program file {0}", path));
@@ -24,10 +31,10 @@ namespace WelmeRa
             if (!runtime.Initialize() && runtime.Result.Errors.Items.Count == 0)
                 return Fail(string.Format("The program file {0} holds no instructions", path));
             bool ok = runtime.Result.CallResult && runtime.Execute();
-            Console.WriteLine();
+            output.WriteLine();
             foreach (ErrorManagerItem error in runtime.Result.Errors.Items)
-                Console.WriteLine("Error {0}: {1}", error.Code, error.Text);
-            Console.WriteLine("Return value: {0}", runtime.ReturnValue == null ? "none" : runtime.ReturnValue.GetString(true));
+                output.WriteLine("Error {0}: {1}", error.Code, error.Text);
+            output.WriteLine("Return value: {0}", runtime.ReturnValue == null ? "none" : runtime.ReturnValue.GetString(true));
             return ok && runtime.Result.Errors.Items.Count == 0 ? 0 : 1;
         }
 
@@ -38,7 +45,7 @@ namespace WelmeRa
         }
 
         // one command a line, answered with the runtime's status XML
-        public static int RunCommands(SilRuntime runtime, TextReader input)
+        public static int RunCommands(SilRuntime runtime, TextReader input, TextWriter output)
         {
             runtime.FormatResultXml = true;
             string line;
@@ -90,7 +97,7 @@ namespace WelmeRa
                 else
                     runtime.SendNotification(SilRuntimeBase.ELLEVO_CANNOT_PROCESS_REQUEST,
                         string.Format("{0} is not processed by this runtime", cmd));
-                Console.WriteLine(runtime.Status.OuterXml);
+                output.WriteLine(runtime.Status.OuterXml);
             }
             return 0;
         }

@@ -401,7 +401,7 @@ namespace WelmeRa
             if (_valueObject == null)
                 bld.AppendFormat("<sym name=\"value\"/>", (char)(SymbolDataType)SymbolDataType.sym_dattyp_invalid);
             else
-                bld.AppendFormat("<sym name=\"value\" value=\"%s\"/>", _valueObject.GetString(true));
+                bld.AppendFormat("<sym name=\"value\" value=\"{0}\"/>", _valueObject.GetString(true));
             bld.Append("</elem>");
         }
 
