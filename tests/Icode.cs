@@ -95,7 +95,8 @@ namespace WelmeRa.Tests
             int exitCode;
             string output = Run(program, out exitCode, host);
             int start = output.IndexOf("Running instructions") + "Running instructions".Length;
-            return output.Substring(start).Trim('\r', '\n');
+            int end = output.LastIndexOf("Return value: ");
+            return output.Substring(start, end - start).Trim('\r', '\n');
         }
     }
 }

@@ -177,6 +177,7 @@ namespace WelmeRa
 
 
                 case TokenType.type_no_op:
+                case TokenType.type_finally:
                     return true;
 
 
@@ -197,6 +198,8 @@ namespace WelmeRa
                 case TokenType.type_user_object:
                 case TokenType.type_regexp_object:
                 case TokenType.type_json_object:
+                case TokenType.type_error_object:
+                case TokenType.type_number_object:
                     return _objNewObject(_icode.Token.type);
 
 
@@ -1617,6 +1620,10 @@ namespace WelmeRa
                     objBuiltIn = new SilBuiltInBooleanObject(SymbolCount, this);
                     break;
 
+                case TokenType.type_number_object:
+                    objBuiltIn = new SilBuiltInNumberObject(SymbolCount, this);
+                    break;
+
                 case TokenType.type_error_object:
                     objBuiltIn = new SilBuiltInErrorObject(SymbolCount, this);
                     objBuiltIn.SourceFileName = _runningObject.SourceFileName;
@@ -1735,7 +1742,7 @@ namespace WelmeRa
 				    argsNo				= 1 + 3 + 1 + args;
 		    SilToken	FormalArg			= _peekIntoCallStack(argsNo - _icode.NumericValue);
 
-            var.ValueObject = FormalArg.Token.sym.ValueObject;
+            var.ValueObject = FormalArg.Token.sym.ValueObject == null ? null : new MemoryObjectMorph(FormalArg.Token.sym.ValueObject);
             return true;
 	    }
 
@@ -1764,17 +1771,18 @@ namespace WelmeRa
                 _popFromCallStack();
             }
 
-            // put return value back into result
+            // put return value back into result, once the function's frame is closed
             SilSymbol    res = preFun.Token.res;
-            if(argFlag == 2 && res.ValueObject != null)
+            if(argFlag == 2 && res != null && res.ValueObject != null)
                 res.ClearValue();
+            MemoryObjectMorph retValue = new MemoryObjectMorph(_runningObject);
             if(argFlag == 1)
             {
-                res.ValueObject = new MemoryObjectMorph(retVar.ValueObject);
-            }
-            else
-            {
-                res.ValueObject = new MemoryObjectMorph(_runningObject);
+                retValue = new MemoryObjectMorph();
+                if(retVar == null || retVar.ValueObject == null)
+                    retValue.SetUndefined();
+                else
+                    retValue.Value(retVar.ValueObject);
             }
 
             // return execution back to the icode list
@@ -1797,6 +1805,8 @@ namespace WelmeRa
             {
 			    _runningObject = _runningObject.ReturnToCaller();
             }
+            if(res != null)
+                res.ValueObject = retValue;
 
             return true;
         }

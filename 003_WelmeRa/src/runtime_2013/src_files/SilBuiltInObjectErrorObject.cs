@@ -21,7 +21,7 @@ namespace WelmeRa
 
         public override string GetString()
         {
-            return _message;
+            return "Error: " + _message;
         }
     }
 }

@@ -116,10 +116,13 @@ namespace WelmeRa
             }
             else
             {
+                bool recursive = _stackFrames.Frames.Contains(funcInfo.FunctionFrame);
+                if (recursive)
+                    funcInfo.FunctionFrame.SaveVariables();
                 _stackFrames.AttachStackFrame(funcInfo.FunctionFrame);
                 _objectFrame = funcInfo.FunctionFrame;
 
-                if (funcInfo.NumberOfCalls > 1)
+                if (funcInfo.NumberOfCalls > 1 && !recursive)
                 {
                     _objectFrame.ResetVariables();
                     _objectFrame.ResetMathVariables();

@@ -228,6 +228,7 @@ namespace WelmeRa
                         case TokenType.type_number_object:
                         case TokenType.type_date_object:
                         case TokenType.type_string_object:
+                        case TokenType.type_error_object:
                             _sConvertedValue = sbObject.GetString();
                             break;
 
@@ -1227,6 +1228,7 @@ namespace WelmeRa
             _morphType = SymbolDataType.sym_dattyp_undef;
             _specialValue = SpecialLanguageValues.specialValueUndefined;
             _sValue = "undefined";
+            _sType = "undefined";
         }
 
         public int Count()

@@ -28,6 +28,17 @@ namespace WelmeRa
                     sym.ValueObject = null;
                 }
             }
+            if (_savedValues.Count > 0)
+            {
+                foreach (KeyValuePair<SilSymbol, MemoryObjectMorph> saved in _savedValues.Pop())
+                    saved.Key.ValueObject = saved.Value;
+            }
+        }
+
+        // a recursive call keeps its caller's values here until it returns
+        public void SaveVariables()
+        {
+            _savedValues.Push(_symbols.Values.ToDictionary(sym => sym, sym => sym.ValueObject));
         }
 
         public StackTryCatch BeginTryCatch()
@@ -48,6 +59,7 @@ namespace WelmeRa
                 _tryCatch = _tryCatchList.Peek();
                 return _tryCatch;
             }
+            _tryCatch = null;
             return null;
         }
 
@@ -157,6 +169,7 @@ namespace WelmeRa
 
         private Dictionary<string, SilSymbol> _symbols = new Dictionary<string,SilSymbol>();
         private Stack<StackTryCatch> _tryCatchList = new Stack<StackTryCatch>();
+        private Stack<Dictionary<SilSymbol, MemoryObjectMorph>> _savedValues = new Stack<Dictionary<SilSymbol, MemoryObjectMorph>>();
         private Dictionary<string, SilSymbol> _mathVariables = new Dictionary<string, SilSymbol>();
         private SilObject _callerObject = null;
         private SilObject _ownerObject = null;

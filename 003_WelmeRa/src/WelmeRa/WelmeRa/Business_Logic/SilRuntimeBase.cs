@@ -1151,7 +1151,7 @@ public class SilRuntimeBase
 					}
 					
 					if (_checkAccessRightsEvent != null) {
-						IEnumerable<Attribute> attributes = t.GetCustomAttributes();
+						IEnumerable<Attribute> attributes = t.GetCustomAttributes(typeof(ObjectAccessRights));
 						foreach (Attribute a in attributes) {
 							ObjectAccessRights objRights = (ObjectAccessRights)(object)a;
 							if (!(bool)_checkAccessRightsEvent(objRights, objRights.Change)) {
@@ -1270,7 +1270,7 @@ public class SilRuntimeBase
 	}
 	protected void _jumpToNextIcode(int inx, bool defaultToEnd = true)
 	{
-		if (inx >= _icodeStack.Count) {
+		if (inx > _icodeStack.Count) {
 			if (defaultToEnd) {
 				_jumpToEnd();
 				return;
@@ -1412,6 +1412,7 @@ public class SilRuntimeBase
 			return null;
 
 		for (;obj != null; obj = obj.GetCaller()) {
+			sp = obj.StackFrames.Count;
 			StackFrame sf = obj.StackFrames.Peek(--sp);
 			while (sf != null) {
 				if (sf.TryCatch != null) {
@@ -1429,7 +1430,7 @@ public class SilRuntimeBase
 		for (o = _runningObject; o != null; o = o.GetCaller()) {
 			StackFrame sf = o.StackFrames.Peek(-1);
 			while (sf != null) {
-				if (sf == tryCatchFrame && sf.Root) {
+				if (sf == tryCatchFrame) {
 					_runningObject = sf.OwnerObject;
 					_runningObject.ObjectFrame = sf;
 					return;
@@ -1515,7 +1516,7 @@ public class SilRuntimeBase
 						}
 						
 						if (_checkAccessRightsEvent != null) {
-							IEnumerable<Attribute> attributes = t.GetCustomAttributes();
+							IEnumerable<Attribute> attributes = t.GetCustomAttributes(typeof(ObjectAccessRights));
 							foreach (Attribute a in attributes) {
 								ObjectAccessRights objRights = (ObjectAccessRights)(object)a;
 								if (!(bool)_checkAccessRightsEvent(objRights, objRights.Read)) {
@@ -1901,6 +1902,9 @@ public class SilRuntimeBase
 	
 		if (funcInfo != null && !bGlobalScope) {
 				symp = funcInfo.FindSymbol(sym);
+				// a name the function does not hold, already known globally, is that global
+				if (symp == null && icode.Token.type != TokenType.type_parameter && !symName.StartsWith("MTH$") && !symName.StartsWith("REL$"))
+					_runningObject.ObjectFrame.Symbols.TryGetValue(symName, out symp);
 		} else {
 			if (!symbols.TryGetValue(symName, out symp)) {
 				symp = null;
