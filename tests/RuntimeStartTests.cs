@@ -21,13 +21,19 @@ namespace WelmeRa.Tests
                 58 op=5 op1=MTH$2 op2=#5 res=MTH$3
                 58 op=1 op1='x=' op2=MTH$3 res=MTH$4
                 22 sym=a
+                93 op1=a res=MTH$5
                 61 sym=MTH$4
                 61 sym=' a='
+                61 sym=a incrDecr=9
+                61 sym=' '
+                61 sym=MTH$5
+                71 funcType=4 num_of_arg=5
+                61 sym=' '
                 61 sym=a
-                71 funcType=4 num_of_arg=3
+                71 funcType=4 num_of_arg=2
                 34 sym=MTH$2", out exitCode);
             Assert.Equal(0, exitCode);
-            Assert.Contains("x=4 a=8", output);
+            Assert.Contains("x=4 a=8 -8 7", output);
             Assert.EndsWith("Return value: 24" + System.Environment.NewLine, output);
         }
 

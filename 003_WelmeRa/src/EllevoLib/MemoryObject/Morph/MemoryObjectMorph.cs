@@ -2564,7 +2564,7 @@ namespace WelmeRa
                 case SymbolDataType.sym_dattyp_long:
                 case SymbolDataType.sym_dattyp_double:
                 case SymbolDataType.sym_dattyp_bigint:
-                result._fValue = _fValue * -1;
+                result.Value(_fValue * -1, _specialValue);
                     break;
 
                 case SymbolDataType.sym_dattyp_byte:

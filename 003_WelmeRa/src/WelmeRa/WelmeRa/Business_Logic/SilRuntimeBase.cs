@@ -1353,7 +1353,7 @@ public class SilRuntimeBase
 			SilToken t2 = _popFromCallStack();
 			if (t2.Token.incrDecr != 0 && t2.Token.prefix == 0) {
 				SilSymbol func_p1 = t2.Token.sym;
-				long v = t2.Token.incrDecr != 0 ? 1 : -1;
+				long v = t2.Token.incrDecr == (int)TokenType.type_incr ? 1 : -1;
 				if (!func_p1.ValueObject.IncrDecr((int)v))
 					return false;
 			}
