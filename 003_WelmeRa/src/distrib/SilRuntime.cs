@@ -645,6 +645,14 @@ namespace WelmeRa
                 case BuiltInFunctionType.arrayLength:
                 case BuiltInFunctionType.arraySlice:
                 case BuiltInFunctionType.arraySplice:
+                case BuiltInFunctionType.arrayPop:
+                case BuiltInFunctionType.arrayPush:
+                case BuiltInFunctionType.arrayReverse:
+                case BuiltInFunctionType.arrayShift:
+                case BuiltInFunctionType.arraySort:
+                case BuiltInFunctionType.arrayToString:
+                case BuiltInFunctionType.arrayUnshift:
+                case BuiltInFunctionType.arrayValueOf:
                     if(objValue == null)
                     {
                         objValue = _checkSymbol(ref _icode.Token.op1, 4);
@@ -653,11 +661,8 @@ namespace WelmeRa
                     }
                     if(objValue.ValueObject.MorphType == SymbolDataType.sym_dattyp_object)
                     {
-                        if (_icode.Token.res == null)
-                            break;
-                        SilSymbol sym = _checkSymbol(ref _icode.Token.res, 3, false);
-                        if(sym == null)
-                            return true;
+                        // push, pop and the others change the array even when their result is not used
+                        SilSymbol sym = _icode.Token.res == null ? null : _checkSymbol(ref _icode.Token.res, 3, false);
                         SilBuiltInBase objRef = (SilBuiltInBase)objValue.ValueObject.GetObject();
                         objRef.Execute(eType, _icode.Token.num_of_arg, sym, objValue);
                     }
@@ -737,6 +742,8 @@ namespace WelmeRa
                 case BuiltInFunctionType.selectSingleNode:
                 case BuiltInFunctionType.selectNodes:
                 case BuiltInFunctionType.getText:
+                case BuiltInFunctionType.parseFromString:
+                case BuiltInFunctionType.getElementsByTagName:
                     objValue = _checkSymbol(ref _icode.Token.op1, 3, false);
                     SilSymbol objRes = _checkSymbol(ref _icode.Token.res, 3, false);
                     if(objValue.ValueObject == null)
@@ -873,6 +880,8 @@ namespace WelmeRa
                 case BuiltInFunctionType.dateToString:
                 case BuiltInFunctionType.dateToTimeString:
                 case BuiltInFunctionType.dateToUTCString:
+                case BuiltInFunctionType.dateValueOf:
+                case BuiltInFunctionType.booleanValueOf:
                     objValue = _checkSymbol(ref _icode.Token.op1, 4);
                     if(objValue == null)
                         return true;
@@ -947,6 +956,12 @@ namespace WelmeRa
 
                 case BuiltInFunctionType.regexpSearch:
                 case BuiltInFunctionType.jsonSearch:
+                case BuiltInFunctionType.regexpTest:
+                case BuiltInFunctionType.regexpSource:
+                case BuiltInFunctionType.regexpReplace:
+                case BuiltInFunctionType.regexpMatch:
+                case BuiltInFunctionType.regexpFlags:
+                case BuiltInFunctionType.regexpExec:
                     if(objValue == null)
                     {
                         objValue = _checkSymbol(ref _icode.Token.op1, 4);

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using GenericUtilities;
 
 namespace WelmeRa
@@ -53,6 +54,38 @@ namespace WelmeRa
                 case BuiltInFunctionType.arraySlice:
                     this.Slice(nArgs,res,sym);
                     break;
+
+                case BuiltInFunctionType.arrayJoin:
+                    this.Join(nArgs,res,sym);
+                    break;
+
+                case BuiltInFunctionType.arrayReverse:
+                    this.Reverse(nArgs,res,sym);
+                    break;
+
+                case BuiltInFunctionType.arrayShift:
+                    this.Shift(nArgs,res,sym);
+                    break;
+
+                case BuiltInFunctionType.arraySort:
+                    this.Sort(nArgs,res,sym);
+                    break;
+
+                case BuiltInFunctionType.arraySplice:
+                    this.Splice(nArgs,res,sym);
+                    break;
+
+                case BuiltInFunctionType.arrayToString:
+                    this.ToString(nArgs,res,sym);
+                    break;
+
+                case BuiltInFunctionType.arrayUnshift:
+                    this.Unshift(nArgs,res,sym);
+                    break;
+
+                case BuiltInFunctionType.arrayValueOf:
+                    this.ValueOf(nArgs,res,sym);
+                    break;
             }
             return(true);
         }
@@ -65,7 +98,7 @@ namespace WelmeRa
             if (nArgs == 0) { return; }                     // nothing to post
 
             SilToken token = _getTokenArgument(nArgs--);    // first arg is at end of stack
-            string text = token.Token.sym.Name;
+            string text = _getStringArgument(0, token.Token.sym);
 
             if (text.StartsWith("["))
             {                                               // it's a JSON document
@@ -106,14 +139,11 @@ namespace WelmeRa
             }
             else
             {                                       // it's comma delimited
-                var str = new MemoryObjectMorph(text);
-                _items.Add(str);
+                _items.Add(_copyOf(token.Token.sym));
                 while (nArgs > 0)
                 {
                     token = _getTokenArgument(nArgs--);
-                    text = token.Token.sym.Name;
-                    str = new MemoryObjectMorph(text);
-                    _items.Add(str);
+                    _items.Add(_copyOf(token.Token.sym));
                 }
             }
         }
@@ -147,6 +177,56 @@ namespace WelmeRa
         public void
         Concat(int nArgs,SilSymbol res,SilSymbol sym)
         {
+            var items = new List<MemoryObjectMorph>(_items);
+            while (nArgs > 0)
+            {
+                SilSymbol arg = _getArgument(nArgs--);
+                var other = arg.ValueObject == null ? null : arg.ValueObject.GetObject() as SilBuiltInArrayObject;
+                if (other != null)
+                    items.AddRange(other._items);
+                else
+                    items.Add(_copyOf(arg));
+            }
+            _result(res, _newArray(items));
+        }
+
+        // the argument's value, or undefined
+        private MemoryObjectMorph
+        _copyOf(SilSymbol arg)
+        {
+            var mom = new MemoryObjectMorph();
+            if (arg.ValueObject == null)
+                mom.SetUndefined();
+            else
+                mom.Value(arg.ValueObject);
+            return mom;
+        }
+
+        private void
+        _result(SilSymbol res, MemoryObjectMorph value)
+        {
+            if (res != null)
+                res.ValueObject = value;
+        }
+
+        private MemoryObjectMorph
+        _newArray(IEnumerable<MemoryObjectMorph> items)
+        {
+            var array = new SilBuiltInArrayObject(_runtime.SymbolCount, _runtime);
+            array._items.AddRange(items);
+            return new MemoryObjectMorph(array);
+        }
+
+        // a start or end index; negative counts from the end, as in JavaScript
+        private int
+        _position(int nArgs, int def)
+        {
+            if (nArgs <= 0)
+                return def;
+            int pos = _getIntArgument(nArgs);
+            if (pos < 0)
+                pos += _items.Count;
+            return Math.Max(0, Math.Min(pos, _items.Count));
         }
 
         //////////////////////////////
@@ -190,6 +270,13 @@ namespace WelmeRa
         public void
         Join(int nArgs,SilSymbol res,SilSymbol rym)
         {
+            string separator = nArgs > 0 ? _getStringArgument(nArgs) : ",";
+            _result(res, new MemoryObjectMorph(string.Join(separator, _items.Select(item => item.GetString(true)))));
+        }
+
+        public override string GetString()
+        {
+            return string.Join(",", _items.Select(item => item.GetString(true)));
         }
 
         //////////////////////////////
@@ -197,6 +284,18 @@ namespace WelmeRa
         public void
         LastIndexOf(int nArgs,SilSymbol res,SilSymbol sym)
         {
+            SilSymbol symValue = _getArgument(nArgs--);
+            int from = nArgs > 0 ? _position(nArgs, 0) : _items.Count - 1;
+            int index = -1;
+            for (var i = Math.Min(from, _items.Count - 1); i >= 0 && symValue.ValueObject != null; i--)
+            {
+                if (_items[i].IsEqual(symValue.ValueObject))
+                {
+                    index = i;
+                    break;
+                }
+            }
+            _result(res, new MemoryObjectMorph(index, SpecialLanguageValues.specialValueInvalid));
         }
 
         //////////////////////////////
@@ -224,6 +323,7 @@ namespace WelmeRa
             if (count == 0) { return; }             //no elements to pop;
             var last = _items[count - 1];
             _items.RemoveAt(count - 1);
+            _result(res, last);
         }
 
         //////////////////////////////
@@ -233,10 +333,9 @@ namespace WelmeRa
         {
             while (nArgs > 0)
             {
-                string value = _getStringArgument(nArgs--);
-                var str = new MemoryObjectMorph(value);
-                _items.Add(str);
+                _items.Add(_copyOf(_getArgument(nArgs--)));
             }
+            _result(res, new MemoryObjectMorph(_items.Count, SpecialLanguageValues.specialValueInvalid));
         }
 
         //////////////////////////////
@@ -244,6 +343,8 @@ namespace WelmeRa
         public void
         Reverse(int nArgs,SilSymbol res,SilSymbol sym)
         {
+            _items.Reverse();
+            _result(res, new MemoryObjectMorph(this));
         }
 
         //////////////////////////////
@@ -251,6 +352,10 @@ namespace WelmeRa
         public void
         Shift(int nArgs,SilSymbol res,SilSymbol sym)
         {
+            if (_items.Count == 0) { return; }      //no elements to shift
+            var first = _items[0];
+            _items.RemoveAt(0);
+            _result(res, first);
         }
 
         //////////////////////////////
@@ -258,6 +363,9 @@ namespace WelmeRa
         public void
         Slice(int nArgs,SilSymbol res,SilSymbol sym)
         {
+            int start = _position(nArgs, 0);
+            int end = _position(nArgs - 1, _items.Count);
+            _result(res, _newArray(_items.Skip(start).Take(Math.Max(0, end - start)).Select(item => new MemoryObjectMorph(item))));
         }
 
         //////////////////////////////
@@ -265,6 +373,10 @@ namespace WelmeRa
         public void
         Sort(int nArgs,SilSymbol res,SilSymbol sym)
         {
+            var sorted = _items.OrderBy(item => item.GetString(true), StringComparer.Ordinal).ToList();
+            _items.Clear();
+            _items.AddRange(sorted);
+            _result(res, new MemoryObjectMorph(this));
         }
 
         //////////////////////////////
@@ -272,6 +384,17 @@ namespace WelmeRa
         public void
         Splice(int nArgs,SilSymbol res,SilSymbol sym)
         {
+            int start = _position(nArgs--, 0);
+            int count = nArgs > 0 ? Math.Max(0, Math.Min(_getIntArgument(nArgs--), _items.Count - start)) : _items.Count - start;
+            var removed = _items.GetRange(start, count);
+            _items.RemoveRange(start, count);
+            var inserted = new List<MemoryObjectMorph>();
+            while (nArgs > 0)
+            {
+                inserted.Add(_copyOf(_getArgument(nArgs--)));
+            }
+            _items.InsertRange(start, inserted);
+            _result(res, _newArray(removed));
         }
 
         //////////////////////////////
@@ -279,6 +402,7 @@ namespace WelmeRa
         public void
         ToString(int nArgs,SilSymbol res,SilSymbol sym)
         {
+            Join(0, res, sym);
         }
 
         //////////////////////////////
@@ -286,6 +410,13 @@ namespace WelmeRa
         public void
         Unshift(int nArgs,SilSymbol res,SilSymbol sym)
         {
+            var inserted = new List<MemoryObjectMorph>();
+            while (nArgs > 0)
+            {
+                inserted.Add(_copyOf(_getArgument(nArgs--)));
+            }
+            _items.InsertRange(0, inserted);
+            _result(res, new MemoryObjectMorph(_items.Count, SpecialLanguageValues.specialValueInvalid));
         }
 
         //////////////////////////////
@@ -293,6 +424,7 @@ namespace WelmeRa
         public void
         ValueOf(int nArgs,SilSymbol res,SilSymbol sym)
         {
+            _result(res, new MemoryObjectMorph(this));
         }
 
         //////////////////////////////

@@ -4,6 +4,8 @@ namespace WelmeRa
 {
     class SilBuiltInBooleanObject : SilBuiltInBase
     {
+        bool _value;
+
         //////////////////////////////
         //
         public SilBuiltInBooleanObject(int id, SilRuntimeBase runtime) : base(id, runtime)
@@ -15,16 +17,19 @@ namespace WelmeRa
 
         //////////////////////////////
         //
-        private void
+        public override void
         SetObjectValue(int nArgs, SilSymbol pRes, SilSymbol pSym)
         {
+            _value = nArgs > 0 && _getBooleanArgument(nArgs);
         }
 
         //////////////////////////////
         //
-        private bool
+        public override bool
         Execute(BuiltInFunctionType funcType, int nArgs, SilSymbol pRes, SilSymbol pSym)
         {
+            if (funcType == BuiltInFunctionType.booleanValueOf)
+                ValueOf(nArgs, pRes, pSym);
             return (true);
         }
 
@@ -33,6 +38,12 @@ namespace WelmeRa
         private void
         ValueOf(int nArgs, SilSymbol pRes, SilSymbol pSym)
         {
+            pRes.ValueObject = new MemoryObjectMorph(_value);
+        }
+
+        public override string GetString()
+        {
+            return _value ? "true" : "false";
         }
     }
 }

@@ -59,21 +59,21 @@ namespace WelmeRa
 
         //////////////////////////////
         //
-        public void
+        public override void
         ReleaseResources()
         {
         }
 
         //////////////////////////////
         //
-        public void
+        public override void
         SetObjectValue(int nArgs, SilSymbol pRes, SilSymbol pSym)
         {
         }
 
         //////////////////////////////
         //
-        public bool
+        public override bool
         Execute(BuiltInFunctionType funcType, int nArgs, SilSymbol pRes, SilSymbol pSym)
         {
             bool success = true;

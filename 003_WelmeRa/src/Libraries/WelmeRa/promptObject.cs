@@ -10,7 +10,7 @@ namespace WelmeRa
             _registeredKey = String.Format("prompt_object_{0}", rn);
         }
 
-        public bool Execute(BuiltInFunctionType funcType, int nArgs, SilSymbol pRes, SilSymbol pSym)
+        public override bool Execute(BuiltInFunctionType funcType, int nArgs, SilSymbol pRes, SilSymbol pSym)
         {
             string promptMessage = "null";
             string defaultValue = String.Empty;

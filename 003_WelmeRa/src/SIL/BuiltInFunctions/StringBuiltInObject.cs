@@ -228,7 +228,7 @@ namespace WelmeRa
             if (nArgs > 0)
             {
                 int length = _getIntArgument(nArgs--);
-                if (length > 0)
+                if (length > 0 && start < val.Length)
                 {
                     if ((start + length) > val.Length)
                     {
@@ -267,7 +267,7 @@ namespace WelmeRa
 
             int idx = -1;
             int start = 0;
-            bool caseSens = false;
+            bool caseSens = true;
 
             SilSymbol argument;
             switch (nArgs)
@@ -290,7 +290,7 @@ namespace WelmeRa
                         start = 0;
                     }
 
-                    if (caseSens)
+                    if (!caseSens)
                     {
                         idx = val.IndexOf(search, start, StringComparison.CurrentCultureIgnoreCase);
                     }
@@ -307,7 +307,7 @@ namespace WelmeRa
                         start = 0;
                     }
 
-                    if (caseSens)
+                    if (!caseSens)
                     {
                         idx = val.IndexOf(search, start, StringComparison.CurrentCultureIgnoreCase);
                     }
@@ -587,7 +587,7 @@ namespace WelmeRa
             foreach (Match match in Regex.Matches(val, pattern))
             {
                 // Create and add a new MemoryObjectMorph for each match to the array
-                arrayObj.Items.Add(new MemoryObjectMorph(match.Index, SpecialLanguageValues.specialValueInvalid));
+                arrayObj.Items.Add(new MemoryObjectMorph(match.Value));
             }
 
             // If no matches found, clear the result
@@ -803,10 +803,12 @@ namespace WelmeRa
             string targetVal = string.Empty;
 
             int from = _getIntArgument(nArgs--);
+            if (from < 0) from = Math.Max(0, val.Length + from);    // negative counts from the end
 
             if (nArgs > 0)
             {
                 int to = _getIntArgument(nArgs--);
+                if (to < 0) to = Math.Max(0, val.Length + to);
                 if (from < val.Length && to > from && to <= val.Length)
                 {
                     targetVal = val.Substring(from, to - from);
@@ -844,7 +846,7 @@ namespace WelmeRa
             string separator = _getStringArgument(nArgs--);
 
             // Perform the split
-            string[] parts = val.Split(separator.ToCharArray());
+            string[] parts = val.Split(new[] { separator }, StringSplitOptions.None);
 
             // Initialize a new SilBuiltInArrayObject
             SilBuiltInArrayObject arrayObj = new SilBuiltInArrayObject(_runtime.SymbolCount, _runtime);

@@ -29,10 +29,10 @@ namespace WelmeRa
                 return _status;
             }
         }
-        private void SetObjectValue(int nArgs, SilSymbol pRes, SilSymbol pSym)
+        public override void SetObjectValue(int nArgs, SilSymbol pRes, SilSymbol pSym)
         {
         }
-        public bool Execute(BuiltInFunctionType funcType, int nArgs, SilSymbol pRes, SilSymbol pSym)
+        public override bool Execute(BuiltInFunctionType funcType, int nArgs, SilSymbol pRes, SilSymbol pSym)
         {
             string uriName;
             bool success;

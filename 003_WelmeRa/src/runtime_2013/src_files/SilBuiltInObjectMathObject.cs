@@ -271,10 +271,11 @@ namespace WelmeRa
 
         private void Max(int nArgs, SilSymbol pRes)
         {
-            double d, d1;
-            d = _getDoubleArgument(nArgs--, null);
-            d1 = _getDoubleArgument(nArgs--, null);
-            double d2 = Math.Max(d, d1);
+            double d2 = _getDoubleArgument(nArgs--, null);
+            while (nArgs > 0)
+            {
+                d2 = Math.Max(d2, _getDoubleArgument(nArgs--, null));
+            }
 
             if (pRes.ValueObject == null)
             {
@@ -286,10 +287,11 @@ namespace WelmeRa
 
         private void Min(int nArgs, SilSymbol pRes)
         {
-            double d, d1;
-            d = _getDoubleArgument(nArgs--, null);
-            d1 = _getDoubleArgument(nArgs--, null);
-            double d2 = Math.Min(d, d1);
+            double d2 = _getDoubleArgument(nArgs--, null);
+            while (nArgs > 0)
+            {
+                d2 = Math.Min(d2, _getDoubleArgument(nArgs--, null));
+            }
 
             if (pRes.ValueObject == null)
             {
@@ -302,10 +304,10 @@ namespace WelmeRa
         private void Pow(int nArgs, SilSymbol pRes)
         {
             double d;
-            int nNum;
+            double nNum;
 
             d = _getDoubleArgument(nArgs--, null);
-            nNum = _getIntArgument(nArgs--, null);
+            nNum = _getDoubleArgument(nArgs--, null);
 
             double d2 = Math.Pow(d, nNum);
 
@@ -319,7 +321,7 @@ namespace WelmeRa
 
         private void Random(int nArgs, SilSymbol pRes)
         {
-            int nNum = _runtime.RandomNumbers.Next();
+            double nNum = _runtime.RandomNumbers.NextDouble();
 
             if (pRes.ValueObject == null)
             {
@@ -417,10 +419,22 @@ namespace WelmeRa
 
         private void LOG2E(int nArgs, SilSymbol pRes)
         {
+            _setConstant(pRes, 1 / Math.Log(2));
         }
 
         private void LOG10E(int nArgs, SilSymbol pRes)
         {
+            _setConstant(pRes, Math.Log10(Math.E));
+        }
+
+        private void _setConstant(SilSymbol pRes, double d)
+        {
+            if (pRes.ValueObject == null)
+            {
+                pRes.ValueObject = new MemoryObjectMorph(d, SpecialLanguageValues.specialValueInvalid);
+                return;
+            }
+            pRes.ValueObject.Value(d, SpecialLanguageValues.specialValueInvalid);
         }
 
         private void PI(int nArgs, SilSymbol pRes)
@@ -437,10 +451,12 @@ namespace WelmeRa
 
         private void SQRT1_2(int nArgs, SilSymbol pRes)
         {
+            _setConstant(pRes, Math.Sqrt(0.5));
         }
 
         private void SQRT2(int nArgs, SilSymbol pRes)
         {
+            _setConstant(pRes, Math.Sqrt(2));
         }
     }
 }

@@ -16,6 +16,8 @@ namespace WelmeRa
             {
                 case BuiltInFunctionType.typeofFunction:
                     SilSymbol arg = nArgs > 0 ? _getArgument(nArgs) : null;
+                    if (res.ValueObject == null)
+                        res.ValueObject = new MemoryObjectMorph("undefined");
                     if (arg == null || arg.ValueObject == null)
                         res.ValueObject.SetValue("undefined", (string)null, (string)null);
                     else

@@ -28,7 +28,7 @@ namespace WelmeRa
         /// <param name="nArgs">The number of passed arguments.</param>
         /// <param name="res">The return results.</param>
         /// <param name="sym">This symbol.</param>
-        public bool Execute(BuiltInFunctionType funcType, int nArgs, SilSymbol res, SilSymbol sym)
+        public override bool Execute(BuiltInFunctionType funcType, int nArgs, SilSymbol res, SilSymbol sym)
         {
             switch (funcType)
             {

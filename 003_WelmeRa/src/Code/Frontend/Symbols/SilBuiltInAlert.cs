@@ -10,7 +10,7 @@ namespace WelmeRa
             _registeredKey = string.Format("alert_object_{0}", num);
         }
 
-        public bool Execute(BuiltInFunctionType funcType, int nArgs, SilSymbol pRes, SilSymbol pSym)
+        public override bool Execute(BuiltInFunctionType funcType, int nArgs, SilSymbol pRes, SilSymbol pSym)
         {
             string data = "null";
 

@@ -51,12 +51,14 @@ namespace WelmeRa
 
         protected SilSymbol _getArgument(int x)
         {
-            SilToken token = _runtime.CallStack[_runtime.CallSP - x];
+            SilToken token = _getTokenArgument(x);
             return token.Token.sym;
         }
 
         protected SilToken _getTokenArgument(int x)
         {
+            if (x <= 0)
+                throw new ApplicationException(string.Format("LINE {0}: an argument of the built-in function is missing", _runtime.LineNumber));
             SilToken token = _runtime.CallStack[_runtime.CallSP - x];
             return token;
         }
@@ -65,7 +67,7 @@ namespace WelmeRa
         {
             if (argSym == null)
             {
-                SilToken token = _runtime.CallStack[_runtime.CallSP - x];
+                SilToken token = _getTokenArgument(x);
                 argSym = token.Token.sym;
             }
 
@@ -79,7 +81,7 @@ namespace WelmeRa
         {
             if (argSym == null)
             {
-                SilToken token = _runtime.CallStack[_runtime.CallSP - x];
+                SilToken token = _getTokenArgument(x);
                 argSym = token.Token.sym;
             }
 
@@ -97,7 +99,7 @@ namespace WelmeRa
 
             if (argSym == null)
             {
-                SilToken token = _runtime.CallStack[_runtime.CallSP - x];
+                SilToken token = _getTokenArgument(x);
                 argSym = token.Token.sym;
             }
 
@@ -116,7 +118,7 @@ namespace WelmeRa
 
             if (argSym == null)
             {
-                SilToken token = _runtime.CallStack[_runtime.CallSP - x];
+                SilToken token = _getTokenArgument(x);
                 argSym = token.Token.sym;
             }
 
@@ -135,7 +137,7 @@ namespace WelmeRa
 
             if (argSym == null)
             {
-                SilToken token = _runtime.CallStack[_runtime.CallSP - x];
+                SilToken token = _getTokenArgument(x);
                 argSym = token.Token.sym;
             }
 
@@ -154,7 +156,7 @@ namespace WelmeRa
 
             if (argSym == null)
             {
-                SilToken token = _runtime.CallStack[_runtime.CallSP - x];
+                SilToken token = _getTokenArgument(x);
                 argSym = token.Token.sym;
             }
 
@@ -172,7 +174,7 @@ namespace WelmeRa
 
             if (argSym == null)
             {
-                SilToken token = _runtime.CallStack[_runtime.CallSP - x];
+                SilToken token = _getTokenArgument(x);
                 argSym = token.Token.sym;
             }
 
@@ -191,7 +193,7 @@ namespace WelmeRa
 
             if (argSym == null)
             {
-                SilToken token = _runtime.CallStack[_runtime.CallSP - x];
+                SilToken token = _getTokenArgument(x);
                 argSym = token.Token.sym;
             }
 
@@ -209,7 +211,7 @@ namespace WelmeRa
 
             if (argSym == null)
             {
-                SilToken token = _runtime.CallStack[_runtime.CallSP - x];
+                SilToken token = _getTokenArgument(x);
                 argSym = token.Token.sym;
             }
 
@@ -227,7 +229,7 @@ namespace WelmeRa
 
             if (argSym == null)
             {
-                SilToken token = _runtime.CallStack[_runtime.CallSP - x];
+                SilToken token = _getTokenArgument(x);
                 argSym = token.Token.sym;
             }
 

@@ -235,6 +235,10 @@ namespace WelmeRa
             case BuiltInFunctionType.dateUTC:
                 UTC(nArgs, res, sym);
                 break;
+
+            case BuiltInFunctionType.dateValueOf:
+                ValueOf(nArgs, res, sym);
+                break;
          }
 
          return true;
@@ -503,12 +507,7 @@ namespace WelmeRa
       {
          DateTime dt = _object.GetDate();
          DateTimeOffset dt1 = new DateTimeOffset(dt);
-         int offs = (int)dt1.Offset.TotalMinutes;
-
-         if (offs < 0)
-         {
-            offs *= -1;
-         }
+         int offs = -(int)dt1.Offset.TotalMinutes;     // as in JavaScript: UTC minus local time
 
          if (pRes.ValueObject == null)
          {
@@ -856,7 +855,7 @@ namespace WelmeRa
       /// <param name="pSym">Symbol</param>
       public void SetUTCDate(int nArgs, SilSymbol pRes, SilSymbol pSym)
       {
-         _setDateTime(nArgs, pRes, pSym, 2, 2);
+         _setDateTime(nArgs, pRes, pSym, 2, 2, true, true);
       }
 
       /// <summary>
@@ -867,7 +866,7 @@ namespace WelmeRa
       /// <param name="pSym">Symbol</param>
       public void SetUTCFullYear(int nArgs, SilSymbol pRes, SilSymbol pSym)
       {
-         _setDateTime(nArgs, pRes, pSym, 0, 2);
+         _setDateTime(nArgs, pRes, pSym, 0, 2, true, true);
       }
 
       /// <summary>
@@ -878,7 +877,7 @@ namespace WelmeRa
       /// <param name="pSym">Symbol</param>
       public void SetUTCHours(int nArgs, SilSymbol pRes, SilSymbol pSym)
       {
-         _setDateTime(nArgs, pRes, pSym, 3, 6);
+         _setDateTime(nArgs, pRes, pSym, 3, 6, true, true);
       }
 
       /// <summary>
@@ -889,7 +888,7 @@ namespace WelmeRa
       /// <param name="pSym">Symbol</param>
       public void SetUTCMilliseconds(int nArgs, SilSymbol pRes, SilSymbol pSym)
       {
-         _setDateTime(nArgs, pRes, pSym, 6, 6);
+         _setDateTime(nArgs, pRes, pSym, 6, 6, true, true);
       }
 
       /// <summary>
@@ -900,7 +899,7 @@ namespace WelmeRa
       /// <param name="pSym">Symbol</param>
       public void SetUTCMinutes(int nArgs, SilSymbol pRes, SilSymbol pSym)
       {
-         _setDateTime(nArgs, pRes, pSym, 4, 6);
+         _setDateTime(nArgs, pRes, pSym, 4, 6, true, true);
       }
 
       /// <summary>
@@ -911,7 +910,7 @@ namespace WelmeRa
       /// <param name="pSym">Symbol</param>
       public void SetUTCMonth(int nArgs, SilSymbol pRes, SilSymbol pSym)
       {
-          _setDateTime(nArgs, pRes, pSym, 1, 2);
+          _setDateTime(nArgs, pRes, pSym, 1, 2, true, true);
       }
 
       /// <summary>
@@ -922,7 +921,7 @@ namespace WelmeRa
       /// <param name="pSym">Symbol</param>
       public void SetUTCSeconds(int nArgs, SilSymbol pRes, SilSymbol pSym)
       {
-         _setDateTime(nArgs, pRes, pSym, 5, 6);
+         _setDateTime(nArgs, pRes, pSym, 5, 6, true, true);
       }
 
       /// <summary>
@@ -1169,7 +1168,7 @@ namespace WelmeRa
       /// <param name="pSym">Symbol</param>
       public void ValueOf(int nArgs, SilSymbol pRes, SilSymbol pSym)
       {
-         
+         GetTime(nArgs, pRes, pSym);
       }
 
       /// <summary>
@@ -1273,7 +1272,7 @@ namespace WelmeRa
       /// <returns></returns>
       public bool Add(MemoryObjectMorph pObj, MemoryObjectMorph pRes)
       {
-         _object.GetDate().AddDays(pObj.GetInteger());
+         pRes.Value(_object.GetDate().AddDays(pObj.GetInteger()), SpecialLanguageValues.specialValueInvalid);
          return true;
       }
 
@@ -1285,7 +1284,7 @@ namespace WelmeRa
       /// <returns></returns>
       public bool Subtract(MemoryObjectMorph pObj, MemoryObjectMorph pRes)
       {
-         _object.GetDate().AddDays(pObj.GetInteger() * -1);
+         pRes.Value(_object.GetDate().AddDays(pObj.GetInteger() * -1), SpecialLanguageValues.specialValueInvalid);
          return true;
       }
 
@@ -1302,7 +1301,8 @@ namespace WelmeRa
       private void _setDateTime(int nArgs, SilSymbol pRes, SilSymbol pSym, 
          int start,int end,bool assignResult = true,bool utc = false)
       {
-         var dt = _object.GetDate();
+         // utc: the arguments are parts of the UTC time
+         var dt = utc ? _object.GetDate().ToUniversalTime() : _object.GetDate();
          bool invalid = false;
          int year = dt.Year;
          int month = dt.Month - 1;
@@ -1360,8 +1360,8 @@ namespace WelmeRa
 
                // Day
                case 2:
-                  day = num;
-                  dayChange = day;
+                  day = 1;                // days past the month's end carry over
+                  dayChange = num - 1;
                   break;
 
                // Hour
@@ -1459,14 +1459,17 @@ namespace WelmeRa
 
          if (utc)
          {
-            dt = dt.ToUniversalTime();
+            dt = DateTime.SpecifyKind(dt, DateTimeKind.Utc).ToLocalTime();
          }
 
          _object.Value(dt, spe);
 
          if (assignResult)
          {
-            _calculateUTCMilliseconds(dt, pRes);
+            if (utc)
+               _calculateMilliseconds(dt, pRes);
+            else
+               _calculateUTCMilliseconds(dt, pRes);
          }
       }
 

@@ -229,6 +229,8 @@ namespace WelmeRa
                         case TokenType.type_date_object:
                         case TokenType.type_string_object:
                         case TokenType.type_error_object:
+                        case TokenType.type_boolean_object:
+                        case TokenType.type_array_object:
                             _sConvertedValue = sbObject.GetString();
                             break;
 
