@@ -759,8 +759,9 @@ namespace WelmeRa
                         case SymbolDataType.sym_dattyp_object:
                         case SymbolDataType.sym_dattyp_xmlnode:
                         case SymbolDataType.sym_dattyp_xmlnodelist:
+                            // a node or a node list is served by a document object of its own
                             SilBuiltInXmlDocumentObject    xmlObject = 
-                                   (SilBuiltInXmlDocumentObject)objValue.ValueObject.GetObject();
+                                   objValue.ValueObject.GetObject() as SilBuiltInXmlDocumentObject ?? new SilBuiltInXmlDocumentObject(SymbolCount, this);
                             if(!xmlObject.Execute(eType, _icode.Token.num_of_arg, objRes, objValue))
                             {
                                 strErrorMessage = string.Format("LINE {0}: XML parser failed [{1}]\r\n", 
@@ -923,6 +924,8 @@ namespace WelmeRa
                 case BuiltInFunctionType.userName:
                 case BuiltInFunctionType.userRoles:
                 case BuiltInFunctionType.userRights:
+                    // the user object the function is called on, else the current user
+                    SilBuiltInUserObject userObject = objValue == null ? null : objValue.ValueObject.GetObject() as SilBuiltInUserObject;
                     if(_builtInUserObject == null)
                         _builtInUserObject = new SilBuiltInUserObject(SymbolCount, this);
                     if (_icode.Token.res == null)
@@ -930,7 +933,7 @@ namespace WelmeRa
                     objValue = _checkSymbol(ref _icode.Token.res, 3, false);
                     if(objValue == null)
                         return true;
-                    _builtInUserObject.Execute(eType, _icode.Token.num_of_arg, objValue, null);
+                    (userObject ?? _builtInUserObject).Execute(eType, _icode.Token.num_of_arg, objValue, null);
                     break;
 
 

@@ -8,7 +8,7 @@ namespace WelmeRa
         //
         public SilBuiltInConverter(int id, SilRuntimeBase runtime) : base(id, runtime)
         {
-            _objectType = TokenType.type_date_object;
+            _objectType = TokenType.type_converter_object;
             var value = _runtime.RandomNumbers.Next();
             _registeredKey = String.Format("converter_object_{0}", value); 
         }

@@ -24,15 +24,15 @@ namespace WelmeRa
             _initialized = false;
             this.SetLock();
 
-            var appSettings = new System.Configuration.AppSettingsReader();
-            string dbType = (string)appSettings.GetValue("db_type", typeof(string));
-            _db = new DbClient(Utilities.TranslateText(dbType,null, 0, false));
+            // a missing setting reads as empty, and leaves the object uninitialized
+            string dbType = Utilities.GetConfigString("db_type", "", false);
             if (dbType.Length > 0)
             {
-                string dbServer = (string)appSettings.GetValue("db_server", typeof(string));
-                string dbCatalog = (string)appSettings.GetValue("db_catalog", typeof(string));
-                string dbUsername = (string)appSettings.GetValue("db_username", typeof(string));
-                string dbPassword = (string)appSettings.GetValue("db_password", typeof(string));
+                _db = new DbClient(Utilities.TranslateText(dbType,null, 0, false));
+                string dbServer = Utilities.GetConfigString("db_server", "", false);
+                string dbCatalog = Utilities.GetConfigString("db_catalog", "", false);
+                string dbUsername = Utilities.GetConfigString("db_username", "", false);
+                string dbPassword = Utilities.GetConfigString("db_password", "", false);
 
                 _db.ServerAddress = Utilities.TranslateText(dbServer, true, false);
                 _db.Catalog = Utilities.TranslateText(dbCatalog, true, false);

@@ -126,7 +126,7 @@ namespace WelmeRa
 
             if (obj.ValueObject.MorphType != SymbolDataType.sym_dattyp_object)
             {
-                string errorMsg = String.Format("LINE {0}: invalid JSON object\r\n", _icode.Token.line_n);
+                string errorMsg = String.Format("LINE {0}: invalid JSON object\r\n", _runtime.LineNumber);
                 _runtime.SetError(SilRuntimeBase.ErrorCodes.errcode_inv_object, errorMsg, false, true);
                 _runtime.SendNotification(SilRuntimeBase.ELLEVO_EXECUTION_STOPPED, errorMsg, null, false);
                 _runtime.CloseEverything(true);
@@ -153,28 +153,35 @@ namespace WelmeRa
             {
                 if (i++ > 0) sb.Append(",");
 
-                MemoryObjectMorph prop = kvp.Value;
-                string propValue;
-                if (prop.MorphType == SymbolDataType.sym_dattyp_str ||
-                    prop.MorphType == SymbolDataType.sym_dattyp_date)
-                {
-                    propValue = String.Format("'{0}'", prop.GetString(true));
-                }
-                else if (prop.MorphType == SymbolDataType.sym_dattyp_object)
-                {
-                    SilBuiltInObject obj = (SilBuiltInObject)prop.GetObject();
-                    propValue = obj.Stringify();
-                }
-                else
-                {
-                    propValue = prop.GetString(false);
-                }
-
-                sb.AppendFormat("\"{0}\":{1}", kvp.Key, propValue);
+                sb.AppendFormat("{0}:{1}", Quote(kvp.Key), _stringify(kvp.Value));
             }
             sb.Append("}");
 
             return sb.ToString();
+        }
+
+        private static string _stringify(MemoryObjectMorph prop)
+        {
+            if (prop.MorphType == SymbolDataType.sym_dattyp_str ||
+                prop.MorphType == SymbolDataType.sym_dattyp_date)
+            {
+                return Quote(prop.GetString(true));
+            }
+            if (prop.MorphType == SymbolDataType.sym_dattyp_object)
+            {
+                SilBuiltInArrayObject array = prop.GetObject() as SilBuiltInArrayObject;
+                if (array != null)
+                    return "[" + string.Join(",", array.Items.Select(_stringify)) + "]";
+                SilBuiltInObject obj = (SilBuiltInObject)prop.GetObject();
+                return obj.Stringify();
+            }
+            return prop.GetString(false);
+        }
+
+        // text as a JSON string: double quotes, with quotes and backslashes escaped
+        public static string Quote(string text)
+        {
+            return "\"" + text.Replace("\\", "\\\\").Replace("\"", "\\\"") + "\"";
         }
 
         public void ParseStatic(String symValue)
@@ -337,6 +344,16 @@ namespace WelmeRa
                     }
                     break;
 
+                case JSONObjectBase.ValueType.arrayOfValues:
+                    SilBuiltInArrayObject array = new SilBuiltInArrayObject(_runtime.SymbolCount, _runtime);
+                    foreach (JSONObjectProperty item in ((JSONObjectProperty)o).Values)
+                    {
+                        array.Items.Add(_createMorphObject(item));
+                    }
+                    morphObj = new MemoryObjectMorph(array);
+                    morphObj.SetObjectName(o.Name);
+                    break;
+
                 case JSONObjectBase.ValueType.objectValue:
                     SilBuiltInObject obj = new SilBuiltInObject(_runtime.SymbolCount, _runtime, true);
                     JSONObject jsonObj = (JSONObject)o.Value;
@@ -353,18 +370,22 @@ namespace WelmeRa
         {
             string search = _getStringArgument(nArgs--);
 
-            JSONObjectBase searchResult = _hdl.FindProperty(search);       // search is in dot notation
+            JSONObjectBase searchResult = _hdl.FindProperty("/" + search.Replace('.', '/'));       // search is in dot notation
             
-            MemoryObjectMorph morphObj = null;
-            if (searchResult.GetType() == typeof(JSONObjectProperty))
+            MemoryObjectMorph morphObj = new MemoryObjectMorph();
+            morphObj.SetUndefined();
+            if (searchResult == null)
+            {
+            }
+            else if (searchResult.GetType() == typeof(JSONObjectProperty))
             {                
                 JSONObjectProperty jsonProp = (JSONObjectProperty)searchResult;
-                morphObj = _createMorphObject(jsonProp);
+                morphObj = _createMorphObject(jsonProp) ?? morphObj;
             }
             else if (searchResult.GetType() == typeof(JSONObject))
             {
                 JSONObject jsonObj = (JSONObject)searchResult;
-                morphObj = _createMorphObject(jsonObj);
+                morphObj = _createMorphObject(jsonObj) ?? morphObj;
             }
 
             if (res.ValueObject == null)

@@ -19,8 +19,53 @@ namespace WelmeRa
             _registeredKey = String.Format("regexp_object_{0}", rn.Next());
         }
 
+        // the receiver is the regular expression; the text is the first argument
         public override bool Execute(BuiltInFunctionType funcType, int nArgs, SilSymbol res, SilSymbol sym)
         {
+            MemoryObjectMorph value = null;
+            switch (funcType)
+            {
+                case BuiltInFunctionType.regexpSource:
+                    value = new MemoryObjectMorph(_source);
+                    break;
+                case BuiltInFunctionType.regexpFlags:
+                    value = new MemoryObjectMorph(_options);
+                    break;
+                case BuiltInFunctionType.regexpTest:
+                    value = new MemoryObjectMorph(_obj.IsMatch(_getStringArgument(nArgs--)));
+                    break;
+                case BuiltInFunctionType.regexpSearch:
+                    Match found = _obj.Match(_getStringArgument(nArgs--));
+                    value = new MemoryObjectMorph(found.Success ? found.Index : -1, SpecialLanguageValues.specialValueInvalid);
+                    break;
+                case BuiltInFunctionType.regexpReplace:
+                    string text = _getStringArgument(nArgs--);
+                    string replacement = _getStringArgument(nArgs--);
+                    value = new MemoryObjectMorph(_obj.Replace(text, replacement, _global ? -1 : 1));
+                    break;
+                case BuiltInFunctionType.regexpMatch:
+                case BuiltInFunctionType.regexpExec:
+                    Match match = _obj.Match(_getStringArgument(nArgs--));
+                    if (!match.Success)
+                        break;
+                    SilBuiltInArrayObject array = new SilBuiltInArrayObject(_runtime.SymbolCount, _runtime);
+                    if (_global && funcType == BuiltInFunctionType.regexpMatch)
+                    {   // every match
+                        for (; match.Success; match = match.NextMatch())
+                            array.Items.Add(new MemoryObjectMorph(match.Value));
+                    }
+                    else
+                    {   // the match and its groups
+                        foreach (Group group in match.Groups)
+                            array.Items.Add(new MemoryObjectMorph(group.Value));
+                    }
+                    value = new MemoryObjectMorph(array);
+                    break;
+            }
+            if (value == null)
+                res.ClearValue();       // no match: null
+            else
+                res.ValueObject = value;
             return true;
         }
 
@@ -29,6 +74,7 @@ namespace WelmeRa
             if (nArgs > 0)
             {
                 String pattern = _getStringArgument(nArgs--);
+                _source = pattern;
                 if (nArgs > 0)
                 {
                     _options = _getStringArgument(nArgs--);

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Xml;
 
 namespace WelmeRa
@@ -37,6 +38,8 @@ namespace WelmeRa
             string uriName;
             bool success;
             string xmlDoc;
+            // what a selection starts from: this document, or the node the function is called on
+            XmlNode context = pSym.ValueObject.MorphType == SymbolDataType.sym_dattyp_xmlnode ? pSym.ValueObject.GetXmlNode() : _xml;
 
             switch (funcType)
             {
@@ -76,7 +79,12 @@ namespace WelmeRa
                     return s;
                 case BuiltInFunctionType.selectSingleNode:
                     string xPath = _getStringArgument(nArgs--);
-                    XmlNode node = _xml.SelectSingleNode(xPath);
+                    XmlNode node = context.SelectSingleNode(xPath);
+                    if (node == null)
+                    {
+                        pRes.ClearValue();      // not found: null
+                        break;
+                    }
 
                     if (pRes.ValueObject == null)
                     {
@@ -89,7 +97,7 @@ namespace WelmeRa
                     break;
                 case BuiltInFunctionType.selectNodes:
                     string xPaths = _getStringArgument(nArgs--);
-                    XmlNodeList nodes = _xml.SelectNodes(xPaths);
+                    XmlNodeList nodes = context.SelectNodes(xPaths);
 
                     if (pRes.ValueObject == null)
                     {
@@ -100,9 +108,20 @@ namespace WelmeRa
                         pRes.ValueObject.Value(nodes);
                     }
                     break;
+                case BuiltInFunctionType.parseFromString:
+                    success = LoadXml(_getStringArgument(nArgs--));
+                    pRes.ValueObject = new MemoryObjectMorph(this);
+                    return success;
+                case BuiltInFunctionType.getElementsByTagName:
+                    string tag = _getStringArgument(nArgs--);
+                    XmlElement element = context as XmlElement;
+                    pRes.ValueObject = new MemoryObjectMorph(element != null ? element.GetElementsByTagName(tag) : _xml.GetElementsByTagName(tag));
+                    break;
                 case BuiltInFunctionType.getText:
-                    XmlNode elem = pSym.ValueObject.GetXmlNode();
-                    string txt = elem.InnerText;
+                    // a node list gives the texts of its nodes, joined as an array's are
+                    string txt = pSym.ValueObject.MorphType == SymbolDataType.sym_dattyp_xmlnodelist
+                        ? string.Join(",", pSym.ValueObject.GetXmlNodeList().Cast<XmlNode>().Select(n => n.InnerText))
+                        : context.InnerText;
 
                     if (pRes.ValueObject == null)
                     {

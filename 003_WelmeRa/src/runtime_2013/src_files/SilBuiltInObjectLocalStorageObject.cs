@@ -19,7 +19,7 @@ namespace WelmeRa
         /// <param name="runtime">A reference to the SIL runtime engine instance.</param>
         public SilBuiltInLocalStorageObject(int id, SilRuntimeBase runtime) : base(id, runtime)
         {
-            _objectType = TokenType.type_math_object;
+            _objectType = TokenType.type_localStorage;
             int rand = HouseKeeping.RandomNumber();
             _registeredKey = string.Format("localStorage_object_{0}", rand);
             SetLock();
@@ -126,7 +126,7 @@ namespace WelmeRa
                     mom = (MemoryObjectMorph)st.Value;
                     if (mom.MorphType == SymbolDataType.sym_dattyp_str || mom.MorphType == SymbolDataType.sym_dattyp_date)
                     {
-                        val = string.Format("'{0}'", mom.GetString(true));
+                        val = SilBuiltInObject.Quote(mom.GetString(true));
                     }
                     else
                     {
@@ -136,7 +136,7 @@ namespace WelmeRa
                     {
                         sb.Append(",");
                     }
-                    sb.AppendFormat("'{0}':{1}", st.Key, val);
+                    sb.AppendFormat("{0}:{1}", SilBuiltInObject.Quote((string)st.Key), val);
                 }
                 sb.Append("}");
                 _items.ParseStatic(sb.ToString());
