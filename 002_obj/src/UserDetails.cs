@@ -171,10 +171,10 @@ namespace GenericUtilities
 
 					case UserType.client: 
 					case UserType.monitor: 
-						return _clientUser; 
+						return _clientUserFullName; 
 
 					case UserType.fake:
-						return _fakeUsername; 
+						return _fakeFullName; 
 
 					default: 
 						return string.Empty; 

@@ -250,7 +250,7 @@ namespace GenericUtilities
 		// find a sspecific item key without setting _itemPropNode
 		public bool FindItem(string name, string key)
 		{
-			_itemNode = GetNode(Node, string.Format("item[@name='{0}'][{1}='{2}']", name, _itemName, key)); // look for ssid name
+			_itemNode = Node.SelectSingleNode(string.Format("item[@name='{0}'][{1}='{2}']", name, _itemName, key)); // look for ssid name
 			// if failed, check base definition, otherwise better have one
 			if (_itemNode != null)
 			{

@@ -73,7 +73,7 @@ namespace GenericUtilities
 				}
                 Utilities.SetUserSymbol("XT_ServerInFocus", serverFolderName);
 
-                _basePathName = Utilities.TranslateText(string.Format("${{env:USERPROFILE}}\\AppData\\Local\\{0}\\{1}", _moduleName, serverFolderName));
+                _basePathName = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), _moduleName, serverFolderName);
 				// e.g., c:\\Users\\userid\\AppData\\Local\\(module name)\\(server ref name)
 			}
 			else
@@ -82,7 +82,7 @@ namespace GenericUtilities
 
 				// get folder path name for data; base path is in AppData
 				// Filename is environment.xml(Env from baseNodeName), stored under application base
-				_basePathName = Utilities.TranslateText(string.Format("${{env:USERPROFILE}}\\AppData\\Local\\{0}", _moduleName));
+				_basePathName = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), _moduleName);
 				// e.g., c:\\Users\\userid\\AppData\\Local\\(module name)
 			}
 
@@ -366,7 +366,7 @@ namespace GenericUtilities
 		//! which elements are being passed and then creates a collection of nodes based on these elements.
 		public override bool LoadXml(string text = null)
 		{
-			string locator = string.Format("/{0}", _baseNodeName);
+			string locator = string.Format("<{0}", _baseNodeName);
 
 			if (text == null)
 			{
@@ -374,14 +374,9 @@ namespace GenericUtilities
 			}
 			else
 			{
-				if (text.IndexOf(locator) == -1)
+				if (text.IndexOf(locator) != 0)
 				{ // add security header/footer if not included in text
-					if (text.StartsWith("/") == false)
-					{ // add "/"
-						text = "/" + text;
-					}
-
-					text = locator + text; // add top "/environment"
+					text = string.Format("{0}>{1}</{2}>", locator, text, _baseNodeName); // add top "<environment>"
 				}
 			}
 

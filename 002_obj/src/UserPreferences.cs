@@ -40,7 +40,7 @@ namespace GenericUtilities
 		//! *Use this for managed loading.
 		public override bool Load(string moduleName)
 		{
-			string filename = string.Format("${{env:USERPROFILE}}\\AppData\\Local\\{0}\\preferences.xml", moduleName);
+			string filename = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), moduleName, "preferences.xml");
 			return base.Load(filename);
 		}
 
@@ -55,14 +55,9 @@ namespace GenericUtilities
 			else
 			{
 				// make sure we have security framework wrapper
-				if (text.IndexOf("/preferences") != 0)
+				if (text.IndexOf("<preferences") != 0)
 				{ // add security header/footer if not included in text
-					if (text.StartsWith("/") == false)
-					{ // add "/"
-						text = "/" + text;
-					}
-
-					text = string.Format("<preferences><{0}/></preferences>", text); // add top and bottom "prefs"
+					text = string.Format("<preferences>{0}</preferences>", text); // add top and bottom "prefs"
 				}
 			}
 

@@ -117,6 +117,7 @@ namespace GenericUtilities
           if (required) throw new System.ApplicationException("XmlNode element is null, GetStringValue(2) can't proceed");
           return "";
         }
+        return GetStringValue(_node,"",required);     // the key found the node already
       }
 
       return GetStringValue(_node,key,required);
@@ -194,6 +195,7 @@ namespace GenericUtilities
         {
           throw new System.ApplicationException("XmlNode element is null, GetStringAttr(3) can't proceed");
         }
+        return GetStringAttr(_node,"",attr,string.Empty,required);     // the key found the node already
       }
 
       return GetStringAttr(_node,key,attr,string.Empty,required);

@@ -37,6 +37,7 @@ namespace GenericUtilities
         public ItemProperties(string baseNodeName = "properties")
         {
             _baseNodeName = baseNodeName;
+            _baseNodePath = baseNodeName;
         }
 
         public string BaseNodePath

@@ -290,7 +290,7 @@ namespace GenericUtilities
         public static void CheckFolders(string fileName)
         {
             string dirName = System.IO.Path.GetDirectoryName(fileName);
-            if (dirName.Length == 0)
+            if (string.IsNullOrEmpty(dirName))
                 return;
 
             bool funnyCasePath = false;    // to account for instances of creating new folder in network paths of something like '//server/share/Test'
@@ -1276,7 +1276,7 @@ namespace GenericUtilities
         }
         public static void WriteRegistryKey(string path, string key, object val)
         {
-            using (RegistryKey rk = Registry.CurrentUser.OpenSubKey(path, true))
+            using (RegistryKey rk = Registry.CurrentUser.CreateSubKey(path))
             {
                 rk.SetValue(key, val);
             }
@@ -1390,6 +1390,9 @@ namespace GenericUtilities
                         if (inputIndex >= sourceFileNameChars.Length)
                             break;
 
+                        if (byteCounter < destFileNameChars.Length && sourceFileNameChars[inputIndex] == destFileNameChars[byteCounter] &&
+                            (byteCounter != destPeriodCount || inputIndex == sourcePeriodCount))
+                            break;
                         if (sourceFileNameChars[inputIndex] == '.')
                         {
                             if (periodCount > 0)
@@ -1400,9 +1403,6 @@ namespace GenericUtilities
                             periodCount++;
                             generatedFileNameBuilder.Append(sourceFileNameChars[inputIndex++]);
                         }
-                        if (byteCounter < destFileNameChars.Length && sourceFileNameChars[inputIndex] == destFileNameChars[byteCounter] &&
-                            (byteCounter != destPeriodCount || inputIndex == sourcePeriodCount))
-                            break;
 
                         generatedFileNameBuilder.Append(sourceFileNameChars[inputIndex++]);
                     }

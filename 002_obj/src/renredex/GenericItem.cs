@@ -610,8 +610,10 @@ namespace GenericUtilities
         public bool UndoMove()
         {
             if (_historyOfParentIDs.Count == 0) return false;
+            if (_parentItem != null) _parentItem.RemoveChild(this);
             _parentID = _historyOfParentIDs.Pop();
             _parentItem = _historyOfParentItems.Pop();
+            if (_parentItem != null) _parentItem.AddChild(this);
             return true;
         }
 
@@ -631,8 +633,10 @@ namespace GenericUtilities
                     _historyOfParentIDs.Push(_parentID);
                     _historyOfParentItems.Push(_parentItem);
                 }
+                if (_parentItem != null) _parentItem.RemoveChild(this);     // keep the parents' child lists current
                 _parentID = newParent.ItemID;
                 _parentItem = newParent;
+                newParent.AddChild(this);
             }
         }
 

@@ -16,8 +16,8 @@ namespace GenericUtilities
             _compType = compType;
             _label = label;
             _imagePath = imagePath;
-            _width = 100;
-            _height = 100;
+            _width = w > 0 ? w : 100;
+            _height = h > 0 ? h : 100;
             _anchors = anchors;
             _fixed = xFixed;
         }
