@@ -75,6 +75,15 @@ namespace WelmeRa.Tests
                 SecurityElement.Escape(name).Replace("\n", "&#10;"), type, dataType, flags);
         }
 
+        // console.log("|a=", a, "|b=", b, ...) and return
+        public static string Print(params string[] names)
+        {
+            StringBuilder args = new StringBuilder("\n");
+            foreach (string name in names)
+                args.AppendFormat("61 sym='|{0}='\n61 sym={0}\n", name);
+            return args.AppendFormat("71 funcType=4 num_of_arg={0}\n34", names.Length * 2).ToString();
+        }
+
         // runs the program from a file as the start does; returns what it printed
         public static string Run(string program, out int exitCode, Action<SilRuntime> host = null)
         {

@@ -1,4 +1,3 @@
-using System.Linq;
 using Xunit;
 
 namespace WelmeRa.Tests
@@ -6,13 +5,6 @@ namespace WelmeRa.Tests
     public class RuntimeBuiltInTests
     {
         const string Module = "80 op1='t.sil' sym=t\n";
-
-        // console.log("|a=", a, "|b=", b, ...) and return
-        static string Print(params string[] names)
-        {
-            string args = string.Concat(names.Select(n => string.Format("61 sym='|{0}='\n61 sym={0}\n", n)));
-            return "\n" + args + string.Format("71 funcType=4 num_of_arg={0}\n34", names.Length * 2);
-        }
 
         [Fact]
         public void ConsoleFunctionsWriteEveryArgument()
@@ -67,7 +59,7 @@ namespace WelmeRa.Tests
                 71 funcType=122 num_of_arg=0 op1=bo res=bv
                 61 sym=#0
                 184 num_of_arg=1 res=bo2
-                71 funcType=122 num_of_arg=0 op1=bo2 res=bv2" + Print("a", "b", "c", "d", "e", "f", "g", "h", "nan", "tn", "numobj", "bv", "bv2")));
+                71 funcType=122 num_of_arg=0 op1=bo2 res=bv2" + Icode.Print("a", "b", "c", "d", "e", "f", "g", "h", "nan", "tn", "numobj", "bv", "bv2")));
         }
 
         [Fact]
@@ -131,7 +123,7 @@ namespace WelmeRa.Tests
                 129 tok_flags=4 op1=sp op2=#1 sym=MTH$1
                 59 op1=sp1 op2=MTH$1
                 61 sym='b'
-                71 funcType=24 num_of_arg=1 op1='a' res=lc" + Print("t", "len", "sub1", "sub2", "substr1", "substr2", "io", "io2", "lio", "up", "low", "ch", "cc", "fcc", "inc", "mt", "rep", "cat", "se", "sw", "ew", "sl", "sl2", "splen", "sp1")));
+                71 funcType=24 num_of_arg=1 op1='a' res=lc" + Icode.Print("t", "len", "sub1", "sub2", "substr1", "substr2", "io", "io2", "lio", "up", "low", "ch", "cc", "fcc", "inc", "mt", "rep", "cat", "se", "sw", "ew", "sl", "sl2", "splen", "sp1")));
         }
 
         [Fact]
@@ -165,7 +157,7 @@ namespace WelmeRa.Tests
                 61 sym=#3.8
                 71 funcType=42 num_of_arg=1 res=fl
                 71 funcType=56 num_of_arg=0 res=pi
-                71 funcType=51 num_of_arg=0 res=e" + Print("ok", "pw", "mx", "mn", "l2", "l10", "s12", "s2", "ab", "ce", "fl", "pi", "e")));
+                71 funcType=51 num_of_arg=0 res=e" + Icode.Print("ok", "pw", "mx", "mn", "l2", "l10", "s12", "s2", "ab", "ce", "fl", "pi", "e")));
         }
 
         [Fact]
@@ -215,7 +207,7 @@ namespace WelmeRa.Tests
                 71 funcType=60 num_of_arg=0 op1=d1 res=wd
                 61 sym=#2021
                 71 funcType=88 num_of_arg=1 op1=d1 res=r3
-                71 funcType=71 num_of_arg=0 op1=d1 res=uy" + Print("day1", "mon1", "day2", "mon2", "h2", "mi2", "uh", "h3", "utc", "vo", "y3", "y4", "m4", "wd", "uy")));
+                71 funcType=71 num_of_arg=0 op1=d1 res=uy" + Icode.Print("day1", "mon1", "day2", "mon2", "h2", "mi2", "uh", "h3", "utc", "vo", "y3", "y4", "m4", "wd", "uy")));
         }
 
         [Fact]
@@ -268,7 +260,7 @@ namespace WelmeRa.Tests
                 59 op1=MTH$1 op2='Q'
                 129 tok_flags=4 op1=cc op2=#1 sym=MTH$2
                 59 op1=el op2=MTH$2
-                71 funcType=119 num_of_arg=0 op1=cc res=s9" + Print("popped", "n1", "shifted", "s1", "s2", "s3", "s4", "s5", "s6", "s7", "s8", "li", "ii", "len", "el", "s9")));
+                71 funcType=119 num_of_arg=0 op1=cc res=s9" + Icode.Print("popped", "n1", "shifted", "s1", "s2", "s3", "s4", "s5", "s6", "s7", "s8", "li", "ii", "len", "el", "s9")));
         }
 
         [Fact]

@@ -10,14 +10,6 @@ namespace WelmeRa.Tests
     {
         const string Module = "80 op1='t.sil' sym=t\n";
 
-        static string Print(params string[] names)
-        {
-            StringBuilder args = new StringBuilder("\n");
-            foreach (string name in names)
-                args.AppendFormat("61 sym='|{0}='\n61 sym={0}\n", name);
-            return args.AppendFormat("71 funcType=4 num_of_arg={0}\n34", names.Length * 2).ToString();
-        }
-
         static string TempFile(string text)
         {
             string file = Path.GetTempFileName();
@@ -56,7 +48,7 @@ namespace WelmeRa.Tests
                 61 sym='csv'
                 16 num_of_arg=2 back_ref=0 res=csv
                 129 tok_flags=4 op1=csv op2='city' sym=MTH$5
-                59 op1=city op2=MTH$5").Replace("JSONFILE", json) + Print("b", "st", "sr", "st2", "fname", "city")));
+                59 op1=city op2=MTH$5").Replace("JSONFILE", json) + Icode.Print("b", "st", "sr", "st2", "fname", "city")));
         }
 
         [Fact]
@@ -80,7 +72,7 @@ namespace WelmeRa.Tests
                 61 sym='a 10-20 b 3-4'
                 71 funcType=152 num_of_arg=1 op1=re res=mt
                 61 sym='nothing'
-                71 funcType=152 num_of_arg=1 op1=re res=none" + Print("tst", "ex", "src", "fl", "se", "rp", "mt", "none")));
+                71 funcType=152 num_of_arg=1 op1=re res=none" + Icode.Print("tst", "ex", "src", "fl", "se", "rp", "mt", "none")));
         }
 
         [Fact]
@@ -114,7 +106,7 @@ namespace WelmeRa.Tests
                 71 funcType=129 num_of_arg=0 op1=doc3 res=t5
                 61 sym='//missing'
                 71 funcType=127 num_of_arg=1 op1=doc res=miss").Replace("XMLFILE", xml);
-            Assert.Equal("|ok1=true|t1=two|t2=one,two|t3=x,y,z|t4=z|ok3=true|t5=text", Icode.Run(program + Print("ok1", "t1", "t2", "t3", "t4", "ok3", "t5")));
+            Assert.Equal("|ok1=true|t1=two|t2=one,two|t3=x,y,z|t4=z|ok3=true|t5=text", Icode.Run(program + Icode.Print("ok1", "t1", "t2", "t3", "t4", "ok3", "t5")));
             int exitCode;
             Assert.Contains("reference to XML object is missing", Icode.Run(program + "\n71 funcType=129 num_of_arg=0 op1=miss res=t6\n34", out exitCode));
             Assert.Equal(1, exitCode);
@@ -139,7 +131,7 @@ namespace WelmeRa.Tests
                 202 jump=17/0
                 61 sym='select * from nosuch'
                 71 funcType=130 num_of_arg=1 op1=db res=bad
-                200 sym=e" + Print("ok2", "name", "e")));
+                200 sym=e" + Icode.Print("ok2", "name", "e")));
         }
 
         [Fact]
@@ -160,7 +152,7 @@ namespace WelmeRa.Tests
                 234 num_of_arg=1 res=bob
                 71 funcType=145 num_of_arg=0 op1=bob res=n1
                 71 funcType=146 num_of_arg=0 op1=bob res=roles
-                71 funcType=147 num_of_arg=0 op1=bob res=rights" + Print("n0", "n1", "roles", "rights"), host));
+                71 funcType=147 num_of_arg=0 op1=bob res=rights" + Icode.Print("n0", "n1", "roles", "rights"), host));
             Assert.Equal(System.Environment.UserName, Icode.Run(Module + "234 num_of_arg=0 res=me\n71 funcType=145 num_of_arg=0 op1=me res=n\n61 sym=n\n71 funcType=4 num_of_arg=1\n34"));
         }
 
@@ -184,7 +176,7 @@ namespace WelmeRa.Tests
                 71 funcType=158 num_of_arg=1
                 71 funcType=159 num_of_arg=0 res=cnt2
                 61 sym='k1'
-                71 funcType=157 num_of_arg=1 res=gone" + Print("g1", "cnt", "k2", "cnt2", "gone")));
+                71 funcType=157 num_of_arg=1 res=gone" + Icode.Print("g1", "cnt", "k2", "cnt2", "gone")));
         }
     }
 }
