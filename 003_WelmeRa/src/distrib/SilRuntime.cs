@@ -1793,15 +1793,13 @@ namespace WelmeRa
             SilSymbol    res = preFun.Token.res;
             if(argFlag == 2 && res != null && res.ValueObject != null)
                 res.ClearValue();
-            MemoryObjectMorph retValue = new MemoryObjectMorph(_runningObject);
-            if(argFlag == 1)
-            {
-                retValue = new MemoryObjectMorph();
-                if(retVar == null || retVar.ValueObject == null)
-                    retValue.SetUndefined();
-                else
-                    retValue.Value(retVar.ValueObject);
-            }
+            MemoryObjectMorph retValue = new MemoryObjectMorph();
+            if(argFlag != 1)
+                retValue.Value(_runningObject);
+            else if(retVar == null || retVar.ValueObject == null)
+                retValue.SetUndefined();
+            else
+                retValue.Value(retVar.ValueObject);
 
             // return execution back to the icode list
             _jumpToNextIcode(preFunArg.Token.icode_record_n, true);
