@@ -1406,6 +1406,8 @@ public class SilRuntimeBase
 	{
 		if (obj == null)
 			obj = _runningObject;
+		if (obj == null)	// nothing is loaded
+			return null;
 		
 		int sp = obj.StackFrames.Count;
 		if (sp == 0)
