@@ -87,13 +87,13 @@ namespace WelmeRa.Tests
         [Fact]
         public void FunctionsRecurseReadGlobalsAndKeepTheCallersArguments()
         {
-            // fact(n) recursive; addg(a) { a = a + g; return a; } called with x and with 5; noret() { return; }
+            // fact(n) recursive, reads the global one set after it; addg(a) { a = a + g; return a; } called with x and with 5; noret() { return; }
             Assert.Equal("120 1 11 15 undefined", Icode.Run(Module + @"
                 59 op1=g op2=#10
                 65 jump=14/0
                 70 num_of_arg=1 sym=fact@32768
                 214 sym=n
-                21 op=3 op1=n op2=#1 res=REL$1 jump=0/8
+                21 op=3 op1=n op2=one res=REL$1 jump=0/8
                 34 sym=#1
                 58 op=2 op1=n op2=#1 res=MTH$1
                 61 sym=MTH$1
@@ -112,6 +112,7 @@ namespace WelmeRa.Tests
                 70 num_of_arg=0 sym=noret@32768
                 34
                 15
+                59 op1=one op2=#1
                 61 sym=#5
                 5 num_of_arg=1 sym=fact@32768 res=f
                 59 op1=x op2=#1
@@ -138,10 +139,10 @@ namespace WelmeRa.Tests
         [Fact]
         public void ExceptionsAreCaughtInFunctionsAgainAndFromDotNet()
         {
-            // f() { try { throw 'in f' } catch (e) { log } return 1 }; try { f(); throw new Error('boom') } catch (e2) { log }
+            // f() { try { throw 'in f' } catch (e) { log } throw new Error('boom') }; try { f() } catch (e2) { log }
             // try { parseInt('12', 99) } catch (e3) { log } finally { log }
             Assert.Equal("f caught;in fError: boom;net caught;finally", Icode.Run(Module + @"
-                65 jump=13/0
+                65 jump=15/0
                 70 num_of_arg=0 sym=f@32768
                 202 jump=7/0
                 199 sym='in f'
@@ -150,23 +151,22 @@ namespace WelmeRa.Tests
                 61 sym='f caught;'
                 61 sym=e
                 71 funcType=4 num_of_arg=2
-                34 sym=#1
-                15
-                202 jump=20/0
-                5 num_of_arg=0 sym=f@32768 res=r
                 61 sym='boom'
                 193 num_of_arg=1 res=err
                 199 sym=err
+                15
+                202 jump=19/0
+                5 num_of_arg=0 sym=f@32768 res=r
                 61 sym='not reached'
-                174 jump=23/0
+                174 jump=22/0
                 200 sym=e2
                 61 sym=e2
                 71 funcType=4 num_of_arg=1
-                202 jump=28/0
+                202 jump=27/0
                 61 sym='12'
                 61 sym=#99
                 71 funcType=11 num_of_arg=2 res=p
-                174 jump=34/0
+                174 jump=33/0
                 200 sym=e3
                 61 sym=';net caught'
                 71 funcType=4 num_of_arg=1

@@ -64,7 +64,7 @@ namespace WelmeRa.Tests
                 22 sym=i line_n=5
                 34 sym=i line_n=6"));
             string commands = string.Join("\n", "loadFile " + file, "setBreakpoint 4", "execute", "addToWatchList 3",
-                "singleStep", "clearBreakpoint 4", "execute", "reexecute", "compile");
+                "singleStep", "clearBreakpoint 4", "execute", "reexecute", "compile", "cleanUp", "execute");
             // the start runs in its own process: System.Web, which the status XML uses, hides the test host's settings
             ProcessStartInfo start = new ProcessStartInfo("mono", "WelmeRa.exe") { UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true };
             Process process = Process.Start(start);
@@ -80,6 +80,7 @@ namespace WelmeRa.Tests
             Assert.Contains(answers, a => a.Contains("name=\"singleStepTrigger\" icode=\"5\" line=\"5\""));
             Assert.Contains(answers, a => a.Contains("name=\"endOfExecution\"") && a.Contains("<code>SUCCESS</code>") && a.Contains("<symbol name=\"i\" type=\"18\">3</symbol>"));
             Assert.Contains(answers, a => a.Contains("name=\"cannotProcessRequest\"") && a.Contains("compile"));
+            Assert.Contains(answers, a => a.Contains("name=\"executionCannotBegin\""));
         }
     }
 }

@@ -628,6 +628,7 @@ public class SilRuntimeBase
 	{
 		_loaded = false;
 		_error = 0;
+		_executedCount = 0;
 
 		_icodeStack = null;
 		_callStack = null;
@@ -1904,9 +1905,12 @@ public class SilRuntimeBase
 	
 		if (funcInfo != null && !bGlobalScope) {
 				symp = funcInfo.FindSymbol(sym);
-				// a name the function does not hold, already known globally, is that global
-				if (symp == null && icode.Token.type != TokenType.type_parameter && !symName.StartsWith("MTH$") && !symName.StartsWith("REL$"))
-					_runningObject.ObjectFrame.Symbols.TryGetValue(symName, out symp);
+				// a name the function does not hold, known globally or used by the top level, is that global
+				if (symp == null && icode.Token.type != TokenType.type_parameter && !symName.StartsWith("MTH$") && !symName.StartsWith("REL$")
+					&& (_runningObject.ObjectFrame.Symbols.TryGetValue(symName, out symp) || _usedAtTopLevel(symName))) {
+					funcInfo = null;
+					symbols = _runningObject.ObjectFrame.Symbols;
+				}
 		} else {
 			if (!symbols.TryGetValue(symName, out symp)) {
 				symp = null;
@@ -1954,6 +1958,21 @@ public class SilRuntimeBase
 			}
 		}
 		return symp;
+	}
+	protected bool _usedAtTopLevel(string name)
+	{
+		for (int inx = 0; inx < _icodeStack.Count; inx++) {
+			SilToken icode = _icodeStack[inx];
+			if (icode.Token.type == TokenType.type_function) {	// skip to the end of the function
+				SilJump icodeN = _icodeStack[inx - 1].Token.jump_TF_label;
+				inx = (icodeN.jumpToTrue != 0 ? icodeN.jumpToTrue : icodeN.jumpToFalse) - 2;
+				continue;
+			}
+			foreach (SilSymbol sym in new SilSymbol[] { icode.Token.op1, icode.Token.op2, icode.Token.res, icode.Token.sym })
+				if (sym != null && sym.Symbol.sym_type != 108 && sym.Name == name)
+					return true;
+		}
+		return false;
 	}
 	protected void _restoreIcodeState(int startInx, int endInx)
 	{
@@ -2160,6 +2179,7 @@ public class SilRuntimeBase
 		int inx_catch = eb._catch;
 		int sp_call = eb._sp;
 		
+		MemoryObjectMorph thrown = symbol != null ? symbol.ValueObject : null;	// closing a function's frame clears its values
 		sf.EndTryCatch();
 		_closeStackFramesBeforeCatch(sf);
 		if (inx_catch != -1) {
@@ -2171,11 +2191,11 @@ public class SilRuntimeBase
 			
 			if (symBlock != null) {
 				if (symbol != null) {
-					if (symbol.ValueObject != null) {
+					if (thrown != null) {
 						if (symBlock.ValueObject == null) {
-							symBlock.ValueObject = new MemoryObjectMorph(symbol.ValueObject);
+							symBlock.ValueObject = new MemoryObjectMorph(thrown);
 						} else {
-							symBlock.ValueObject.Value(symbol.ValueObject);
+							symBlock.ValueObject.Value(thrown);
 						}
 					} else {
 						if (symBlock.ValueObject == null) {
