@@ -1,3 +1,5 @@
+using System.Diagnostics;
+using System.IO;
 using Xunit;
 
 namespace WelmeRa.Tests
@@ -30,7 +32,7 @@ namespace WelmeRa.Tests
         [Fact]
         public void ConversionsAndChecks()
         {
-            Assert.Equal("|a=255|b=42|c=3.5|d=NaN|e=7|f=true|g=false|h=number|nan=NaN|tn=number|numobj=12|bv=true|bv2=false", Icode.Run(Module + @"
+            Assert.Equal("|a=255|b=42|c=3.5|d=NaN|e=7|f=true|g=false|h=number|nan=NaN|tn=number|numobj=12|bv=true|bv2=false|nn=true|bv3=true|bv4=true", Icode.Run(Module + @"
                 61 sym='ff'
                 61 sym=#16
                 71 funcType=11 num_of_arg=2 res=a
@@ -59,7 +61,15 @@ namespace WelmeRa.Tests
                 71 funcType=122 num_of_arg=0 op1=bo res=bv
                 61 sym=#0
                 184 num_of_arg=1 res=bo2
-                71 funcType=122 num_of_arg=0 op1=bo2 res=bv2" + Icode.Print("a", "b", "c", "d", "e", "f", "g", "h", "nan", "tn", "numobj", "bv", "bv2")));
+                71 funcType=122 num_of_arg=0 op1=bo2 res=bv2
+                61 sym=nan
+                71 funcType=133 num_of_arg=1 res=nn
+                61 sym=#5
+                184 num_of_arg=1 res=bo3
+                71 funcType=122 num_of_arg=0 op1=bo3 res=bv3
+                61 sym='yes'
+                184 num_of_arg=1 res=bo4
+                71 funcType=122 num_of_arg=0 op1=bo4 res=bv4" + Icode.Print("a", "b", "c", "d", "e", "f", "g", "h", "nan", "tn", "numobj", "bv", "bv2", "nn", "bv3", "bv4")));
         }
 
         [Fact]
@@ -208,6 +218,34 @@ namespace WelmeRa.Tests
                 61 sym=#2021
                 71 funcType=88 num_of_arg=1 op1=d1 res=r3
                 71 funcType=71 num_of_arg=0 op1=d1 res=uy" + Icode.Print("day1", "mon1", "day2", "mon2", "h2", "mi2", "uh", "h3", "utc", "vo", "y3", "y4", "m4", "wd", "uy")));
+
+            // in a zone with daylight saving, run by the start in a process of its own, as the zone is read once a process
+            string file = Path.GetTempFileName();
+            File.WriteAllText(file, Icode.Xml(Module + @"
+                61 sym=#2021
+                61 sym=#0
+                61 sym=#15
+                186 num_of_arg=3 res=d1
+                61 sym=#16
+                71 funcType=79 num_of_arg=1 op1=d1 res=set
+                61 sym=#2021
+                61 sym=#6
+                61 sym=#1
+                186 num_of_arg=3 res=d2
+                71 funcType=67 num_of_arg=0 op1=d2 res=gt
+                61 sym=#1625112000000
+                186 num_of_arg=1 res=d3
+                71 funcType=62 num_of_arg=0 op1=d3 res=h3
+                71 funcType=59 num_of_arg=0 op1=d3 res=day3
+                61 sym=#2020
+                61 sym=#0
+                61 sym=#1
+                71 funcType=105 num_of_arg=3 res=utc" + Icode.Print("set", "gt", "h3", "day3", "utc")));
+            ProcessStartInfo start = new ProcessStartInfo("mono", "WelmeRa.exe " + file) { UseShellExecute = false, RedirectStandardOutput = true };
+            start.EnvironmentVariables["TZ"] = "America/New_York";
+            Process process = Process.Start(start);
+            Assert.Contains("|set=1610773200000|gt=1625112000000|h3=0|day3=1|utc=1577836800000", process.StandardOutput.ReadToEnd());
+            process.WaitForExit();
         }
 
         [Fact]

@@ -21,7 +21,7 @@ namespace WelmeRa.Tests
         public void JsonAndCsvObjects()
         {
             string json = TempFile("{\"name\":\"Zo\u00eb\",\"tags\":[\"a\",\"b\"]}");
-            Assert.Equal("|b=x\"y|st={\"a\":5,\"b\":\"x\\\"y\",\"c\":{\"d\":[1,2]},\"z\":\"new\"}|sr=1,2|st2={\"p\":[{\"q\":1}],\"r\":true}|fname=Zo\u00eb|city=Oslo",
+            Assert.Equal("|b=x\"y|st={\"a\":5,\"b\":\"x\\\"y\",\"c\":{\"d\":[1,2]},\"z\":\"new\"}|sr=1,2|st2={\"p\":[{\"q\":1}],\"r\":true}|fname=Zo\u00eb|city=Oslo|sa=5|sd=1,2|rows=0Oslo1Rome",
                 Icode.Run((Module + @"
                 61 sym='{""a"":1,""b"":""x\""y"",""c"":{""d"":[1,2]}}'
                 16 num_of_arg=1 back_ref=0 res=o
@@ -48,7 +48,22 @@ namespace WelmeRa.Tests
                 61 sym='csv'
                 16 num_of_arg=2 back_ref=0 res=csv
                 129 tok_flags=4 op1=csv op2='city' sym=MTH$5
-                59 op1=city op2=MTH$5").Replace("JSONFILE", json) + Icode.Print("b", "st", "sr", "st2", "fname", "city")));
+                59 op1=city op2=MTH$5
+                61 sym='a'
+                71 funcType=150 num_of_arg=1 op1=o res=sa
+                129 tok_flags=4 op1=o op2='c' sym=MTH$6
+                59 op1=c op2=MTH$6
+                61 sym='d'
+                71 funcType=150 num_of_arg=1 op1=c res=sd
+                59 op1=rows op2=''
+                6 sym=csv
+                48 op1=i sym=csv jump=0/38
+                65 jump=43/0
+                129 tok_flags=4 op1=csv op2='city' sym=MTH$7
+                58 op=1 op1=rows op2=i res=MTH$8
+                58 op=1 op1=MTH$8 op2=MTH$7 res=MTH$9
+                59 op1=rows op2=MTH$9
+                65 jump=36/0").Replace("JSONFILE", json) + Icode.Print("b", "st", "sr", "st2", "fname", "city", "sa", "sd", "rows")));
         }
 
         [Fact]
@@ -159,13 +174,19 @@ namespace WelmeRa.Tests
         [Fact]
         public void LocalStorageKeepsItems()
         {
+            // items keep the values set, not the variables
             Assert.Equal("|g1=v1|cnt=2|k2=2|cnt2=1|gone=", Icode.Run(Module + @"
+                59 op1=v op2='v1'
                 61 sym='k1'
-                61 sym='v1'
+                61 sym=v
                 71 funcType=156 num_of_arg=2
+                59 op1=v op2='changed'
+                59 op1=n op2=#2
                 61 sym='k2'
-                61 sym=#2
+                61 sym=n
                 71 funcType=156 num_of_arg=2
+                58 op=1 op1=n op2=#1 res=MTH$2
+                59 op1=n op2=MTH$2
                 61 sym='k1'
                 71 funcType=157 num_of_arg=1 res=g1
                 71 funcType=148 num_of_arg=0 res=cnt

@@ -20,7 +20,35 @@ namespace WelmeRa
         public override void
         SetObjectValue(int nArgs, SilSymbol pRes, SilSymbol pSym)
         {
-            _value = nArgs > 0 && _getBooleanArgument(nArgs);
+            MemoryObjectMorph arg = nArgs > 0 ? _getArgument(nArgs).ValueObject : null;
+            switch (arg == null ? SymbolDataType.sym_dattyp_undef : arg.MorphType)
+            {
+                case SymbolDataType.sym_dattyp_str:
+                    _value = arg.GetString(false).Length > 0;
+                    break;
+                case SymbolDataType.sym_dattyp_boolean:
+                    _value = arg.GetBoolean();
+                    break;
+                case SymbolDataType.sym_dattyp_con:
+                case SymbolDataType.sym_dattyp_dec:
+                case SymbolDataType.sym_dattyp_int:
+                case SymbolDataType.sym_dattyp_long:
+                case SymbolDataType.sym_dattyp_double:
+                case SymbolDataType.sym_dattyp_bigint:
+                case SymbolDataType.sym_dattyp_byte:
+                    _value = !arg.IsNaN() && arg.GetDouble() != 0;
+                    break;
+                case SymbolDataType.sym_dattyp_date:
+                case SymbolDataType.sym_dattyp_object:
+                case SymbolDataType.sym_dattyp_userObject:
+                case SymbolDataType.sym_dattyp_xmlnode:
+                case SymbolDataType.sym_dattyp_xmlnodelist:
+                    _value = true;
+                    break;
+                default:    // undefined
+                    _value = false;
+                    break;
+            }
         }
 
         //////////////////////////////

@@ -370,22 +370,17 @@ namespace WelmeRa
         {
             string search = _getStringArgument(nArgs--);
 
-            JSONObjectBase searchResult = _hdl.FindProperty("/" + search.Replace('.', '/'));       // search is in dot notation
-            
-            MemoryObjectMorph morphObj = new MemoryObjectMorph();
-            morphObj.SetUndefined();
-            if (searchResult == null)
+            MemoryObjectMorph morphObj = null;
+            SilBuiltInObject obj = this;
+            foreach (string name in search.Split('.'))         // search is in dot notation, in the properties held now
             {
-            }
-            else if (searchResult.GetType() == typeof(JSONObjectProperty))
-            {                
-                JSONObjectProperty jsonProp = (JSONObjectProperty)searchResult;
-                morphObj = _createMorphObject(jsonProp) ?? morphObj;
-            }
-            else if (searchResult.GetType() == typeof(JSONObject))
-            {
-                JSONObject jsonObj = (JSONObject)searchResult;
-                morphObj = _createMorphObject(jsonObj) ?? morphObj;
+                if (obj == null || !obj._properties.TryGetValue(name, out morphObj))
+                {
+                    morphObj = new MemoryObjectMorph();
+                    morphObj.SetUndefined();
+                    break;
+                }
+                obj = morphObj.GetObject() as SilBuiltInObject;
             }
 
             if (res.ValueObject == null)
@@ -460,7 +455,7 @@ namespace WelmeRa
                     return value;
 
                 case "csv":
-                    return _fetchCSVData(_recordNumber);
+                    return _fetchCSVData(inx);
             }
 
             return null;
@@ -567,7 +562,7 @@ namespace WelmeRa
 
         public void ResetIndex()
         {
-            _recordNumber = 0;
+            _recordNumber = _typeOfData == "csv" ? -1 : 0;      // a CSV loop moves to its first row
         }
 
         private void Func(int nArgs, SilSymbol pRes)
@@ -586,6 +581,24 @@ namespace WelmeRa
 
         public bool NextIndex(SilSymbol symInx)
         {
+            if (_typeOfData == "csv")           // a turn for each row: the loop variable is the row number, the row is read
+            {
+                if (_recordNumber + 1 >= _recordStartIndex.Count)
+                {
+                    return false;
+                }
+                _recordNumber++;
+                if (symInx.ValueObject == null)
+                {
+                    symInx.ValueObject = new MemoryObjectMorph(_recordNumber, SpecialLanguageValues.specialValueInvalid);
+                }
+                else
+                {
+                    symInx.ValueObject.Value(_recordNumber, SpecialLanguageValues.specialValueInvalid);
+                }
+                return true;
+            }
+
             MemoryObjectMorph value = null;
             while (_recordNumber >= 0 && _recordNumber < _propertiesList.Count)
             {

@@ -73,7 +73,7 @@ namespace WelmeRa
             if (nArgs > 0)
             {
                 SilSymbol sValue = _getArgument(nArgs--);
-                _map[skey] = sValue.ValueObject;
+                _map[skey] = sValue.ValueObject == null ? null : new MemoryObjectMorph(sValue.ValueObject);     // a copy: the variable may change
             }
         }
 

@@ -138,7 +138,7 @@ namespace WelmeRa
             if (nArgs > 0)
             {
                 SilSymbol sym = _getArgument(nArgs--);
-                if (sym.IsNaN())
+                if (sym.ValueObject != null && sym.ValueObject.IsNaN())
                 {
                     bValue = true;
                 }

@@ -14,14 +14,9 @@ namespace WelmeRa
          new MemoryObjectMorph(DateTime.MinValue, SpecialLanguageValues.specialValueInvalid);
 
       /// <summary>
-      ///		1970 start date in local timezone
+      ///		1970 start date in UTC timezone; local times are converted to meet it
       /// </summary>
-      private DateTime _base1970 = new DateTime(1970, 1, 1).ToLocalTime();
-
-      /// <summary>
-      ///		1970 start date in UTC timezone
-      /// </summary>
-      private DateTime _baseUTC1970 = new DateTime(1970, 1, 1).ToUniversalTime();
+      private DateTime _base1970 = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
 
       /// <summary>
       ///     Constructor
@@ -276,7 +271,7 @@ namespace WelmeRa
                      case SymbolDataType.sym_dattyp_con:
                      case SymbolDataType.sym_dattyp_double:
                         long num = sym.ValueObject.GetBignumber();
-                        DateTime dt = _base1970.AddMilliseconds(num);
+                        DateTime dt = _base1970.AddMilliseconds(num).ToLocalTime();
                         _object.Value(dt, SpecialLanguageValues.specialValueInvalid);
                         break;
                   }
@@ -485,7 +480,7 @@ namespace WelmeRa
       public void GetTime(int nArgs, SilSymbol pRes, SilSymbol pSym)
       {
          DateTime dt = _object.GetDate();
-         TimeSpan diff = dt - _base1970;
+         TimeSpan diff = dt.ToUniversalTime() - _base1970;
 
          if (pRes.ValueObject == null)
          {
@@ -1156,7 +1151,7 @@ namespace WelmeRa
       /// <param name="pSym">Symbol</param>
       public void UTC(int nArgs, SilSymbol pRes, SilSymbol pSym)
       {
-         _object = new MemoryObjectMorph(DateTime.MinValue, SpecialLanguageValues.specialValueInvalid);
+         _object = new MemoryObjectMorph(_base1970, SpecialLanguageValues.specialValueInvalid);
          _setDateTime(nArgs, pRes, pSym, 0, 6, true, true);
       }
 
@@ -1466,10 +1461,7 @@ namespace WelmeRa
 
          if (assignResult)
          {
-            if (utc)
-               _calculateMilliseconds(dt, pRes);
-            else
-               _calculateUTCMilliseconds(dt, pRes);
+            _calculateMilliseconds(dt, pRes);
          }
       }
 
@@ -1480,137 +1472,7 @@ namespace WelmeRa
       /// <param name="pRes">Result</param>
       private void _calculateMilliseconds(DateTime dt,SilSymbol pRes)
       {
-         bool isDST = dt.ToLocalTime().IsDaylightSavingTime();
-         int year = dt.Year;
-         int month = dt.Month - 1;
-         TimeSpan tsDiff;
-         double ticks;
-
-         switch (year)
-         {
-            case 1973:
-               if (month == 3)
-               {
-                  isDST = false;
-               }
-               break;
-
-            case 1974:
-               if (1 <= month && month <= 3)
-               {
-                  isDST = true;
-               }
-               break;
-
-            case 1975:
-               if (month == 2 || month == 3)
-               {
-                  isDST = true;
-               }
-               break;
-
-            case 1979:
-               if (month == 3)
-               {
-                  isDST = false;
-               }
-               break;
-
-            case 1984:
-               if (month == 3)
-               {
-                  isDST = false;
-               }
-               break;
-
-            case 1976:
-            case 1977:
-            case 1978:
-               break;
-         }
-
-         tsDiff = dt - _base1970;
-         ticks = tsDiff.TotalMilliseconds;
-
-         if(isDST)
-         {
-            ticks = ticks - 3600000.0;
-         }
-
-         // Change value for sil
-         if (pRes.ValueObject == null)
-         {
-            pRes.ValueObject = new MemoryObjectMorph(ticks, SpecialLanguageValues.specialValueInvalid);
-         }
-         else
-         {
-            pRes.ValueObject.Value(ticks, SpecialLanguageValues.specialValueInvalid);
-         }
-      }
-
-      /// <summary>
-      ///     Calculate the time in milliseconds between the 1970 base date and this date
-      /// </summary>
-      /// <param name="dt">Date</param>
-      /// <param name="pRes">Result</param>
-      private void _calculateUTCMilliseconds(DateTime dt, SilSymbol pRes)
-      {
-         bool isDST = dt.ToLocalTime().IsDaylightSavingTime();
-         int year = dt.Year;
-         int month = dt.Month - 1;
-         TimeSpan tsDiff;
-         double ticks;
-
-         switch (year)
-         {
-            case 1973:
-               if (month == 3)
-               {
-                  isDST = false;
-               }
-               break;
-
-            case 1974:
-               if(1 <= month && month <= 3)
-               {
-                  isDST = true;
-               }
-               break;
-
-            case 1975:
-               if (month == 2 || month == 3)
-               {
-                  isDST = true;
-               }
-               break;
-
-            case 1979:
-               if (month == 3)
-               {
-                  isDST = false;
-               }
-               break;
-
-            case 1984:
-               if (month == 3)
-               {
-                  isDST = false;
-               }
-               break;
-
-            case 1976:
-            case 1977:
-            case 1978:
-               break;
-         }
-
-         tsDiff = dt - _baseUTC1970;
-         ticks = tsDiff.TotalMilliseconds;
-
-         if (isDST)
-         {
-            ticks = ticks + 3600000.0;
-         }
+         double ticks = (dt.ToUniversalTime() - _base1970).TotalMilliseconds;
 
          // Change value for sil
          if (pRes.ValueObject == null)
