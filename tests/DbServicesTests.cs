@@ -1,6 +1,7 @@
 using System;
 using System.Data;
 using DbServices;
+using GenericUtilities;
 using Xunit;
 
 namespace WelmeRa.Tests
@@ -53,6 +54,9 @@ namespace WelmeRa.Tests
             Assert.Contains("<name type=\"text\">a&lt;b</name>", db.FormatResultXml(dt, false));
             Assert.Contains("<price type=\"text\">2.5</price>", db.FormatResultXml(dt, false));
             Assert.Contains("{\"colName\":\"name\", \"type\":\"text\", \"value\":\"two\"}", db.FormatResultJson(dt, false));
+            JSONParser parser = new JSONParser();
+            Assert.NotNull(parser.LoadJSON(db.FormatResultJson(db.ExecuteQuery("select 'say \"hi\"' as v"), false)));
+            Assert.Contains(parser.PropertiesList, p => "say \"hi\"".Equals(p.Value));
             Assert.Equal("\"id\",\"name\",\"price\"\r\n\"1\",\"a<b\",\"2.5\"\r\n\"2\",\"two\",\"3\"\r\n", db.FormatResultCSV(dt, "includeHeader"));
             Assert.Equal("\"id\":\"1\",\"name\":\"a<b\",\"price\":\"2.5\"", db.FormatResultKeyValue(dt, 0, false, true));
             Assert.Equal("select * from d_query where rownum <= 100", db.SelectSampleFromTable("d_query"));
@@ -87,6 +91,10 @@ namespace WelmeRa.Tests
             Assert.Equal(1, db.ExecuteNonQuery(greet).ReturnValue);
             Assert.Equal("hello bob", greet["greeting"].Value);
             Assert.Equal(9, db.GetIntegerValue(db.ExecuteQuery("exec d_add a=4,5"), 0, "total", -1));
+            Sql(db, "drop table if exists d_log", "create table d_log (i int, m varchar(20))",
+                "create or replace function d_put(i int, m varchar) returns void as $$ begin insert into d_log values (i, m); end $$ language plpgsql",
+                "exec d_put i=7,m=seven");
+            Assert.Equal(1, db.GetRecordCount("d_log"));
         }
 
         [Fact]
@@ -95,7 +103,8 @@ namespace WelmeRa.Tests
             DbClient db = Connect();
             Sql(db, "drop table if exists d_ddl");
             DDLmanagerBase ddl = db.CreateDDLmanager();
-            Assert.True(ddl.CreateTable("d_ddl", new DatabaseParameter("id", DbType.Int32, 0, false, true, true), new DatabaseParameter("name", DbType.String, 20, true)));
+            Assert.True(ddl.CreateTable("d_ddl", new DatabaseParameter("id", DbType.Int32, 0, false, true, true), new DatabaseParameter("name", DbType.String, 20, true),
+                new DatabaseParameter("born", DbType.DateTime, 0, true)));
             Assert.Equal("create unique index d_ddl_id on d_ddl (id)", ddl.SQL);
             Assert.True(db.AddToTable("d_ddl", "5"));
             Assert.Equal(1, db.GetRecordCount("d_ddl"));

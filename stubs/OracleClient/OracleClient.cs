@@ -170,17 +170,12 @@ namespace Oracle.ManagedDataAccess.Client
             {
                 if (CommandType != CommandType.StoredProcedure)
                     return cmd.ExecuteNonQuery();
-                var table = new DataTable();
                 using (var reader = cmd.ExecuteReader())
-                    table.Load(reader);
-                if (table.Rows.Count > 0)
-                    foreach (OracleParameter p in Parameters.Items.Where(p => !p.IsInput && p.ParameterName != null))
-                    {
-                        DataColumn col = table.Columns.Cast<DataColumn>().FirstOrDefault(
-                            c => string.Equals(c.ColumnName, p.ParameterName, StringComparison.OrdinalIgnoreCase));
-                        if (col != null)
-                            p.Value = table.Rows[0][col];
-                    }
+                    if (reader.Read())      // the first row's columns fill the output parameters of their names
+                        foreach (OracleParameter p in Parameters.Items.Where(p => !p.IsInput && p.ParameterName != null))
+                            for (int i = 0; i < reader.FieldCount; i++)
+                                if (string.Equals(reader.GetName(i), p.ParameterName, StringComparison.OrdinalIgnoreCase))
+                                    p.Value = reader.GetValue(i);
                 return -1;
             }
         }

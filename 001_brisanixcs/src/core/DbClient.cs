@@ -964,7 +964,7 @@ namespace DbServices
             string indent2 = includeFormatting ? "\t\t" : "";
             string indent3 = includeFormatting ? "\t\t\t" : "";
             int cnt = 0;
-            buf.Append("{");
+            buf.Append("[");
             foreach (DataRow row in dt.Rows)
             {
                 if (cnt++ > 0)
@@ -996,11 +996,11 @@ namespace DbServices
                         val = Convert.ToString(obj);
                     }
                     buf.AppendFormat("{0}{1}{{\"colName\":\"{2}\", \"type\":\"{3}\", \"value\":\"{4}\"}}",
-                        lineBreak, indent3, col.ColumnName, typeStr, val);
+                        lineBreak, indent3, col.ColumnName, typeStr, val.Replace("\\", "\\\\").Replace("\"", "\\\""));
                 }
                 buf.AppendFormat("{0}{2}]{0}{1}}}", lineBreak, indent1, indent2);
             }
-            buf.AppendFormat("{0}}}", lineBreak);
+            buf.AppendFormat("{0}]", lineBreak);
             return buf.ToString();
         }
         public string FormatResultCSV(DataTable dt, string attributes = "", string delimiter = ",")

@@ -771,6 +771,7 @@ namespace DbServices
 
 						break;
 						
+					case "U":
 					case "table":
 						sb.AppendFormat("select O.name as ObjectName,");
 						

@@ -587,6 +587,7 @@ namespace DbServices
                 case "tables":
                     dtSchema = _conn.GetSchema( "Tables", new string[] { null, null, null, "Table"});
                     break;
+                case "u":
                 case "table":
                     dtSchema = _conn.GetSchema( "Columns", new string[] { null, null, name, null});
                     break;
@@ -672,6 +673,7 @@ namespace DbServices
             DataTable dtMetadata = null;
 
             try {
+                _status = string.Empty;     // no message left from an earlier call
                 string sql = string.Format("SELECT COUNT(*) FROM {0}", QuoteIdentifier(name));
                 dtMetadata = this.ExecuteQuery(sql);
                 if (dtMetadata == null) {

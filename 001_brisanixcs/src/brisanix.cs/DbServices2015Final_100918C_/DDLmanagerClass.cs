@@ -163,7 +163,7 @@ namespace DbServices
                     cmd = "bit"; size = 0;
                     break;
                 case DbType.DateTime:
-                    cmd = "datetime"; size = 0;
+                    cmd = "timestamp"; size = 0;
                     break;
                 case DbType.Currency:
                     cmd = "money"; size = 0;
