@@ -61,6 +61,10 @@ namespace WelmeRa.Tests
             Assert.True(again.Load(file));
             Assert.Equal("blue", again.GetValue("colour"));
             Assert.Equal("3", again["size"]);
+            again["size"] = null;
+            again.Save();
+            Assert.True(props.Load(file));
+            Assert.Null(props["size"]);
 
             XmlHelper xml = new XmlHelper("<root><a x=\"1\">text</a><n>42</n><b>true</b></root>");
             Assert.Equal("text", xml.GetStringValue("root/a", false));
@@ -84,6 +88,11 @@ namespace WelmeRa.Tests
             Assert.Equal(Path.Combine(local, module, "db_localhost_"), info.BasePathName);
             Assert.True(info.AddItem("wifi", false));
             Assert.True(info.SetItemProperty("password", "secret"));
+            info.SetItemProperty("port", "80", false, true);
+            info.SetItemProperty("port", "443", false, true);
+            Assert.Equal(new[] { "80", "443" }, info.GetItemPropertyItems("property[@name='port']/value"));
+            Assert.True(info.FindItemProperty("password", "secret"));
+            Assert.False(info.FindItemProperty("password", "wrong"));
             Assert.False(info.FindItem("other", "x"));
             info.Save();
             UserInfo again = new UserInfo(module, resource);
@@ -238,6 +247,7 @@ namespace WelmeRa.Tests
             Utilities.WriteRegistryKey(path, "name", "value");
             Utilities.WriteRegistryKey(path, "count", 5);
             Assert.Equal("value", Utilities.ReadRegistryStringKey(path, "name", "none"));
+            Assert.Equal("guest", Utilities.ReadRegistryStringKey(path, "user", "guest"));
             Assert.Equal(5, Utilities.ReadRegistryNumericKey(path, "count", -1));
             Assert.Equal(-1, Utilities.ReadRegistryNumericKey(path, "missing", -1));
             Assert.Throws<ApplicationException>(() => Utilities.ReadRegistryStringKey(path + "-none", "name", "none"));

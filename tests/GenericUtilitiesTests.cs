@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Text;
 using GenericUtilities;
 using Xunit;
@@ -44,6 +45,10 @@ namespace WelmeRa.Tests
             JSONParser parser = new JSONParser();
             Assert.Equal(0, parser.LoadJSON("[]").Properties[0].Count);
             Assert.Equal(JSONParser.ObjectKind.arrayType, parser.Kind);
+            JSONObject obj = parser.LoadJSON("{\"order\":{\"id\":7,\"lines\":[1,2]},\"grid\":[[1,2],[3]],\"flags\":[true,false,null],\"status\":\"open\"}");
+            Assert.Equal(new[] { "order", "grid", "flags", "status" }, obj.Properties.Select(p => p.Name));
+            Assert.Equal(new[] { 2, 1 }, obj.Properties[1].Values.Select(v => v.Count));
+            Assert.Equal(new object[] { "true", "false", "null" }, obj.Properties[2].Values.Select(v => v.Value));
             string file = Path.GetTempFileName();
             File.WriteAllText(file, "{\"name\":\"Zoë\"}", new UTF8Encoding(true));
             parser.Load(file);

@@ -239,7 +239,7 @@ namespace GenericUtilities
 			XmlNodeList nodes = _itemNode.SelectNodes(name);
 			foreach (XmlNode node in nodes)
 			{
-				string result = GetStringValue(false);
+				string result = node.InnerText;
 				list.Add(result);
 			}
 
@@ -265,11 +265,11 @@ namespace GenericUtilities
 		{
 			if (keyValue == null || keyValue.Length == 0 || keyName == null || keyName.Length == 0)
 			{ // search for simple single property
-				_itemPropNode = GetNode(_itemNode, string.Format("property[@name='{0}'][value='{1}']", propName, propNameValue));
+				_itemPropNode = _itemNode.SelectSingleNode(string.Format("property[@name='{0}'][value='{1}']", propName, propNameValue));
 			}
 			else
 			{ // search for matching with additional property -- e.g. radio_type, radio_band, etc.
-				_itemPropNode = GetNode(_itemNode, string.Format("property[@name='{0}'][value='{1}'][{2}='{3}']", propName, propNameValue, keyName, keyValue));
+				_itemPropNode = _itemNode.SelectSingleNode(string.Format("property[@name='{0}'][value='{1}'][{2}='{3}']", propName, propNameValue, keyName, keyValue));
 			}
 
 			// if failed, check base definition, otherwise better have one

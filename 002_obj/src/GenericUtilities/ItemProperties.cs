@@ -248,6 +248,11 @@ namespace GenericUtilities
 
             foreach (KeyValuePair<string, string> kvp in _properties)
                 SetItemNode(_rootNode, kvp.Key, kvp.Value);
+
+            // the keys removed from the properties leave the file too
+            for (int i = _rootNode.ChildNodes.Count - 1; i >= 0; i--)
+                if (!_properties.ContainsKey(_rootNode.ChildNodes[i].Name))
+                    _rootNode.RemoveChild(_rootNode.ChildNodes[i]);
         }
     }
 }

@@ -220,7 +220,9 @@ namespace GenericUtilities
             {
                 case ValueType.textValue:
                 case ValueType.numericValue:
+                case ValueType.symbolValue:
                 case ValueType.objectValue:
+                case ValueType.arrayOfValues:
                     {
                         if (_values == null)
                             _values = new List<JSONObjectProperty>();
@@ -673,6 +675,7 @@ namespace GenericUtilities
 
                                 if (!_collectArrayItems(path, prop))
                                     return null;
+                                _inx--;     // the items end past the ']', the loop steps on
                                 stage = 0;
                                 valueType = JSONObjectBase.ValueType.undefined;
                             }
@@ -961,10 +964,10 @@ namespace GenericUtilities
                                 }
                                 else if (charCount == 0)
                                 {
-                                    if ((ch >= '0' && ch <= '9') || ch == '-')
+                                    if ((ch >= '0' && ch <= '9') || ch == '-' || char.IsLetter(ch))    // true, false and null are symbols
                                     {
                                         state = ParserState.readingValue;
-                                        valueType = JSONObjectBase.ValueType.numericValue;
+                                        valueType = char.IsLetter(ch) ? JSONObjectBase.ValueType.symbolValue : JSONObjectBase.ValueType.numericValue;
                                         stage++;
                                         start = _inx;
                                         charCount++;
@@ -1127,7 +1130,9 @@ namespace GenericUtilities
                     {
                         case JSONObjectBase.ValueType.textValue:
                         case JSONObjectBase.ValueType.numericValue:
+                        case JSONObjectBase.ValueType.symbolValue:
                         case JSONObjectBase.ValueType.objectValue:
+                        case JSONObjectBase.ValueType.arrayOfValues:
                             {
                                 prop.Add(p);
                                 prop.Type = JSONObjectBase.ValueType.arrayOfValues;

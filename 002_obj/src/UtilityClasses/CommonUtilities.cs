@@ -1249,7 +1249,7 @@ namespace GenericUtilities
                 throw new ApplicationException(string.Format("Registry path [{0}] can't be located", path));
             try
             {
-                string val = (string)rk.GetValue(key);
+                string val = (string)rk.GetValue(key, def);
                 return val;
             }
             catch (Exception)
