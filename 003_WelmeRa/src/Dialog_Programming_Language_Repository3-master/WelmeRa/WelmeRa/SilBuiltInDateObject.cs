@@ -479,17 +479,7 @@ namespace WelmeRa
       /// <param name="pSym">Symbol</param>
       public void GetTime(int nArgs, SilSymbol pRes, SilSymbol pSym)
       {
-         DateTime dt = _object.GetDate();
-         TimeSpan diff = dt.ToUniversalTime() - _base1970;
-
-         if (pRes.ValueObject == null)
-         {
-            pRes.ValueObject = new MemoryObjectMorph(diff.TotalMilliseconds, SpecialLanguageValues.specialValueInvalid);
-         }
-         else
-         {
-            pRes.ValueObject.Value(diff.TotalMilliseconds, SpecialLanguageValues.specialValueInvalid);
-         }
+         _calculateMilliseconds(_object.GetDate(), pRes);
       }
 
       /// <summary>
