@@ -1,4 +1,5 @@
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using Xunit;
 
@@ -32,7 +33,7 @@ namespace WelmeRa.Tests
         [Fact]
         public void ConversionsAndChecks()
         {
-            Assert.Equal("|a=255|b=42|c=3.5|d=NaN|e=7|f=true|g=false|h=number|nan=NaN|tn=number|numobj=12|bv=true|bv2=false|nn=true|bv3=true|bv4=true", Icode.Run(Module + @"
+            Assert.Equal("|a=255|b=42|c=3.5|d=NaN|e=7|f=true|g=false|h=number|nan=NaN|tn=number|numobj=12|bv=true|bv2=false|nn=true|bv3=true|bv4=true|p36=35|p3=5|und=undefined", Icode.Run(Module + @"
                 61 sym='ff'
                 61 sym=#16
                 71 funcType=11 num_of_arg=2 res=a
@@ -69,14 +70,33 @@ namespace WelmeRa.Tests
                 71 funcType=122 num_of_arg=0 op1=bo3 res=bv3
                 61 sym='yes'
                 184 num_of_arg=1 res=bo4
-                71 funcType=122 num_of_arg=0 op1=bo4 res=bv4" + Icode.Print("a", "b", "c", "d", "e", "f", "g", "h", "nan", "tn", "numobj", "bv", "bv2", "nn", "bv3", "bv4")));
+                71 funcType=122 num_of_arg=0 op1=bo4 res=bv4
+                61 sym='z'
+                61 sym=#36
+                71 funcType=11 num_of_arg=2 res=p36
+                61 sym='12'
+                61 sym=#3
+                71 funcType=11 num_of_arg=2 res=p3" + Icode.Print("a", "b", "c", "d", "e", "f", "g", "h", "nan", "tn", "numobj", "bv", "bv2", "nn", "bv3", "bv4", "p36", "p3", "und")));
+
+            // parseFloat reads a dot as the decimal point whatever the culture
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                Assert.Equal("|pf=7", Icode.Run(Module + "61 sym='3.5'\n71 funcType=12 num_of_arg=1 res=f\n58 op=3 op1=f op2=#2 res=pf" + Icode.Print("pf")));
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
 
         [Fact]
         public void StringFunctions()
         {
             Assert.Equal("|t=Hello, World|len=12|sub1=World|sub2=Hello|substr1=Wor|substr2=|io=4|io2=-1|lio=8|up=HELLO, WORLD|low=hello, world"
-                + "|ch=e|cc=101|fcc=Hi|inc=true|mt=ll,l|rep=Hello, There|cat=Hello, World!|se=7|sw=true|ew=true|sl=World|sl2=Hello|splen=2|sp1=World",
+                + "|ch=e|cc=101|fcc=Hi|inc=true|mt=ll,l|rep=Hello, There|cat=Hello, World!|se=7|sw=true|ew=true|sl=World|sl2=Hello|splen=2|sp1=World"
+                + "|se2=-1|lio2=10|sub3=|io3=-1|inc2=false|sl3=World",
                 Icode.Run(Module + @"
                 59 op1=s op2='  Hello, World  '
                 71 funcType=29 num_of_arg=0 op1=s res=t
@@ -133,7 +153,26 @@ namespace WelmeRa.Tests
                 129 tok_flags=4 op1=sp op2=#1 sym=MTH$1
                 59 op1=sp1 op2=MTH$1
                 61 sym='b'
-                71 funcType=24 num_of_arg=1 op1='a' res=lc" + Icode.Print("t", "len", "sub1", "sub2", "substr1", "substr2", "io", "io2", "lio", "up", "low", "ch", "cc", "fcc", "inc", "mt", "rep", "cat", "se", "sw", "ew", "sl", "sl2", "splen", "sp1")));
+                71 funcType=24 num_of_arg=1 op1='a' res=lc
+                61 sym='world'
+                61 sym=true:23
+                71 funcType=28 num_of_arg=2 op1=t res=se2
+                61 sym='ld'
+                61 sym=#100
+                71 funcType=17 num_of_arg=2 op1=t res=lio2
+                61 sym=#-5
+                61 sym=#-2
+                71 funcType=14 num_of_arg=2 op1=t res=sub3
+                61 sym='o'
+                61 sym=#50
+                71 funcType=16 num_of_arg=2 op1=t res=io3
+                61 sym='o'
+                61 sym=#50
+                71 funcType=23 num_of_arg=2 op1=t res=inc2
+                61 sym=#7
+                61 sym=#50
+                71 funcType=32 num_of_arg=2 op1=t res=sl3" + Icode.Print("t", "len", "sub1", "sub2", "substr1", "substr2", "io", "io2", "lio", "up", "low", "ch", "cc", "fcc", "inc", "mt", "rep", "cat", "se", "sw", "ew", "sl", "sl2", "splen", "sp1",
+                "se2", "lio2", "sub3", "io3", "inc2", "sl3")));
         }
 
         [Fact]
@@ -174,7 +213,7 @@ namespace WelmeRa.Tests
         public void DatesAreBuiltReadAndSet()
         {
             // local and UTC parts agree in any time zone (checked by hand under Europe/Berlin too)
-            Assert.Equal("|day1=31|mon1=0|day2=1|mon2=2|h2=10|mi2=20|uh=5|h3=7|utc=1577836800000|vo=86400000|y3=1970|y4=2021|m4=2|wd=5|uy=2021",
+            Assert.Equal("|day1=31|mon1=0|day2=1|mon2=2|h2=10|mi2=20|uh=5|h3=7|utc=1577836800000|vo=86400000|y3=1970|y4=2021|m4=2|wd=5|uy=2021|m5=4|day5=1",
                 Icode.Run(Module + @"
                 61 sym=#2020
                 61 sym=#0
@@ -217,7 +256,15 @@ namespace WelmeRa.Tests
                 71 funcType=60 num_of_arg=0 op1=d1 res=wd
                 61 sym=#2021
                 71 funcType=88 num_of_arg=1 op1=d1 res=r3
-                71 funcType=71 num_of_arg=0 op1=d1 res=uy" + Icode.Print("day1", "mon1", "day2", "mon2", "h2", "mi2", "uh", "h3", "utc", "vo", "y3", "y4", "m4", "wd", "uy")));
+                71 funcType=71 num_of_arg=0 op1=d1 res=uy
+                61 sym=#2021
+                61 sym=#0
+                61 sym=#31
+                186 num_of_arg=3 res=d5
+                61 sym=#3
+                71 funcType=84 num_of_arg=1 op1=d5 res=r5
+                71 funcType=65 num_of_arg=0 op1=d5 res=m5
+                71 funcType=59 num_of_arg=0 op1=d5 res=day5" + Icode.Print("day1", "mon1", "day2", "mon2", "h2", "mi2", "uh", "h3", "utc", "vo", "y3", "y4", "m4", "wd", "uy", "m5", "day5")));
 
             // in a zone with daylight saving, run by the start in a process of its own, as the zone is read once a process
             string file = Path.GetTempFileName();
@@ -251,7 +298,7 @@ namespace WelmeRa.Tests
         [Fact]
         public void ArrayFunctions()
         {
-            Assert.Equal("|popped=a|n1=5|shifted=0|s1=z,5,b,1|s2=1,b,5,z|s3=1-5-b-z|s4=5,b|s5=b,z|s6=5|s7=1,X,Y,b,z|s8=1,X,Y,b,z,5,b,9|li=1|ii=1|len=8|el=Q|s9=1,Q,Y,b,z,5,b,9",
+            Assert.Equal("|popped=a|n1=5|shifted=0|s1=z,5,b,1|s2=1,b,5,z|s3=1-5-b-z|s4=5,b|s5=b,z|s6=5|s7=1,X,Y,b,z|s8=1,X,Y,b,z,5,b,9|li=1|ii=1|len=8|el=Q|s9=1,Q,Y,b,z,5,b,9|s10=1,X,Y,b,z",
                 Icode.Run(Module + @"
                 59 op1=v op2=#5
                 61 sym=v
@@ -298,7 +345,8 @@ namespace WelmeRa.Tests
                 59 op1=MTH$1 op2='Q'
                 129 tok_flags=4 op1=cc op2=#1 sym=MTH$2
                 59 op1=el op2=MTH$2
-                71 funcType=119 num_of_arg=0 op1=cc res=s9" + Icode.Print("popped", "n1", "shifted", "s1", "s2", "s3", "s4", "s5", "s6", "s7", "s8", "li", "ii", "len", "el", "s9")));
+                71 funcType=119 num_of_arg=0 op1=cc res=s9
+                71 funcType=119 num_of_arg=0 op1=arr res=s10" + Icode.Print("popped", "n1", "shifted", "s1", "s2", "s3", "s4", "s5", "s6", "s7", "s8", "li", "ii", "len", "el", "s9", "s10")));
         }
 
         [Fact]

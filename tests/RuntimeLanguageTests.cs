@@ -243,6 +243,15 @@ namespace WelmeRa.Tests
             int exitCode;
             Assert.Contains("user does not have 'change' rights to class [Person]", Icode.Run(program, out exitCode, host));
             Assert.Equal("Ann", person.Name);
+
+            // byte values keep their value, divide by zero to NaN and compare with a decimal text; a dotted call to a host object is the host's
+            Assert.Equal("|b=6|q=NaN|lt=yes", Icode.Run(Module + @"
+                58 op=4 op1=${b} op2=${z} res=q
+                59 op1=lt op2='no'
+                21 op=6 op1='2.5' op2=${b} res=REL$1 jump=0/6
+                59 op1=lt op2='yes'
+                5 num_of_arg=0 sym=person.Greet@262144
+                59 op1=b op2=${b}" + Icode.Print("b", "q", "lt"), rt => { rt.SetSymbol("b", (byte)6); rt.SetSymbol("z", (byte)0); rt.SetSymbol("person", person); }));
         }
     }
 }

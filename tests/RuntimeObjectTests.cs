@@ -21,7 +21,7 @@ namespace WelmeRa.Tests
         public void JsonAndCsvObjects()
         {
             string json = TempFile("{\"name\":\"Zo\u00eb\",\"tags\":[\"a\",\"b\"]}");
-            Assert.Equal("|b=x\"y|st={\"a\":5,\"b\":\"x\\\"y\",\"c\":{\"d\":[1,2]},\"z\":\"new\"}|sr=1,2|st2={\"p\":[{\"q\":1}],\"r\":true}|fname=Zo\u00eb|city=Oslo|sa=5|sd=1,2|rows=0Oslo1Rome",
+            Assert.Equal("|b=x\"y|st={\"a\":5,\"b\":\"x\\\"y\",\"c\":{\"d\":[1,2]},\"z\":\"new\"}|sr=1,2|st2={\"p\":[{\"q\":1}],\"r\":true}|fname=Zo\u00eb|city=Oslo|sa=5|sd=1,2|rows=0Oslo1Rome|rows2=0Oslo|st3={\"a\":\"l1\\nl2\\tt\"}",
                 Icode.Run((Module + @"
                 61 sym='{""a"":1,""b"":""x\""y"",""c"":{""d"":[1,2]}}'
                 16 num_of_arg=1 back_ref=0 res=o
@@ -63,7 +63,25 @@ namespace WelmeRa.Tests
                 58 op=1 op1=rows op2=i res=MTH$8
                 58 op=1 op1=MTH$8 op2=MTH$7 res=MTH$9
                 59 op1=rows op2=MTH$9
-                65 jump=36/0").Replace("JSONFILE", json) + Icode.Print("b", "st", "sr", "st2", "fname", "city", "sa", "sd", "rows")));
+                65 jump=36/0
+                61 sym='id,city\n1,Oslo\n'
+                61 sym='csv'
+                16 num_of_arg=2 back_ref=0 res=csv2
+                59 op1=rows2 op2=''
+                6 sym=csv2
+                48 op1=i sym=csv2 jump=0/50
+                65 jump=55/0
+                129 tok_flags=4 op1=csv2 op2='city' sym=MTH$10
+                58 op=1 op1=rows2 op2=i res=MTH$11
+                58 op=1 op1=MTH$11 op2=MTH$10 res=MTH$12
+                59 op1=rows2 op2=MTH$12
+                65 jump=48/0
+                61 sym='{""a"":""x""}'
+                16 num_of_arg=1 back_ref=0 res=o3
+                129 tok_flags=4 op1=o3 op2='a' sym=MTH$14
+                59 op1=MTH$14 op2='l1\nl2	t'
+                61 sym=o3
+                71 funcType=170 num_of_arg=1 res=st3").Replace("JSONFILE", json) + Icode.Print("b", "st", "sr", "st2", "fname", "city", "sa", "sd", "rows", "rows2", "st3")));
         }
 
         [Fact]
@@ -175,7 +193,8 @@ namespace WelmeRa.Tests
         public void LocalStorageKeepsItems()
         {
             // items keep the values set, not the variables
-            Assert.Equal("|g1=v1|cnt=2|k2=2|cnt2=1|gone=", Icode.Run(Module + @"
+            // an item set from a variable with no value is listed as null and can be removed
+            Assert.Equal("|g1=v1|cnt=2|k2=2|cnt2=1|gone=|its={\"k2\":2,\"k3\":null}|cnt3=1", Icode.Run(Module + @"
                 59 op1=v op2='v1'
                 61 sym='k1'
                 61 sym=v
@@ -197,7 +216,16 @@ namespace WelmeRa.Tests
                 71 funcType=158 num_of_arg=1
                 71 funcType=159 num_of_arg=0 res=cnt2
                 61 sym='k1'
-                71 funcType=157 num_of_arg=1 res=gone" + Icode.Print("g1", "cnt", "k2", "cnt2", "gone")));
+                71 funcType=157 num_of_arg=1 res=gone
+                61 sym='k3'
+                61 sym=nov
+                71 funcType=156 num_of_arg=2
+                71 funcType=149 num_of_arg=0 res=items2
+                61 sym=items2
+                71 funcType=170 num_of_arg=1 res=its
+                61 sym='k3'
+                71 funcType=158 num_of_arg=1
+                71 funcType=148 num_of_arg=0 res=cnt3" + Icode.Print("g1", "cnt", "k2", "cnt2", "gone", "its", "cnt3")));
         }
     }
 }

@@ -2,6 +2,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
+using System.Xml;
 using Xunit;
 
 namespace WelmeRa.Tests
@@ -31,10 +32,29 @@ namespace WelmeRa.Tests
                 61 sym=' '
                 61 sym=a
                 71 funcType=4 num_of_arg=2
+                59 op1=r op2='abc'
+                58 op=2 op1=a op2=a res=r
+                59 op1=q op2='abc'
+                58 op=4 op1=a op2=a res=q
+                61 sym=' '
+                61 sym=r
+                61 sym=q
+                71 funcType=4 num_of_arg=3
                 34 sym=MTH$2", out exitCode);
             Assert.Equal(0, exitCode);
-            Assert.Contains("x=4 a=8 -8 7", output);
+            Assert.Contains("x=4 a=8 -8 7 01", output);
             Assert.EndsWith("Return value: 24" + System.Environment.NewLine, output);
+
+            // a host that loads new icode into a runtime it ran before runs the new code
+            SilRuntime runtime = Program.CreateRuntime(new StringWriter());
+            XmlDocument icode = new XmlDocument();
+            foreach (string value in new[] { "1", "2" })
+            {
+                icode.LoadXml(Icode.Xml(Module + "\n59 op1=a op2=#" + value + "\n34 sym=a"));
+                runtime.LoadIcode(icode.SelectNodes("//tokens/token"));
+                Assert.True(runtime.Initialize() && runtime.Execute());
+                Assert.Equal(value, runtime.ReturnValue.GetString(true));
+            }
         }
 
         [Fact]
@@ -63,8 +83,10 @@ namespace WelmeRa.Tests
                 22 sym=i line_n=4
                 22 sym=i line_n=5
                 34 sym=i line_n=6"));
+            string thrower = Path.GetTempFileName();
+            File.WriteAllText(thrower, Icode.Xml(Module + "\n199 sym='say \"hi\" & <go>'\n34"));
             string commands = string.Join("\n", "loadFile " + file, "setBreakpoint 4", "execute", "addToWatchList 3",
-                "singleStep", "clearBreakpoint 4", "execute", "reexecute", "compile", "cleanUp", "execute");
+                "singleStep", "clearBreakpoint 4", "execute", "reexecute", "compile", "cleanUp", "execute", "loadFile " + thrower, "execute");
             // the start runs in its own process: System.Web, which the status XML uses, hides the test host's settings
             ProcessStartInfo start = new ProcessStartInfo("mono", "WelmeRa.exe") { UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true };
             Process process = Process.Start(start);
@@ -81,6 +103,7 @@ namespace WelmeRa.Tests
             Assert.Contains(answers, a => a.Contains("name=\"endOfExecution\"") && a.Contains("<code>SUCCESS</code>") && a.Contains("<symbol name=\"i\" type=\"18\">3</symbol>"));
             Assert.Contains(answers, a => a.Contains("name=\"cannotProcessRequest\"") && a.Contains("compile"));
             Assert.Contains(answers, a => a.Contains("name=\"executionCannotBegin\""));
+            Assert.Contains(answers, a => a.Contains("name=\"exceptionThrown\" icode=\"2\" line=\"2\" callSP=\"0\" execIP=\"2\" errMsg=\"LINE 2: exception 'say &quot;hi&quot; &amp; &lt;go&gt;' has been thrown"));
         }
     }
 }

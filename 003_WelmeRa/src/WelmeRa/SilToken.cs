@@ -141,7 +141,7 @@ namespace WelmeRa
                 if (_token.val > 0)
                     ope_txt = LogicalOperNames[_token.val - 1];
             }
-            bld.AppendFormat("<elem name=\"type\" value=\"{0}\" text=\"{1}\"/>", _token.type, TokenNameText[(int)_token.type]);    // [enum Token_names], enum
+            bld.AppendFormat("<elem name=\"type\" value=\"{0}\" text=\"{1}\"/>", (int)_token.type, TokenNameText[(int)_token.type]);    // [enum Token_names], enum
             bld.AppendFormat("<elem name=\"len\" value=\"{0}\"/>", _token.len);            // [long], number of leading positions to discard
             bld.AppendFormat("<elem name=\"val\" value=\"{0}\"/>", _token.val);            // [ushort], symbol table pointer for ident or lit
             bld.AppendFormat("<elem name=\"prec\" value=\"{0}\"/>", (int)_token.prec);       // [char], left paren precedence

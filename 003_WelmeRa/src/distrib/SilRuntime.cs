@@ -1076,9 +1076,15 @@ namespace WelmeRa
                 if(nDot != -1)
                 {
                     string strName = varFunction.Name.Substring(0, nDot);
-                    ObjectProperty objProp;
-                    _externalObjects.TryGetValue(strName, out objProp);
+                    ObjectProperty objProp = null;
+                    if(_externalObjects != null)
+                        _externalObjects.TryGetValue(strName, out objProp);
                     SilSymbol symbol = null;
+                    if(objProp != null)
+                    {
+                        symbol = new SilSymbol(SymbolCount);
+                        symbol.ValueObject = objProp.Object;
+                    }
                     if(symbol == null)
                         symbol = _findSymbol(_runningObject, strName);
                     else

@@ -177,13 +177,13 @@ namespace WelmeRa
         public void
         Concat(int nArgs,SilSymbol res,SilSymbol sym)
         {
-            var items = new List<MemoryObjectMorph>(_items);
+            var items = new List<MemoryObjectMorph>(_items.Select(item => new MemoryObjectMorph(item)));
             while (nArgs > 0)
             {
                 SilSymbol arg = _getArgument(nArgs--);
                 var other = arg.ValueObject == null ? null : arg.ValueObject.GetObject() as SilBuiltInArrayObject;
                 if (other != null)
-                    items.AddRange(other._items);
+                    items.AddRange(other._items.Select(item => new MemoryObjectMorph(item)));
                 else
                     items.Add(_copyOf(arg));
             }
@@ -434,13 +434,13 @@ namespace WelmeRa
         {
             SilSymbol symValue = _getArgument(nArgs--);
             MemoryObjectMorph mom = null;
-            if (sym.ValueObject == null)
+            if (symValue.ValueObject == null)
             {
                 mom = new MemoryObjectMorph();
             }
             else
             {
-                mom = new MemoryObjectMorph(sym.ValueObject);
+                mom = new MemoryObjectMorph(symValue.ValueObject);
             }
             _items.Add(mom);
         }

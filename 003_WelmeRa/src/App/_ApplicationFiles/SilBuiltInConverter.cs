@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 
 namespace WelmeRa
 {
@@ -76,7 +77,26 @@ namespace WelmeRa
             {
                 try
                 {
-                    dValue = System.Convert.ToInt64(value, radix);
+                    if ((radix == 2)||(radix == 8)||(radix == 16))
+                    {
+                        dValue = System.Convert.ToInt64(value, radix);
+                    }
+                    else
+                    {                               // the bases Convert does not take: digit by digit
+                        if (value.Length == 0)
+                        {
+                            throw new FormatException();
+                        }
+                        foreach (char c in value.ToLowerInvariant())
+                        {
+                            int digit = "0123456789abcdefghijklmnopqrstuvwxyz".IndexOf(c);
+                            if ((digit < 0)||(digit >= radix))
+                            {
+                                throw new FormatException();
+                            }
+                            dValue = dValue * radix + digit;
+                        }
+                    }
                 }
                 catch (Exception)
                 {
@@ -104,7 +124,7 @@ namespace WelmeRa
             SpecialLanguageValues specValue = SpecialLanguageValues.specialValueInvalid;
             double dValue = 0.00;
 
-            if (!(Double.TryParse(value,out dValue)))
+            if (!(Double.TryParse(value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out dValue)))
             {
                 dValue = 0.00;
                 specValue = SpecialLanguageValues.specialValueNaN;

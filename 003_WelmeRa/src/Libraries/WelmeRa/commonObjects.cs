@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
 using System.Text;
+using System.Text.RegularExpressions;
 
 using GenericUtilities;
 
@@ -178,10 +179,11 @@ namespace WelmeRa
             return prop.GetString(false);
         }
 
-        // text as a JSON string: double quotes, with quotes and backslashes escaped
+        // text as a JSON string: double quotes, with quotes, backslashes and control characters escaped
         public static string Quote(string text)
         {
-            return "\"" + text.Replace("\\", "\\\\").Replace("\"", "\\\"") + "\"";
+            return "\"" + Regex.Replace(text.Replace("\\", "\\\\").Replace("\"", "\\\""), "[\x00-\x1f]",
+                m => m.Value == "\n" ? "\\n" : m.Value == "\r" ? "\\r" : m.Value == "\t" ? "\\t" : string.Format("\\u{0:x4}", (int)m.Value[0])) + "\"";
         }
 
         public void ParseStatic(String symValue)
@@ -284,7 +286,7 @@ namespace WelmeRa
                                 _fieldNames.Add(ts[i], i);
                             }
                         }
-                        else                            // everything else is records
+                        else if (lastOffset < _data.Length)     // everything else is records; none after a trailing newline
                         {
                             _recordStartIndex.Add(lastOffset);
                             _recordLength.Add((offset == -1 ? _data.Length : offset) - lastOffset);

@@ -161,6 +161,10 @@ namespace WelmeRa
                     {
                         last = 0;
                     }
+                    if (first < 0)
+                    {
+                        first = 0;
+                    }
                     if (first > val.Length)
                     {
                         first = val.Length;
@@ -175,6 +179,10 @@ namespace WelmeRa
                     if (first < 0)
                     {
                         first = 0;
+                    }
+                    if (last < 0)
+                    {
+                        last = 0;
                     }
                     if (last > val.Length)
                     {
@@ -289,6 +297,10 @@ namespace WelmeRa
                     {
                         start = 0;
                     }
+                    else if (start > val.Length)
+                    {
+                        start = val.Length;
+                    }
 
                     if (!caseSens)
                     {
@@ -305,6 +317,10 @@ namespace WelmeRa
                     if (start < 0)
                     {
                         start = 0;
+                    }
+                    else if (start > val.Length)
+                    {
+                        start = val.Length;
                     }
 
                     if (!caseSens)
@@ -353,7 +369,7 @@ namespace WelmeRa
                 {
                     start = 0;
                 }
-                idx = val.LastIndexOf(search, start + search.Length - 1);
+                idx = val.LastIndexOf(search, Math.Max(0, Math.Min(start + search.Length - 1, val.Length - 1)));
             }
             else
             {
@@ -523,6 +539,10 @@ namespace WelmeRa
                 {
                     start = 0;
                 }
+                else if (start > val.Length)
+                {
+                    start = val.Length;
+                }
                 targetVal = ((val.IndexOf(search, start) != -1));
             }
             else
@@ -676,7 +696,7 @@ namespace WelmeRa
 
             string search = _getStringArgument(nArgs--);
 
-            bool caseSens = false;
+            bool caseSens = true;
 
             Match match = null;
 
@@ -692,7 +712,7 @@ namespace WelmeRa
                 }
             }
 
-            if (caseSens)
+            if (!caseSens)
             {
                 match = Regex.Match(val, search, RegexOptions.IgnoreCase);
             }
@@ -809,6 +829,7 @@ namespace WelmeRa
             {
                 int to = _getIntArgument(nArgs--);
                 if (to < 0) to = Math.Max(0, val.Length + to);
+                to = Math.Min(to, val.Length);
                 if (from < val.Length && to > from && to <= val.Length)
                 {
                     targetVal = val.Substring(from, to - from);

@@ -124,7 +124,11 @@ namespace WelmeRa
                 foreach (DictionaryEntry st in _map)
                 {
                     mom = (MemoryObjectMorph)st.Value;
-                    if (mom.MorphType == SymbolDataType.sym_dattyp_str || mom.MorphType == SymbolDataType.sym_dattyp_date)
+                    if (mom == null)
+                    {
+                        val = "null";
+                    }
+                    else if (mom.MorphType == SymbolDataType.sym_dattyp_str || mom.MorphType == SymbolDataType.sym_dattyp_date)
                     {
                         val = SilBuiltInObject.Quote(mom.GetString(true));
                     }
@@ -156,7 +160,7 @@ namespace WelmeRa
         public void RemoveItem(int nArgs)
         {
             string skey = _getStringArgument(nArgs--, null);
-            if (_map[skey] != null)
+            if (_map.ContainsKey(skey))
             {
                 _map.Remove(skey);
             }

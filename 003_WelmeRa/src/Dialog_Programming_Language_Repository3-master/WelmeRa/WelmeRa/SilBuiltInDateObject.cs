@@ -1291,14 +1291,14 @@ namespace WelmeRa
          bool invalid = false;
          int year = dt.Year;
          int month = dt.Month - 1;
-         int day = dt.Day;
+         int day = 1;                     // the day is added last, so a month or year change keeps no day out of range
          int hour = dt.Hour;
          int minutes = dt.Minute;
          int seconds = dt.Second;
          int milli = dt.Millisecond;
          int yearChange = 0;
          int monthChange = 0;
-         int dayChange = 0;
+         int dayChange = dt.Day - 1;
          int hourChange = 0;
          int minuteChange = 0;
          int secondChange = 0;

@@ -29,7 +29,7 @@ namespace WelmeRa
 
         protected XmlNode _xmlNodeVaue;
         protected XmlNodeList _xmlNodeListValue;
-        protected List<object> _elements;
+        protected List<object> _elements = new List<object>();
 
         protected int _nConvertedValue;
         protected double _fConvertedValue;
@@ -273,6 +273,7 @@ namespace WelmeRa
                     break;
 
                 case SymbolDataType.sym_dattyp_undef:
+                    _sConvertedValue = _sValue;     // "NaN" or "undefined"
                     break;
 
                 case SymbolDataType.sym_dattyp_segment:
@@ -297,7 +298,7 @@ namespace WelmeRa
             switch (_morphType)
             {
                 case SymbolDataType.sym_dattyp_str:
-                    _nConvertedValue = (int)Double.Parse(_sValue);
+                    _nConvertedValue = (int)_getNumericValue(_sValue);
                     break;
 
                 case SymbolDataType.sym_dattyp_boolean:
@@ -529,7 +530,7 @@ namespace WelmeRa
             switch (_morphType)
             {
                 case SymbolDataType.sym_dattyp_str:
-                    _byteConvertedValue = Byte.Parse(_sValue);
+                    _byteConvertedValue = (byte)_getNumericValue(_sValue);
                     break;
 
                 case SymbolDataType.sym_dattyp_boolean:
@@ -1141,6 +1142,7 @@ namespace WelmeRa
             _sValue = elem._sValue;
             _tValue = elem._tValue;
             _fValue = elem._fValue;
+            _byteValue = elem._byteValue;
             _bValue = elem._bValue;
             _objectValue = elem._objectValue;
             _xmlNodeVaue = elem._xmlNodeVaue;
@@ -1817,6 +1819,7 @@ namespace WelmeRa
                     else
                     {
                     result._byteValue = (byte)(_byteValue + p._byteValue);
+                    result.MorphType = _morphType;
                     }
                     break;
 
@@ -1890,12 +1893,14 @@ namespace WelmeRa
 
                             default:
                                 result._fValue = _fValue - p.GetDouble();
+                                result.MorphType = SymbolDataType.sym_dattyp_double;
                                 break;
                         }
                     }
                     else
                     {
                         result._fValue = _fValue - p._fValue;
+                        result.MorphType = SymbolDataType.sym_dattyp_double;
                     }
                     break;
 
@@ -1919,6 +1924,7 @@ namespace WelmeRa
                     else
                     {
                         result._byteValue = (byte)(_byteValue - p._byteValue);
+                        result.MorphType = _morphType;
                     }
                     break;
 
@@ -2018,6 +2024,7 @@ namespace WelmeRa
                     else
                     {
                         result._fValue = _fValue * p._fValue;
+                        result.MorphType = SymbolDataType.sym_dattyp_double;
                     }
                     break;
 
@@ -2031,6 +2038,7 @@ namespace WelmeRa
 
                         default:
                         result._byteValue = (byte)(_byteValue * p._byteValue);
+                        result.MorphType = _morphType;
                             break;
 
                     }
@@ -2100,11 +2108,17 @@ namespace WelmeRa
                     else
                     {
                         result._fValue = _fValue / p._fValue;
+                        result.MorphType = SymbolDataType.sym_dattyp_double;
                     }
                     break;
 
                 case SymbolDataType.sym_dattyp_byte:
-                    if (p._morphType != _morphType)
+                    if (p._morphType != SymbolDataType.sym_dattyp_str && p.GetByte() == 0)
+                    {                                       // no integer division by zero
+                        result.SetNaN();
+                        result.MorphType = SymbolDataType.sym_dattyp_double;
+                    }
+                    else if (p._morphType != _morphType)
                     {
                         switch (p._morphType)
                         {
@@ -2122,6 +2136,7 @@ namespace WelmeRa
                     else
                     {
                         result._byteValue = (byte)(_byteValue / p._byteValue);
+                        result.MorphType = _morphType;
                     }
                     break;
 
@@ -2203,11 +2218,17 @@ namespace WelmeRa
                     else
                     {
                         result._fValue = _fValue % p._fValue;
+                        result.MorphType = SymbolDataType.sym_dattyp_double;
                     }
                     break;
 
                 case SymbolDataType.sym_dattyp_byte:
-                    if (p._morphType != _morphType)
+                    if (p._morphType != SymbolDataType.sym_dattyp_str && p.GetByte() == 0)
+                    {                                       // no integer division by zero
+                        result.SetNaN();
+                        result.MorphType = SymbolDataType.sym_dattyp_double;
+                    }
+                    else if (p._morphType != _morphType)
                     {
                         switch (p._morphType)
                         {
@@ -2226,6 +2247,7 @@ namespace WelmeRa
                     else
                     {
                     result._byteValue = (byte)(_byteValue % p._byteValue);
+                    result.MorphType = _morphType;
                     }
                     break;
 

@@ -610,6 +610,7 @@ public class SilRuntimeBase
 			Status = null;
 		}
 		Reset();
+		_initialized = false;
 		
 		foreach (XmlNode node in list) {
 			SilToken icode = new SilToken(this);
@@ -2126,7 +2127,7 @@ public class SilRuntimeBase
 
 		string errorTextAttr = string.Empty;
 		if (errorText != null) {
-			errorTextAttr = string.Format(" errMsg=\"{0}\"", errorText);
+			errorTextAttr = string.Format(" errMsg=\"{0}\"", HttpUtility.HtmlAttributeEncode(errorText));
 		}
 		
 		string watchList = string.Empty;
