@@ -1672,7 +1672,7 @@ namespace WelmeRa
                         if(!_builtInDatabaseObject.IsInitialized())
                         {
                             string    strError = string.Format("LINE {0}: initialization of the database object failed [{1}]\r\n", 
-                                                               _icode.Token.line_n, _builtInDatabaseObject.ErrorMessage);
+                                                               _icode.Token.line_n, _builtInDatabaseObject.ErrorMessage());
                             SetError(ErrorCodes.errcode_failed_to_initialize, strError, false, true);
                             _sendNotification(SilRuntimeBase.ELLEVO_EXECUTION_STOPPED,
                                               strError, null, false);

@@ -42,13 +42,10 @@ namespace WelmeRa
             }
         }
 
-		public string
-		ErrorMessage
+		public override string
+		ErrorMessage()
 		{
-			get
-			{
-				return (String.Empty);
-            }
+			return (String.Empty);
 		}
 
         public bool 

@@ -75,6 +75,8 @@ namespace WelmeRa
             {
                 String pattern = _getStringArgument(nArgs--);
                 _source = pattern;
+                _options = String.Empty;
+                _global = false;
                 if (nArgs > 0)
                 {
                     _options = _getStringArgument(nArgs--);

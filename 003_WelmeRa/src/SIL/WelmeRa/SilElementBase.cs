@@ -45,8 +45,10 @@ namespace WelmeRa
                     nextElem._beingRemoved = true;
                     SilElementBase next = nextElem._next;
                     nextElem._next = null;
+                    nextElem._prev = null;
                     nextElem = next;
                 }
+                _next = null;
             }
         }
     }

@@ -88,7 +88,7 @@ namespace WelmeRa
                         }
                         return;
                     }
-                    _object.Value(DateTime.MinValue, SpecialLanguageValues.specialValueInvalid);
+                    _object.Value(0d, SpecialLanguageValues.specialValueInvalid);
                     return;
 
                 default:

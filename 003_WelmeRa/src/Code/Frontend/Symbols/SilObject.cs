@@ -17,7 +17,7 @@ namespace WelmeRa
         protected int _lineNumber         = -1;
         protected TokenType _objectType   = TokenType.type_illegal;
 
-        public SilObject(int id, SilSymbol sym, bool backEndActive = false) : base(id, sym, false)
+        public SilObject(int id, SilSymbol sym, bool backEndActive = false) : base(id, sym, backEndActive)
         {
             _stackFrames.SetOwnerObject(this);
             _objectFrame = null;
