@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Globalization;
 using DbServices;
 using GenericUtilities;
 using Xunit;
@@ -36,6 +37,12 @@ namespace WelmeRa.Tests
             Assert.False(bad.Open);
             Assert.True(bad.IsError);
             Assert.Contains("password authentication failed", bad.LastError);
+            Assert.True(bad.ExecuteNonQuery("select 1").IsError);
+            Assert.Null(bad.ExecuteQuery("select 1"));
+            Assert.Contains("password authentication failed", bad.LastError);
+
+            // the fields not set are read from a connection string
+            Assert.Equal("welmera", new DbClient("oracle") { ConnectionString = "User ID=welmera;Password=welmera" }.Username);
         }
 
         [Fact]
@@ -57,6 +64,9 @@ namespace WelmeRa.Tests
             JSONParser parser = new JSONParser();
             Assert.NotNull(parser.LoadJSON(db.FormatResultJson(db.ExecuteQuery("select 'say \"hi\"' as v"), false)));
             Assert.Contains(parser.PropertiesList, p => "say \"hi\"".Equals(p.Value));
+            DataTable said = db.ExecuteQuery("select 'say \"hi\"' as v, 'a' || chr(10) || 'b' as w");
+            Assert.Contains("\"value\":\"a\\u000ab\"", db.FormatResultJson(said, false));
+            Assert.Equal("{\"v\":\"say \\\"hi\\\"\",\"w\":\"a\nb\"}", db.FormatResultKeyValue(said, false));
             Assert.Equal("\"id\",\"name\",\"price\"\r\n\"1\",\"a<b\",\"2.5\"\r\n\"2\",\"two\",\"3\"\r\n", db.FormatResultCSV(dt, "includeHeader"));
             Assert.Equal("\"id\":\"1\",\"name\":\"a<b\",\"price\":\"2.5\"", db.FormatResultKeyValue(dt, 0, false, true));
             Assert.Equal("select * from d_query where rownum <= 100", db.SelectSampleFromTable("d_query"));
@@ -74,6 +84,14 @@ namespace WelmeRa.Tests
             Sql(db, "insert into d_trx values (2)");
             db.Commit();
             Assert.Equal("\r\n\"2\"\r\n", db.FormatResultCSV(db.ExecuteQuery("select id from d_trx")));
+            // a transaction left open by a disconnect is gone with it
+            db.BeginTransaction();
+            db.Disconnect();
+            Sql(db, "insert into d_trx values (3)");
+            db.BeginTransaction();
+            Sql(db, "insert into d_trx values (4)");
+            db.Commit();
+            Assert.Equal("\r\n\"2\"\r\n\"3\"\r\n\"4\"\r\n", db.FormatResultCSV(db.ExecuteQuery("select id from d_trx order by id")));
         }
 
         [Fact]
@@ -90,6 +108,14 @@ namespace WelmeRa.Tests
             SpCallingSequence greet = new SpCallingSequence("d_greet", new DatabaseParameter("n", DbType.String, "bob"), new DatabaseParameter("greeting", DbType.String));
             Assert.Equal(1, db.ExecuteNonQuery(greet).ReturnValue);
             Assert.Equal("hello bob", greet["greeting"].Value);
+            // a sequence built by Add reads its outputs back; a parameter replaced by name is sent as given
+            SpCallingSequence added = new SpCallingSequence { Name = "d_add" };
+            added.Add(new DatabaseParameter("a", DbType.Int32, 2));
+            added.Add(new DatabaseParameter("b", DbType.Int32, 3));
+            added.Add(new DatabaseParameter("total", DbType.Int32));
+            added["a"] = new DatabaseParameter("a", DbType.Int32, 10);
+            db.ExecuteNonQuery(added);
+            Assert.Equal(13, added["total"].Value);
             Assert.Equal(9, db.GetIntegerValue(db.ExecuteQuery("exec d_add a=4,5"), 0, "total", -1));
             Sql(db, "drop table if exists d_log", "create table d_log (i int, m varchar(20))",
                 "create or replace function d_put(i int, m varchar) returns void as $$ begin insert into d_log values (i, m); end $$ language plpgsql",
@@ -145,6 +171,16 @@ namespace WelmeRa.Tests
             upd.Set("name = {0}", "x");
             upd.Where("id = {0}", 1);
             Assert.Equal("update d_table set name = 'x' where id = 1", upd.SQL);
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                Assert.Equal("2.5 0.25 '2020/01/02 03:04:05.000'", string.Join(" ", DbInterface.PrepareValue(2.5), DbInterface.PrepareValue(0.25m), DbInterface.PrepareValue(new DateTime(2020, 1, 2, 3, 4, 5))));
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
     }
 }

@@ -11,7 +11,7 @@ using Npgsql;
 
 namespace Oracle.ManagedDataAccess.Client
 {
-    public enum OracleDbType { Varchar2, Single, Double }
+    public enum OracleDbType { Varchar2, Single, Double, RefCursor }
 
     public class OracleConnection : IDisposable
     {

@@ -2,6 +2,7 @@ using GenericUtilities;
 using System;
 using System.Data;
 using System.Text;
+using System.Text.RegularExpressions;
 
 namespace DbServices
 {
@@ -9,7 +10,7 @@ namespace DbServices
     {
         public enum DbClientType { invalid = 0, sql, oracle, access }
 
-        private int _lockTimeout;
+        private int _lockTimeout = -1;
         private int _commandTimeout = -1;
         private bool _spRequest;
         private int _response;
@@ -488,7 +489,7 @@ namespace DbServices
                 _lastErrorCode = e1.HResult;
                 _open = false;
             }
-            return true;
+            return _open;
         }
         /// <summary>
         /// Close the connection to the server database
@@ -622,7 +623,7 @@ namespace DbServices
         {
             _lastErrorCode = 0;
             DatabaseReturnValue ret = null;
-            if (!_connect()) { return new DatabaseReturnValue(); }
+            if (!_connect()) { return new DatabaseReturnValue(-1, _lastErrorCode, _lastError); }
             _lastError = null;
             _dbServer.PrepareNonQuery();
             _setCommandTimeout(cmdTimeout);
@@ -996,7 +997,7 @@ namespace DbServices
                         val = Convert.ToString(obj);
                     }
                     buf.AppendFormat("{0}{1}{{\"colName\":\"{2}\", \"type\":\"{3}\", \"value\":\"{4}\"}}",
-                        lineBreak, indent3, col.ColumnName, typeStr, val.Replace("\\", "\\\\").Replace("\"", "\\\""));
+                        lineBreak, indent3, col.ColumnName, typeStr, Regex.Replace(val.Replace("\\", "\\\\").Replace("\"", "\\\""), "[\x00-\x1f]", m => string.Format("\\u{0:x4}", (int)m.Value[0])));
                 }
                 buf.AppendFormat("{0}{2}]{0}{1}}}", lineBreak, indent1, indent2);
             }
@@ -1081,7 +1082,7 @@ namespace DbServices
                     if (cntc++ > 0) {
                         buf.AppendFormat(",{0}", lineBreak);
                     }
-                    buf.AppendFormat("\"{0}\":\"{1}\"", col.ColumnName, val);
+                    buf.AppendFormat("\"{0}\":\"{1}\"", col.ColumnName, val.Replace("\\", "\\\\").Replace("\"", "\\\""));
                 }
                 buf.AppendFormat("{0}}}", lineBreak);
             }
@@ -1115,7 +1116,7 @@ namespace DbServices
                 if (cntc > 0) {
                     buf.AppendFormat(",{0}", lineBreak);
                 }
-                buf.AppendFormat("\"{0}\"{1}\"{2}\"", col.ColumnName, includeFieldSep ? ":" : ",", val);
+                buf.AppendFormat("\"{0}\"{1}\"{2}\"", col.ColumnName, includeFieldSep ? ":" : ",", val.Replace("\\", "\\\\").Replace("\"", "\\\""));
                  cntc++;
             }
             return buf.ToString();

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Text;
 using System.Data;
 using System.Data.SqlClient;
@@ -112,6 +113,7 @@ namespace DbServices
 				_conn.Close();
 				_conn.Dispose();
 			}
+			_trx = null;		// closing the connection rolled it back
 			
 			CleanUp();
 		}
@@ -443,7 +445,7 @@ namespace DbServices
 				if (par.Type == DbType.String || par.Type == DbType.AnsiString)
 				{
 					p.SqlDbType = SqlDbType.VarChar;
-					p.Size = (int) par.Value;
+					p.Size = par.Value is int ? (int) par.Value : par.Value == null ? par.Size : par.Value.ToString().Length;
 					par.Value = null;
 				}
 				else if (par.Type == DbType.Int32 || par.Type == DbType.Int64)
@@ -482,6 +484,7 @@ namespace DbServices
 			SqlCommand sco = new SqlCommand();
 			
 			sco.Connection = _conn;
+			sco.Transaction = _trx;
 			sco.CommandText = sql;
 			sco.CommandType = saveStoredProcedure ? System.Data.CommandType.StoredProcedure : System.Data.CommandType.Text;
 			if (_commandTimeout != -1)
@@ -536,6 +539,7 @@ namespace DbServices
 			
 			sda.SelectCommand = new SqlCommand();
 			sda.SelectCommand.Connection = _conn;
+			sda.SelectCommand.Transaction = _trx;
 			sda.SelectCommand.CommandText = sql;
 			sda.SelectCommand.CommandType = saveStoredProcedure ? System.Data.CommandType.StoredProcedure : System.Data.CommandType.Text;
 			if (_commandTimeout != -1)
@@ -587,6 +591,7 @@ namespace DbServices
 			
 			sda.SelectCommand = new SqlCommand();
 			sda.SelectCommand.Connection = _conn;
+			sda.SelectCommand.Transaction = _trx;
 			sda.SelectCommand.CommandText = sql;
 			sda.SelectCommand.CommandType = saveStoredProcedure ? System.Data.CommandType.StoredProcedure : System.Data.CommandType.Text;
 			if (_commandTimeout != -1)
@@ -899,6 +904,9 @@ namespace DbServices
 					case "procedure":
 						type = "P";
 						break;
+					case "trigger":
+						type = "TR";
+						break;
 				}
 								
 				sql = string.Format("SELECT name FROM sysobjects WHERE name = '{0}' AND type = '{1}'", _escapeLiteral(name), _escapeLiteral(type));
@@ -1061,9 +1069,8 @@ namespace DbServices
 			else if (t == typeof(byte))
 			{
 				byte[] buff = new byte[1] {(byte) val};
-				string ss = Encoding.ASCII.GetString(buff);
 				
-				ret = string.Format("convert(binary,'{0}')", _escapeLiteral(ss));
+				ret = "0x" + BitConverter.ToString(buff).Replace("-", "");
 			}
 			else if (t == typeof(char))
 			{
@@ -1072,9 +1079,8 @@ namespace DbServices
 			else if (t == typeof(byte[]))
 			{
 				byte[] buff = (byte[]) val;
-				string ss = Encoding.ASCII.GetString(buff);
 
-				ret = string.Format("convert(binary,'{0}')", _escapeLiteral(ss));
+				ret = "0x" + BitConverter.ToString(buff).Replace("-", "");
 			}
 			else if (t == typeof(char[]))
 			{
@@ -1088,15 +1094,15 @@ namespace DbServices
 			{
 				DateTime d = (DateTime) val;
 
-				ret = string.Format("convert(datetime,'{0} {1}')", d.ToShortDateString(), d.ToShortTimeString());
+				ret = string.Format("convert(datetime,'{0}',126)", d.ToString("yyyy-MM-ddTHH:mm:ss.fff", CultureInfo.InvariantCulture));
 			}
 			else if (t == typeof(Double))
 			{
-				ret = ((Double) val).ToString();
+				ret = ((Double) val).ToString(CultureInfo.InvariantCulture);
 			}
 			else if (t == typeof(Single))
 			{
-				ret = ((Single) val).ToString();
+				ret = ((Single) val).ToString(CultureInfo.InvariantCulture);
 			}
 			else
 			{

@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Globalization;
 using System.Data.OleDb;
 using System.Text;
 using GenericUtilities;
@@ -91,6 +92,7 @@ namespace DbServices
                 _conn.Close();
                 _conn.Dispose();
             }
+            _trx = null;        // closing the connection rolled it back
 
             CleanUp();
         }
@@ -379,6 +381,7 @@ namespace DbServices
 
             OleDbCommand sqlCommand = new OleDbCommand();            
             sqlCommand.Connection = _conn;
+            sqlCommand.Transaction = _trx;
             sqlCommand.CommandText = sql;
             sqlCommand.CommandType = (IsSP) ? System.Data.CommandType.StoredProcedure : System.Data.CommandType.Text;
 
@@ -417,6 +420,7 @@ namespace DbServices
             OleDbDataAdapter sqlDA = new OleDbDataAdapter();
             sqlDA.SelectCommand = new OleDbCommand();
             sqlDA.SelectCommand.Connection = _conn;
+            sqlDA.SelectCommand.Transaction = _trx;
             sqlDA.SelectCommand.CommandText = sql;
             sqlDA.SelectCommand.CommandType = (IsSP) ? System.Data.CommandType.StoredProcedure : System.Data.CommandType.Text;
             
@@ -453,6 +457,7 @@ namespace DbServices
             OleDbDataAdapter sqlDA = new OleDbDataAdapter();
             sqlDA.SelectCommand = new OleDbCommand();
             sqlDA.SelectCommand.Connection = _conn;
+            sqlDA.SelectCommand.Transaction = _trx;
             sqlDA.SelectCommand.CommandText = sql;
             sqlDA.SelectCommand.CommandType = (IsSP) ? System.Data.CommandType.StoredProcedure : System.Data.CommandType.Text;
             
@@ -821,10 +826,7 @@ namespace DbServices
                 strVal = ((long) val).ToString();                
             }
             else if (t == typeof(byte)) {
-                byte[] arr = new byte[1];
-                arr[0] = (byte) val;
-                string str = System.Text.Encoding.ASCII.GetString(arr);
-                strVal = string.Format("convert(binary,'{0}')", str.Replace("'", "''"));
+                strVal = ((byte) val).ToString();
             }
             else if (t == typeof(char)) {
                 strVal = string.Format("'{0}'", ((char) val).ToString().Replace("'", "''"));                
@@ -842,13 +844,13 @@ namespace DbServices
             }
             else if (t == typeof(DateTime)) {                
                 DateTime dt = (DateTime) val;
-                strVal = string.Format("convert(datetime,'{0} {1}')", dt.ToShortDateString(), dt.ToShortTimeString());
+                strVal = string.Format("#{0}#", dt.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture));
             }
             else if (t == typeof(Double)) {
-                strVal = ((double) val).ToString();
+                strVal = ((double) val).ToString(CultureInfo.InvariantCulture);
             }
             else if (t == typeof(Single)) {
-                strVal = ((float) val).ToString();
+                strVal = ((float) val).ToString(CultureInfo.InvariantCulture);
             }
             else {
                 strVal = "'<<UNKNOWN>>'";

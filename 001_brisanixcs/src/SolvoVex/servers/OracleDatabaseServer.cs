@@ -102,6 +102,7 @@ namespace DbServices
                 _conn.Close();
                 _conn.Dispose();
             }
+            _trx = null;        // closing the connection rolled it back
             CleanUp();
         }
 
@@ -335,8 +336,10 @@ namespace DbServices
             }
             if (par.Output) {
                 p.Direction = ParameterDirection.Output;
+                if (par.Cursor)
+                    p.OracleDbType = OracleDbType.RefCursor;
                 // this is for Object; temporarily force conventional type, and size it
-                if (par.Type == DbType.String || (int)par.Type == 0) {
+                else if (par.Type == DbType.String || (int)par.Type == 0) {
                     p.OracleDbType = OracleDbType.Varchar2;
                     p.Size = par.Size;
                 }

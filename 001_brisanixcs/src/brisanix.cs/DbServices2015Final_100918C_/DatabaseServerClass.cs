@@ -99,8 +99,8 @@ namespace DbServices
             get { return _connectionString; }
             set { 
                 _connectionString = value;
-                // OK to set local parameters from given connection string (if local fields not set)
-                if (_serverAddress == null) {
+                // OK to set local parameters from given connection string (if local fields not set: the address is its default)
+                if (_serverAddress == null || _serverAddress == "localhost") {
                     string [] pars = _connectionString.Split(';');
                     foreach (string p in pars) {
                         string [] par = p.Split('=');

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Text;
 
 namespace DbServices
@@ -155,7 +156,9 @@ namespace DbServices
             }
             if (t == typeof(int)) { return ((int)obj).ToString(); }
             if (t == typeof(long)) { return ((long)obj).ToString(); }
-            if (t == typeof(DateTime)) { DateTime dt = (DateTime)obj; return String.Format("'{0}'", dt.ToString("yyyy/MM/dd HH:mm:ss.fff")); }
+            if (t == typeof(decimal) || t == typeof(double) || t == typeof(float)) { return Convert.ToString(obj, CultureInfo.InvariantCulture); }
+            if (t == typeof(Guid)) { return String.Format("'{0}'", obj); }
+            if (t == typeof(DateTime)) { DateTime dt = (DateTime)obj; return String.Format("'{0}'", dt.ToString("yyyy/MM/dd HH:mm:ss.fff", CultureInfo.InvariantCulture)); }
             if (t == typeof(bool)) { bool val = (bool)obj; if (!val) return "0"; return "1"; }
             return "null";
         }

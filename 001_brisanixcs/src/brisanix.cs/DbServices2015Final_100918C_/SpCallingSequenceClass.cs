@@ -72,8 +72,8 @@ namespace DbServices
                 return null;
             }
             set {
-                foreach (DatabaseParameter p in _list) {
-                    if (p.Name == name) p.Value = value;
+                for (int i = 0; i < _list.Count; i++) {
+                    if (_list[i].Name == name) _list[i] = value;
                 }
             }
         }
@@ -99,6 +99,7 @@ namespace DbServices
         public void Add(DatabaseParameter p)
 		{
 			if (_list == null) _list = new List<DatabaseParameter>();
+			if (p.Output) _outputPresent = true;
 			_list.Add(p);
 		}
 

@@ -42,14 +42,14 @@ namespace DbServices
             get { 
                 string _name = name.ToUpper();
                 DatabaseParameter par = (DatabaseParameter)_params[_name];
-                return par.Value;
+                return par == null ? null : par.Value;
             }
         }
 
         public System.Data.DbType Type(string name) {
             string _name = name.ToUpper();
             DatabaseParameter par = (DatabaseParameter)_params[_name];
-            return par.Type;
+            return par == null ? DbType.Object : par.Type;
         }
 
         public DatabaseParameter this[int inx] {
