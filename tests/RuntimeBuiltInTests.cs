@@ -96,7 +96,7 @@ namespace WelmeRa.Tests
         {
             Assert.Equal("|t=Hello, World|len=12|sub1=World|sub2=Hello|substr1=Wor|substr2=|io=4|io2=-1|lio=8|up=HELLO, WORLD|low=hello, world"
                 + "|ch=e|cc=101|fcc=Hi|inc=true|mt=ll,l|rep=Hello, There|cat=Hello, World!|se=7|sw=true|ew=true|sl=World|sl2=Hello|splen=2|sp1=World"
-                + "|se2=-1|lio2=10|sub3=|io3=-1|inc2=false|sl3=World",
+                + "|se2=-1|lio2=10|sub3=|io3=-1|inc2=false|sl3=World|ch2=H",
                 Icode.Run(Module + @"
                 59 op1=s op2='  Hello, World  '
                 71 funcType=29 num_of_arg=0 op1=s res=t
@@ -171,8 +171,10 @@ namespace WelmeRa.Tests
                 71 funcType=23 num_of_arg=2 op1=t res=inc2
                 61 sym=#7
                 61 sym=#50
-                71 funcType=32 num_of_arg=2 op1=t res=sl3" + Icode.Print("t", "len", "sub1", "sub2", "substr1", "substr2", "io", "io2", "lio", "up", "low", "ch", "cc", "fcc", "inc", "mt", "rep", "cat", "se", "sw", "ew", "sl", "sl2", "splen", "sp1",
-                "se2", "lio2", "sub3", "io3", "inc2", "sl3")));
+                71 funcType=32 num_of_arg=2 op1=t res=sl3
+                61 sym='x'
+                71 funcType=20 num_of_arg=1 op1=t res=ch2" + Icode.Print("t", "len", "sub1", "sub2", "substr1", "substr2", "io", "io2", "lio", "up", "low", "ch", "cc", "fcc", "inc", "mt", "rep", "cat", "se", "sw", "ew", "sl", "sl2", "splen", "sp1",
+                "se2", "lio2", "sub3", "io3", "inc2", "sl3", "ch2")));
         }
 
         [Fact]
