@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Drawing;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
@@ -39,9 +40,12 @@ namespace WelmeRa.Tests
             Assert.True(Utilities.CheckFile(file));
             Assert.Equal("report.bak", Utilities.TranslateWildcard("report.txt", "*.bak"));
             Assert.Equal("hello" + Environment.NewLine, Utilities.RunProcess("/bin/echo", "-returnLog", false, "hello"));
+            Assert.EndsWith("\n20000\n", Utilities.RunProcess("/usr/bin/seq", "-returnLog", false, "1", "20000"));
             string name = "welmera-" + Guid.NewGuid();
             Assert.True(Utilities.IsSingleInstance(name));
             Assert.False(Utilities.IsSingleInstance(name));
+            Assert.Equal("b", Utilities.ExtractText("a|b|c", "|", "|"));
+            Assert.Equal("x", Utilities.ExtractText("<<x>>", "<<", ">>"));
             Assert.Equal("in.xml", Utilities.GetArgument("-file:in.xml", "-file"));
             Assert.True(Utilities.IsArgument("-file=in.xml", "-file"));
             Utilities.DeleteFolder(root, true, true);
@@ -73,6 +77,36 @@ namespace WelmeRa.Tests
             Assert.Equal(42, Utilities.FindValueNumber(xml.XML, "/root/n", null, -1));
             Assert.True(Utilities.FindValueBoolean(xml.XML, "/root/b", null));
             Assert.Equal(-1, Utilities.FindValueNumber(xml.XML, "/root/none", null, -1));
+            Assert.Equal(string.Empty, new XmlHelper("<root/>").GetStringAttr("none", "x", false));
+
+            // comments and a repeated name in a property file, a file with another root element
+            ItemProperties commented = new ItemProperties();
+            Assert.True(commented.LoadXml("<properties><!-- note --><a>1</a><a>2</a></properties>"));
+            Assert.Equal("1", commented["a"]);
+            commented["b"] = "x";
+            Assert.Equal("<properties><!-- note --><a>1</a><a>2</a><b>x</b></properties>", commented.GetText());
+            ItemProperties other = new ItemProperties();
+            Assert.True(other.LoadXml("<settings><k>v</k></settings>"));
+            other["c"] = "d";
+            Assert.Equal("<settings><k>v</k><properties><c>d</c></properties></settings>", other.GetText());
+
+            // items set by a path and an attribute, under the root after a declaration; numbers with a dot in any culture
+            XmlHelper items = new XmlHelper("<?xml version=\"1.0\"?><root/>");
+            items.SetItemNode(null, "a/b", "id", "5");
+            items.SetItemNode(null, "a/b", "id", "6");
+            Assert.Equal("<root><a><b id=\"5\" /><b id=\"6\" /></a></root>", items.XML.DocumentElement.OuterXml);
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                XmlHelper numbers = new XmlHelper("<root x=\"1.5\"><n>2.5</n></root>");
+                Assert.Equal(2.5, numbers.GetNumericValue(numbers.XML.DocumentElement, "n", true));
+                Assert.Equal(1.5, numbers.GetNumericAttr(numbers.XML.DocumentElement, "", "x", true));
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
 
         [Fact]
@@ -107,6 +141,9 @@ namespace WelmeRa.Tests
             File.WriteAllText(Path.Combine(source, "map.txt"), "v2!");
             Assert.True(environment.CheckFiles("files", source));
             Assert.Equal("v2!", File.ReadAllText(Path.Combine(local, module, "files", "map.txt")));
+            int version;
+            Assert.Equal("a_[2].txt", environment.FindFileWithVersion(new[] { new FileInfo("a_[2].txt"), new FileInfo("a_[1].txt") }, "a.txt", out version).Name);
+            Assert.Equal(2, version);
 
             UserPreferences preferences = new UserPreferences();
             Assert.True(preferences.LoadXml("<lang>en</lang>"));
@@ -125,7 +162,9 @@ namespace WelmeRa.Tests
             UserProfile system = new UserProfile();
             Assert.True(system.GetSystemUser());
             Assert.Equal(Environment.UserName, system.Name);
-            Assert.Equal(Environment.UserName, new UserDetails(UserDetails.UserType.system).Username);
+            UserDetails details = new UserDetails(UserDetails.UserType.system);
+            Assert.Equal(Environment.UserName, details.Username);
+            Assert.NotEqual(DateTime.MinValue, details.LastLogin);
             UserDetails fake = new UserDetails(UserDetails.UserType.fake);
             fake.Username = "tester";
             fake.FullName = "Test Er";
@@ -147,6 +186,10 @@ namespace WelmeRa.Tests
             Assert.False(user.HasAccessRight("Read,Delete"));
             Assert.True(user.HasAccessRight("Delete|Write"));
             Assert.False(user.HasAccessRight("Delete|Nothing"));
+            user.RemoveRight(new RightProfile("r2", "Write"));
+            Assert.False(user.HasAccessRight("Write"));
+            user.AddRole(new RoleProfile("o1", "Clerk"));
+            Assert.Equal("Clerk", user.RoleNames);
             user.AddRole(new RoleProfile("o2", "Boss", true));
             Assert.True(user.HasAccessRight("Delete"));
         }
@@ -193,6 +236,15 @@ namespace WelmeRa.Tests
             Assert.Same(rule, other.FindItemThatOverrides("i1"));
             rule.ScriptText = "return 1;";
             Assert.Equal("return 1;", rule.ScriptText);
+
+            GenericItem newArchive = Folder("f2", "Archive", "/Archive");
+            Assert.True(db.AddFolder("f2", newArchive, true));
+            Assert.Same(newArchive, db.FindFolderByPath("/archive"));
+            Assert.True(db.RemoveFolder("f2"));
+            Assert.Null(db.FindFolderByPath("/archive"));
+
+            CustomProperty copied = new CustomProperty(new CustomProperty("p", 1, false, true) { RuleOnEntry = "in", RuleOnExit = "out" });
+            Assert.Equal("in out", copied.RuleOnEntry + " " + copied.RuleOnExit);
         }
 
         [Fact]
@@ -224,10 +276,12 @@ namespace WelmeRa.Tests
             Form form = new Form();
             form.Controls.Add(grid);
             form.Show();
-            Utilities.PopulateGrid(grid, table, "Name=name", "Kind='fixed'");
+            grid.Columns.Add("Big", "Big");
+            Utilities.PopulateGrid(grid, table, "Name=name", "Kind='fixed'", "Big=big");
             Assert.Equal("b", grid.Rows[1].Cells["Name"].Value);
             Assert.Equal("fixed", grid.Rows[0].Cells["Kind"].Value);
             Assert.Equal(1, Utilities.FindString(grid, "Name", "b"));
+            Assert.Equal(1, Utilities.FindString(grid, "Big", "8"));
             ComboBox combo = new ComboBox();
             Utilities.PopulateComboBox(combo, table, "name");
             Assert.Equal(new object[] { "a", "b" }, combo.Items.Cast<object>());

@@ -16,6 +16,8 @@ namespace WelmeRa.Tests
             Assert.Equal(Environment.GetEnvironmentVariable("HOME") + "/world", Utilities.TranslateText("${env:HOME}/${Who}"));
             Assert.Equal("user " + Environment.GetEnvironmentVariable("USER"), Utilities.TranslateText("user %USER%", false, true));
             Assert.Throws<ApplicationException>(() => Utilities.TranslateText("${env:NO_SUCH_VARIABLE_X}", true, false));
+            Assert.Throws<ApplicationException>(() => Utilities.TranslateText("${NoSuchSymbolX}", true, false));
+            Assert.Equal("[]", Utilities.TranslateText("[${NoSuchSymbolX}]"));
         }
 
         [Fact]
@@ -45,6 +47,8 @@ namespace WelmeRa.Tests
             JSONParser parser = new JSONParser();
             Assert.Equal(0, parser.LoadJSON("[]").Properties[0].Count);
             Assert.Equal(JSONParser.ObjectKind.arrayType, parser.Kind);
+            Assert.Equal(2, parser.LoadJSON("\r\n[1,2]").Properties[0].Count);
+            Assert.Equal(JSONParser.ObjectKind.arrayType, parser.Kind);
             JSONObject obj = parser.LoadJSON("{\"order\":{\"id\":7,\"lines\":[1,2]},\"grid\":[[1,2],[3]],\"flags\":[true,false,null],\"status\":\"open\"}");
             Assert.Equal(new[] { "order", "grid", "flags", "status" }, obj.Properties.Select(p => p.Name));
             Assert.Equal(new[] { 2, 1 }, obj.Properties[1].Values.Select(v => v.Count));
@@ -66,6 +70,12 @@ namespace WelmeRa.Tests
             Assert.Equal("A, B ,\u007fX,Y\u007f", copy[0]);
             Assert.Equal("Y\u007f", copy.Right(2));
             Assert.Equal("B ,\u007fX,Y\u007f", copy.Substring(3, 0));
+            Assert.Equal(string.Empty, copy.Right(99));
+            Assert.Equal(2, new TokenString("a,b").Split(",", true, false));
+            TokenString cased = new TokenString("xab,ab", false, false) { CaseSensitive = true };
+            cased.Split(",");
+            Assert.Equal(1, cased.LocateEx("AB", false, TokenString.TokenMatchMethodType.matchEqual));
+            Assert.Equal(1, new DataRef(new DataRef("abc")).Find("b", 0));
             TokenString lines = new TokenString("one\r\ntwo\nthree");
             Assert.Equal(3, lines.SplitByLine());
             Assert.Equal("three", lines[2]);

@@ -85,10 +85,11 @@ namespace GenericUtilities
       {
         if (!replace) return false;
         _folders.Remove(id);
+        _folderPaths.Remove(xfld.ItemPath);
       }
 
       _folders.Add(id,fld);
-      _folderPaths.Add(fld.ItemPath,fld);
+      _folderPaths[fld.ItemPath] = fld;
 
       if (fld.IsRootType)
       {
@@ -157,6 +158,11 @@ namespace GenericUtilities
 
     public bool RemoveFolder(string id)
     {
+      GenericItem fld = null;
+      if (_folders.TryGetValue(id,out fld))
+      {
+        _folderPaths.Remove(fld.ItemPath);
+      }
       return _folders.Remove(id);
     }
 

@@ -263,7 +263,7 @@ namespace GenericUtilities
         role = FindRoleByName(item,false);
         if (role != null)
         {
-          _roles.Add(role.ID,role);
+          _roles.Add(role.Name,role);
         }
       }
       _changed = true;
@@ -401,7 +401,7 @@ namespace GenericUtilities
         right = FindRightByName(item,false);
         if (right != null)
         {
-          _rights.Add(right.ID,right);
+          _rights.Add(right.Name,right);
         }
       }
       _changed = true;

@@ -318,6 +318,9 @@ namespace GenericUtilities
 			{
 				switch (_userType) 
 				{ 
+					case UserType.system: 
+						_lastLogin = value; 
+						break; 
 					case UserType.client: 
 						_clientLastLogin = value; 
 						break; 

@@ -289,11 +289,11 @@ namespace GenericUtilities
 					// compare potential matches                   
 					if (searchBaseName == fileName)
 					{ // found correct name (e.g., ver not included in name)
-                        if (maxVer > ver)
-						{
+                        if (maxVer > ver || maxMaxFile == null)
+						{ // the highest version found so far
 							ver = maxVer;
+							maxMaxFile = file;
 						}
-                        maxMaxFile = file;
 					}
 				}
 			}

@@ -1,4 +1,6 @@
 using System;
+using System.Globalization;
+using System.Linq;
 using System.Xml;
 using System.Windows.Forms;
 
@@ -152,7 +154,7 @@ namespace GenericUtilities
       if (tempValue.Length > 0)
       {
         double rc = -1;
-        if (double.TryParse(tempValue,out rc))
+        if (double.TryParse(tempValue,NumberStyles.Float | NumberStyles.AllowThousands,CultureInfo.InvariantCulture,out rc))
         {
           return rc;
         }
@@ -170,7 +172,7 @@ namespace GenericUtilities
       if (val.Length > 0)
       {
         double dVal = def;
-        if (double.TryParse(val,out dVal))
+        if (double.TryParse(val,NumberStyles.Float | NumberStyles.AllowThousands,CultureInfo.InvariantCulture,out dVal))
         {
           return dVal;
         }
@@ -193,7 +195,8 @@ namespace GenericUtilities
         _node = _xml.SelectSingleNode(key);
         if (_node == null)
         {
-          throw new System.ApplicationException("XmlNode element is null, GetStringAttr(3) can't proceed");
+          if (required) throw new System.ApplicationException("XmlNode element is null, GetStringAttr(3) can't proceed");
+          return string.Empty;
         }
         return GetStringAttr(_node,"",attr,string.Empty,required);     // the key found the node already
       }
@@ -332,7 +335,7 @@ namespace GenericUtilities
 
         name = itemName;
         tokens = name.Split(new char[] {'/'});
-        count = tokens.Length;
+        count = tokens.Count(t => t.Length > 0);     // index counts the same tokens
         index = 0;
 
         foreach(string token in tokens)
@@ -340,12 +343,12 @@ namespace GenericUtilities
           if (token.Length == 0) continue;
           index++;
           if (tempNode == null) tempNode = _node;
-          if (tempNode == null) tempNode = _xml.FirstChild;
+          if (tempNode == null) tempNode = _xml.DocumentElement;
           
           adding = false;
           if (forceAdd && index == count) adding = true;
 
-          tempNode = GetNode(tempNode,token,attr,val,adding);
+          tempNode = GetNode(tempNode,token,index == count ? attr : null,val,adding);     // the attribute is the last element's
         }
       }
 

@@ -219,21 +219,24 @@ namespace GenericUtilities
 
             // get root node and its children
             _rootNode = _xml.SelectSingleNode(_baseNodePath);
+            if (_rootNode == null && _xml.DocumentElement != null)
+                _rootNode = _xml.DocumentElement.SelectSingleNode(_baseNodePath);    // under another root element
             if (_rootNode == null)
             {
                 _rootNode = _xml.CreateElement(_baseNodePath);
-                _xml.AppendChild(_rootNode);
+                (_xml.DocumentElement ?? (XmlNode)_xml).AppendChild(_rootNode);
                 // save the document
                 Update(null);
             }
             else
             {
                 string key, val;
-                foreach (XmlNode n in _rootNode.ChildNodes)
+                foreach (XmlNode n in _rootNode.SelectNodes("*"))   // elements; a comment is no property
                 {
                     key = n.Name;
                     val = n.InnerText;
-                    _properties.Add(key, val);
+                    if (!_properties.ContainsKey(key))      // the first of two, as SetItemNode writes it
+                        _properties.Add(key, val);
                 }
             }
 
@@ -251,7 +254,7 @@ namespace GenericUtilities
 
             // the keys removed from the properties leave the file too
             for (int i = _rootNode.ChildNodes.Count - 1; i >= 0; i--)
-                if (!_properties.ContainsKey(_rootNode.ChildNodes[i].Name))
+                if (_rootNode.ChildNodes[i].NodeType == XmlNodeType.Element && !_properties.ContainsKey(_rootNode.ChildNodes[i].Name))
                     _rootNode.RemoveChild(_rootNode.ChildNodes[i]);
         }
     }

@@ -184,6 +184,8 @@ namespace GenericUtilities
                 tranText = GetUserSymbol(varName, localSymbols);
                 if (tranText.Length == 0)
                     tranText = GetSystemSymbol(varName);
+                if (tranText.Length == 0)
+                    tranText = null;        // not defined
             }
 
             if (tranText == null)
@@ -214,7 +216,7 @@ namespace GenericUtilities
                 altDiskInfo = string.Format("{0}:", Char.ToUpper(diskInfo[0]));
 
             StringBuilder sb = new StringBuilder();
-            int phase = 0;
+            int phase = 1;                  // with no disk matched, parts[1] is empty: the path starts with \\ again
             ManagementScope scope = new ManagementScope(string.Format(@"\\{0}\root\CIMV2", machine), null);
             ObjectQuery query = new ObjectQuery("SELECT * FROM Win32_LogicalDisk WHERE DriveType=3");
             ManagementObjectSearcher searcher = new ManagementObjectSearcher(scope, query);
@@ -577,6 +579,9 @@ namespace GenericUtilities
             Process p = Process.Start(startInfo);
             StreamReader outStream = p.StandardOutput;
             StreamReader errorStream = p.StandardError;
+            // read while the process runs: a full pipe would stop it
+            System.Threading.Tasks.Task<string> outText = outStream.ReadToEndAsync();
+            System.Threading.Tasks.Task<string> errorText = errorStream.ReadToEndAsync();
 
             if (provideInput)
             {
@@ -588,9 +593,9 @@ namespace GenericUtilities
             p.WaitForExit(300 * 1000);
             if (p.HasExited)
             {
-                string result = outStream.ReadToEnd();
+                string result = outText.Result;
                 if (result.Length == 0)
-                    result = errorStream.ReadToEnd();
+                    result = errorText.Result;
                 if (logFileName.Length > 0)
                 {
                     if (logFileName == "-returnLog")
@@ -1021,7 +1026,7 @@ namespace GenericUtilities
                     strVal = val.ToString();
                 }
                 else
-                    strVal = (string)obj;
+                    strVal = Convert.ToString(obj);
             }
             catch (Exception)
             {
@@ -1047,7 +1052,7 @@ namespace GenericUtilities
                     strVal = val.ToString();
                 }
                 else
-                    strVal = (string)obj;
+                    strVal = Convert.ToString(obj);
             }
             catch (Exception)
             {
@@ -1327,6 +1332,8 @@ namespace GenericUtilities
             return false;
         }
 
+        private static Mutex _singleInstance;       // held while the program runs
+
         public static bool IsSingleInstance(string name)
         {
             try
@@ -1335,7 +1342,7 @@ namespace GenericUtilities
             }
             catch
             {
-                new Mutex(true, name);
+                _singleInstance = new Mutex(true, name);
                 return true;
             }
             return false;
@@ -1596,10 +1603,10 @@ namespace GenericUtilities
             int stInx = body.IndexOf(st);
             if (stInx == -1)
                 return string.Empty;
-            int endInx = body.IndexOf(end, stInx);
+            int endInx = body.IndexOf(end, stInx + st.Length);
             if (endInx == -1)
                 return string.Empty;
-            string result = body.Substring(stInx + 1, endInx - stInx - 1);
+            string result = body.Substring(stInx + st.Length, endInx - stInx - st.Length);
             return result;
         }
 

@@ -18,6 +18,7 @@ namespace GenericUtilities
         public DataRef(DataRef src)
         {
             _dataRef = src._dataRef;
+            _text = src._text;
             _index = src._index;
             _length = src._length;
         }

@@ -39,6 +39,8 @@ namespace GenericUtilities
             _visible = src._visible;
             _isPrimaryKey = src._isPrimaryKey;
             _ready = src._ready;
+            _ruleOnEntry = src._ruleOnEntry;
+            _ruleOnExit = src._ruleOnExit;
             _tag = src._tag;
             _parent = src._parent;
         }

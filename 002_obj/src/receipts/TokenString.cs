@@ -361,6 +361,10 @@ namespace GenericUtilities
                     }
                     else if (ch == lastQuote && !inQuote)
                     {
+                        if (quiteDelimiter != null)
+                        {
+                            quiteDelimiter[0] = 127;    // the delimiter was seen
+                        }
                         if (_includeDelimiter && !_includeDelFirst)
                         {
                             pB.Length++;
@@ -808,7 +812,10 @@ namespace GenericUtilities
                 if (!bCaseSensitive && _caseSensitive)
                 {
                     string upperCased = item.ToUpper();
-                    if (upperCased.IndexOf(seekTherm) != -1)
+                    if (matchType == TokenMatchMethodType.matchEqual ? upperCased.Equals(seekTherm)
+                        : matchType == TokenMatchMethodType.matchStartsWith ? upperCased.StartsWith(seekTherm)
+                        : matchType == TokenMatchMethodType.matchEndsWith ? upperCased.EndsWith(seekTherm)
+                        : matchType == TokenMatchMethodType.matchContains && upperCased.Contains(seekTherm))
                     {
                         return i;
                     }
@@ -883,7 +890,7 @@ namespace GenericUtilities
                 return string.Empty;
             }
 
-            if (x < 0)
+            if (x < 0 || x > _bufferSizeEx)
             {
                 return string.Empty;
             }
