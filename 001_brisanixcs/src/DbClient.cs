@@ -91,7 +91,7 @@ namespace DbServices
             {
                 _dbServer.Close();
             }
-            catch (UserCancelException _)
+            catch (UserCancelException)
             {
                 throw;
             }
@@ -347,8 +347,7 @@ namespace DbServices
             var dt = ExecuteQuery(string.Format("select count(*) as cnt from {0}", tableName));
             if (dt == null)
                 return 0;
-            int cnt = GetIntegerValue(dt, 0, "cnt", 0);
-            return cnt;
+            return GetIntegerValue(dt, 0, "cnt", 0);
         }
         /// <summary>
         /// Returns an string value from result data table using either numerical or label reference for column
@@ -360,8 +359,7 @@ namespace DbServices
             if (rowIndex < 0 || rowIndex >= dt.Rows.Count)
                 return string.Empty;
             var row = dt.Rows[rowIndex];
-            var str = Utilities.GetStringValue(row, colName);
-            return str;
+            return Utilities.GetStringValue(row, colName);
         }
         public string GetStringValue(DataTable dt, int rowIndex, int colIndex)
         {
@@ -370,8 +368,7 @@ namespace DbServices
             if (rowIndex < 0 || rowIndex >= dt.Rows.Count)
                 return string.Empty;
             var row = dt.Rows[rowIndex];
-            var str = Utilities.GetStringValue(row, colIndex);
-            return str;
+            return Utilities.GetStringValue(row, colIndex);
         }
         /// <summary>
         /// Returns a number value from result data table using either numerical or label reference for column
@@ -383,8 +380,7 @@ namespace DbServices
             if (rowIndex < 0 || rowIndex >= dt.Rows.Count)
                 return def;
             var row = dt.Rows[rowIndex];
-            var val = Utilities.GetNumericValue(row, colName, def);
-            return val;
+            return Utilities.GetNumericValue(row, colName, def);
         }
         public int GetIntegerValue(DataTable dt, int rowIndex, int colInx, int def)
         {
@@ -393,8 +389,7 @@ namespace DbServices
             if (rowIndex < 0 || rowIndex >= dt.Rows.Count)
                 return def;
             var row = dt.Rows[rowIndex];
-            var val = Utilities.GetNumericValue(row, colInx, def);
-            return val;
+            return Utilities.GetNumericValue(row, colInx, def);
         }
         public double GetDoubleValue(DataTable dt, int rowIndex, string colName, double def)
         {
@@ -403,8 +398,7 @@ namespace DbServices
             if (rowIndex < 0 || rowIndex >= dt.Rows.Count)
                 return def;
             var row = dt.Rows[rowIndex];
-            var val = Utilities.GetDoubleValue(row, colName, def);
-            return val;
+            return Utilities.GetDoubleValue(row, colName, def);
         }
         public double GetDoubleValue(DataTable dt, int rowIndex, int colInx, double def)
         {
@@ -413,8 +407,7 @@ namespace DbServices
             if (rowIndex < 0 || rowIndex >= dt.Rows.Count)
                 return def;
             var row = dt.Rows[rowIndex];
-            var val = Utilities.GetDoubleValue(row, colInx, def);
-            return val;
+            return Utilities.GetDoubleValue(row, colInx, def);
         }
         /// <summary>
         /// Returns a datetime value from result data table using either numerical or label reference for column
@@ -426,8 +419,7 @@ namespace DbServices
             if (rowIndex < 0 || rowIndex >= dt.Rows.Count)
                 return DateTime.MinValue;
             var row = dt.Rows[rowIndex];
-            var dtm = Utilities.GetDatetimeValue(row, colName);
-            return dtm;
+            return Utilities.GetDatetimeValue(row, colName);
         }
         public DateTime GetDatetimeValue(DataTable dt, int rowIndex, int colIndex)
         {
@@ -436,8 +428,7 @@ namespace DbServices
             if (rowIndex < 0 || rowIndex >= dt.Rows.Count)
                 return DateTime.MinValue;
             var row = dt.Rows[rowIndex];
-            var dtm = Utilities.GetDatetimeValue(row, colIndex);
-            return dtm;
+            return Utilities.GetDatetimeValue(row, colIndex);
         }
         public DatabaseReturnValue CommitChanges(DataSet ds)
         {
@@ -475,7 +466,7 @@ namespace DbServices
                 _dbServer.CleanUp();
                 _open = false;
             }
-            catch (UserCancelException _)
+            catch (UserCancelException)
             {
                 throw;
             }
@@ -512,7 +503,7 @@ namespace DbServices
                     _status = string.Format("db_disconnect_error_null_reference: {0}", ne.Message);
                     _writeLog(_reportAllErrors);
                 }
-                catch (UserCancelException _)
+                catch (UserCancelException)
                 {
                     throw;
                 }
@@ -538,8 +529,7 @@ namespace DbServices
                 _status = "proxyExecuteQuery: null SQL statement specified"; _writeLog(reportError);
                 return null;
             }
-            var res = new DataTable();
-            object obj = res;
+            object obj = new DataTable();
             bool ret = false;
             try
             {
@@ -548,7 +538,7 @@ namespace DbServices
                 else
                     ret = _executeQuery(sql, null, ref obj, lockTimeout, cmdTimeout, reportError);
             }
-            catch (UserCancelException _)
+            catch (UserCancelException)
             {
                 throw;
             }
@@ -564,7 +554,6 @@ namespace DbServices
             else
             {
                 _emptySet = true;
-                res = null;
                 return null;
             }
         }
@@ -572,8 +561,7 @@ namespace DbServices
         {
             _lastErrorCode = 0;
             _lastSql = sql;
-            var res = new DataSet();
-            object obj = res;
+            object obj = new DataSet();
             bool ret = false;
             try
             {
@@ -582,7 +570,7 @@ namespace DbServices
                 else
                     ret = _executeQuery(sql, null, ref obj, lockTimeout, cmdTimeout, reportError);
             }
-            catch (UserCancelException _)
+            catch (UserCancelException)
             {
                 throw;
             }
@@ -592,7 +580,6 @@ namespace DbServices
             }
             if (ret && _response > 0)
                 return (DataSet)obj;
-            res = null;
             return null;
         }
         private DatabaseReturnValue _proxyExecuteNonQuery(string sql, SpCallingSequence call, int lockTimeout, int cmdTimeout, bool reportError)
@@ -607,7 +594,7 @@ namespace DbServices
                 else
                     ret = _executeNonQueryWork(sql, lockTimeout, cmdTimeout, reportError);
             }
-            catch (UserCancelException _)
+            catch (UserCancelException)
             {
                 throw;
             }
@@ -643,7 +630,7 @@ namespace DbServices
             {
                 ret = _dbServer.ExecuteNonQuery(call);
             }
-            catch (UserCancelException _)
+            catch (UserCancelException)
             {
                 throw;
             }
@@ -661,14 +648,12 @@ namespace DbServices
         private DatabaseReturnValue _executeNonQueryWork(string text, int lockTimeout, int cmdTimeout, bool reportError)
         {
             _lastErrorCode = 0;
-            var ret = _executeNonQueryWork(text, null, cmdTimeout, reportError);
-            return ret;
+            return _executeNonQueryWork(text, null, cmdTimeout, reportError);
         }
         private DatabaseReturnValue _executeNonQueryWork(SpCallingSequence call, int lockTimeout, int cmdTimeout, bool reportError)
         {
             _lastErrorCode = 0;
-            var ret = _executeNonQueryWork(null, call, cmdTimeout, reportError);
-            return ret;
+            return _executeNonQueryWork(null, call, cmdTimeout, reportError);
         }
         private bool _executeQuery(string text, SpCallingSequence call, ref object result, int cmdTimeout, bool reportError)
         {
@@ -694,7 +679,7 @@ namespace DbServices
                 _response = _dbServer.ExecuteQuery(result);
                 return true;
             }
-            catch (UserCancelException _)
+            catch (UserCancelException)
             {
                 throw;
             }
@@ -710,8 +695,7 @@ namespace DbServices
         private bool _executeQuery(string text, SpCallingSequence call, ref object result, int lockTimeout, int cmdTimeout, bool reportError)
         {
             _lastErrorCode = 0;
-            var ret = _executeQuery(text, call, ref result, cmdTimeout, reportError);
-            return ret;
+            return _executeQuery(text, call, ref result, cmdTimeout, reportError);
         }
         private bool _parseRequest(string text, bool query)
         {
@@ -934,17 +918,17 @@ namespace DbServices
                     string typeStr = "text";
                     object obj = row[col.ColumnName];
                     if (obj.GetType() == typeof(DateTime)) {
-                        var dtm = (DateTime)obj; val = dtm.ToString(_dateTimeFormatter); typeStr = "datetime";
+                        val = ((DateTime)obj).ToString(_dateTimeFormatter); typeStr = "datetime";
                     } else if (obj.GetType() == typeof(int)) {
-                        var nbr = (int)obj; val = nbr.ToString(); typeStr = "int";
+                        val = obj.ToString(); typeStr = "int";
                     } else if (obj.GetType() == typeof(long)) {
-                        var lng = (long)obj; val = lng.ToString(); typeStr = "long";
+                        val = obj.ToString(); typeStr = "long";
                     } else if (obj.GetType() == typeof(bool)) {
-                        var bol = (bool)obj; val = bol.ToString(); typeStr = "bool";
+                        val = obj.ToString(); typeStr = "bool";
                     } else if (obj.GetType() == typeof(DBNull)) {
                         val = "(null)"; typeStr = "null";
                     } else if (obj.GetType() == typeof(decimal)) {
-                        var dbl = (decimal)obj; val = dbl.ToString(); typeStr = "double";
+                        val = obj.ToString(); typeStr = "double";
                     } else if (obj.GetType() == typeof(byte[])) {
                         val = Encoding.ASCII.GetString((byte[])obj); typeStr = "binary";
                     } else {
@@ -980,17 +964,17 @@ namespace DbServices
                     var typeStr = "text";
                     object obj = row[col.ColumnName];
                     if (obj.GetType() == typeof(DateTime)) {
-                        var dtm = (DateTime)obj; val = dtm.ToString(_dateTimeFormatter); typeStr = "datetime";
+                        val = ((DateTime)obj).ToString(_dateTimeFormatter); typeStr = "datetime";
                     } else if (obj.GetType() == typeof(int)) {
-                        var nbr = (int)obj; val = nbr.ToString(); typeStr = "int";
+                        val = obj.ToString(); typeStr = "int";
                     } else if (obj.GetType() == typeof(long)) {
-                        var lng = (long)obj; val = lng.ToString(); typeStr = "long";
+                        val = obj.ToString(); typeStr = "long";
                     } else if (obj.GetType() == typeof(bool)) {
-                        var bol = (bool)obj; val = bol.ToString(); typeStr = "bool";
+                        val = obj.ToString(); typeStr = "bool";
                     } else if (obj.GetType() == typeof(DBNull)) {
                         val = "(null)"; typeStr = "null";
                     } else if (obj.GetType() == typeof(decimal)) {
-                        var dbl = (decimal)obj; val = dbl.ToString(); typeStr = "double";
+                        val = obj.ToString(); typeStr = "double";
                     } else if (obj.GetType() == typeof(byte[])) {
                         val = Encoding.ASCII.GetString((byte[])obj); typeStr = "binary";
                     } else {
@@ -1029,17 +1013,17 @@ namespace DbServices
                     var val = string.Empty;
                     object obj = row[col.ColumnName];
                     if (obj.GetType() == typeof(DateTime)) {
-                        var dtm = (DateTime)obj; val = dtm.ToString(_dateTimeFormatter);
+                        val = ((DateTime)obj).ToString(_dateTimeFormatter);
                     } else if (obj.GetType() == typeof(int)) {
-                        var nbr = (int)obj; val = nbr.ToString();
+                        val = obj.ToString();
                     } else if (obj.GetType() == typeof(long)) {
-                        var lng = (long)obj; val = lng.ToString();
+                        val = obj.ToString();
                     } else if (obj.GetType() == typeof(bool)) {
-                        var bol = (bool)obj; val = bol.ToString();
+                        val = obj.ToString();
                     } else if (obj.GetType() == typeof(DBNull)) {
                         val = "(null)";
                     } else if (obj.GetType() == typeof(decimal)) {
-                        var dbl = (decimal)obj; val = dbl.ToString();
+                        val = obj.ToString();
                     } else if (obj.GetType() == typeof(byte[])) {
                         val = Encoding.ASCII.GetString((byte[])obj);
                     } else {
@@ -1067,13 +1051,13 @@ namespace DbServices
                     var val = string.Empty;
                     object obj = row[col.ColumnName];
                     if (obj.GetType() == typeof(DateTime)) {
-                        var dtm = (DateTime)obj; val = dtm.ToString(_dateTimeFormatter);
+                        val = ((DateTime)obj).ToString(_dateTimeFormatter);
                     } else if (obj.GetType() == typeof(int)) {
-                        var nbr = (int)obj; val = nbr.ToString();
+                        val = obj.ToString();
                     } else if (obj.GetType() == typeof(DBNull)) {
                         val = "(null)";
                     } else if (obj.GetType() == typeof(decimal)) {
-                        var dbl = (decimal)obj; val = dbl.ToString();
+                        val = obj.ToString();
                     } else if (obj.GetType() == typeof(byte[])) {
                         val = Encoding.ASCII.GetString((byte[])obj);
                     } else {
@@ -1101,13 +1085,13 @@ namespace DbServices
                 var val = string.Empty;
                 object obj = row[col.ColumnName];
                 if (obj.GetType() == typeof(DateTime)) {
-                    var dtm = (DateTime)obj; val = dtm.ToString(_dateTimeFormatter);
+                    val = ((DateTime)obj).ToString(_dateTimeFormatter);
                 } else if (obj.GetType() == typeof(int)) {
-                    var nbr = (int)obj; val = nbr.ToString();
+                    val = obj.ToString();
                 } else if (obj.GetType() == typeof(DBNull)) {
                     val = "(null)";
                 } else if (obj.GetType() == typeof(decimal)) {
-                    var dbl = (decimal)obj; val = dbl.ToString();
+                    val = obj.ToString();
                 } else if (obj.GetType() == typeof(byte[])) {
                     val = Encoding.ASCII.GetString((byte[])obj);
                 } else {
@@ -1151,7 +1135,7 @@ namespace DbServices
             {
                 _dbServer.Close();
             }
-            catch (UserCancelException _)
+            catch (UserCancelException)
             {
                 throw;
             }

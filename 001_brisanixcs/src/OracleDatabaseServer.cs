@@ -455,8 +455,7 @@ namespace DbServices
 
         public override string SelectSampleFromTable(string tableName)
         {
-            string str = String.Format("select * from {0} where rownum <= 100", tableName);
-            return str;
+            return String.Format("select * from {0} where rownum <= 100", tableName);
         }
 
         #endregion // queries

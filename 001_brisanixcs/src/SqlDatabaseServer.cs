@@ -944,9 +944,7 @@ namespace DbServices
 		/// <returns></returns>
 		public override string SelectSampleFromTable(string tableName)
 		{
-			string tmp = string.Format("select top 100 * from {0}", tableName);
-			
-			return tmp;
+			return string.Format("select top 100 * from {0}", tableName);
 		}
 
 
