@@ -216,7 +216,7 @@ namespace GenericUtilities
                 altDiskInfo = string.Format("{0}:", Char.ToUpper(diskInfo[0]));
 
             StringBuilder sb = new StringBuilder();
-            int phase = 1;                  // with no disk matched, parts[1] is empty: the path starts with \\ again
+            int partIndex = 1;                  // with no disk matched, parts[1] is empty: the path starts with \\ again
             ManagementScope scope = new ManagementScope(string.Format(@"\\{0}\root\CIMV2", machine), null);
             ObjectQuery query = new ObjectQuery("SELECT * FROM Win32_LogicalDisk WHERE DriveType=3");
             ManagementObjectSearcher searcher = new ManagementObjectSearcher(scope, query);
@@ -224,27 +224,27 @@ namespace GenericUtilities
 
             foreach (ManagementObject mo in queryCollection)
             {
-                string timeLabel = string.Empty;
+                string volumeLabel = string.Empty;
                 if (string.IsNullOrEmpty(Convert.ToString(mo["VolumeName"])))
-                    timeLabel = "Local Disk";
+                    volumeLabel = "Local Disk";
                 else
-                    timeLabel = Convert.ToString(mo["VolumeName"]);
-                timeLabel = timeLabel.ToUpper();
+                    volumeLabel = Convert.ToString(mo["VolumeName"]);
+                volumeLabel = volumeLabel.ToUpper();
 
                 string nodeName = Convert.ToString(mo["SystemName"]);
                 string driveName = Convert.ToString(mo["Name"]);
 
-                if (diskInfo == timeLabel || altDiskInfo == driveName)
+                if (diskInfo == volumeLabel || altDiskInfo == driveName)
                 {
                     sb.Append(driveName);
-                    phase = 4;
+                    partIndex = 4;
                     break;
                 }
             }
-            for (; phase < parts.Length; phase++)
+            for (; partIndex < parts.Length; partIndex++)
             {
                 sb.Append(@"\");
-                sb.Append(parts[phase]);
+                sb.Append(parts[partIndex]);
             }
 
             return sb.ToString();
@@ -1021,10 +1021,7 @@ namespace GenericUtilities
             {
                 object obj = r.Cells[colName].Value;
                 if (obj.GetType() == typeof(int))
-                {
-                    int val = (int)obj;
-                    strVal = val.ToString();
-                }
+                    strVal = obj.ToString();
                 else
                     strVal = Convert.ToString(obj);
             }
@@ -1047,10 +1044,7 @@ namespace GenericUtilities
             {
                 object obj = r.Cells[colIndex].Value;
                 if (obj.GetType() == typeof(int))
-                {
-                    int val = (int)obj;
-                    strVal = val.ToString();
-                }
+                    strVal = obj.ToString();
                 else
                     strVal = Convert.ToString(obj);
             }
@@ -1071,17 +1065,15 @@ namespace GenericUtilities
             try
             {
                 object obj = r[colName];
-                {
-                    if (obj.GetType() == typeof(DBNull))
-                        return def;
-                    if (obj.GetType() == typeof(int) || obj.GetType() == typeof(long))
-                        return Convert.ToInt32(obj);
-                    if (obj.GetType() == typeof(bool))
-                        return (bool)obj ? 1 : 0;
-                    if (obj.GetType() == typeof(decimal))
-                        return decimal.ToInt32((decimal)obj);
+                if (obj.GetType() == typeof(DBNull))
                     return def;
-                }
+                if (obj.GetType() == typeof(int) || obj.GetType() == typeof(long))
+                    return Convert.ToInt32(obj);
+                if (obj.GetType() == typeof(bool))
+                    return (bool)obj ? 1 : 0;
+                if (obj.GetType() == typeof(decimal))
+                    return decimal.ToInt32((decimal)obj);
+                return def;
             }
             catch (Exception)
             {
@@ -1099,17 +1091,15 @@ namespace GenericUtilities
             try
             {
                 object obj = r[colIndex];
-                {
-                    if (obj.GetType() == typeof(DBNull))
-                        return def;
-                    if (obj.GetType() == typeof(int) || obj.GetType() == typeof(long))
-                        return Convert.ToInt32(obj);
-                    if (obj.GetType() == typeof(bool))
-                        return (bool)obj ? 1 : 0;
-                    if (obj.GetType() == typeof(decimal))
-                        return decimal.ToInt32((decimal)obj);
+                if (obj.GetType() == typeof(DBNull))
                     return def;
-                }
+                if (obj.GetType() == typeof(int) || obj.GetType() == typeof(long))
+                    return Convert.ToInt32(obj);
+                if (obj.GetType() == typeof(bool))
+                    return (bool)obj ? 1 : 0;
+                if (obj.GetType() == typeof(decimal))
+                    return decimal.ToInt32((decimal)obj);
+                return def;
             }
             catch (Exception)
             {
@@ -1127,15 +1117,13 @@ namespace GenericUtilities
             try
             {
                 object obj = r[colIndex];
-                {
-                    if (obj.GetType() == typeof(DBNull))
-                        return def;
-                    if (obj.GetType() == typeof(decimal))
-                        return decimal.ToDouble((decimal)obj);
-                    if (obj.GetType() == typeof(int) || obj.GetType() == typeof(long) || obj.GetType() == typeof(double) || obj.GetType() == typeof(float))
-                        return Convert.ToDouble(obj);
+                if (obj.GetType() == typeof(DBNull))
                     return def;
-                }
+                if (obj.GetType() == typeof(decimal))
+                    return decimal.ToDouble((decimal)obj);
+                if (obj.GetType() == typeof(int) || obj.GetType() == typeof(long) || obj.GetType() == typeof(double) || obj.GetType() == typeof(float))
+                    return Convert.ToDouble(obj);
+                return def;
             }
             catch (Exception)
             {
@@ -1153,15 +1141,13 @@ namespace GenericUtilities
             try
             {
                 object obj = r[colName];
-                {
-                    if (obj.GetType() == typeof(DBNull))
-                        return def;
-                    if (obj.GetType() == typeof(decimal))
-                        return decimal.ToDouble((decimal)obj);
-                    if (obj.GetType() == typeof(int) || obj.GetType() == typeof(long) || obj.GetType() == typeof(double) || obj.GetType() == typeof(float))
-                        return Convert.ToDouble(obj);
+                if (obj.GetType() == typeof(DBNull))
                     return def;
-                }
+                if (obj.GetType() == typeof(decimal))
+                    return decimal.ToDouble((decimal)obj);
+                if (obj.GetType() == typeof(int) || obj.GetType() == typeof(long) || obj.GetType() == typeof(double) || obj.GetType() == typeof(float))
+                    return Convert.ToDouble(obj);
+                return def;
             }
             catch (Exception)
             {
@@ -1179,18 +1165,13 @@ namespace GenericUtilities
             try
             {
                 object obj = r[colIndex];
-                {
-                    if (obj.GetType() == typeof(DBNull))
-                        return def;
-                    if (obj.GetType() == typeof(int))
-                    {
-                        int val = (int)obj;
-                        return val == 1 ? true : false;
-                    }
-                    if (obj.GetType() == typeof(bool))
-                        return (bool)obj;
+                if (obj.GetType() == typeof(DBNull))
                     return def;
-                }
+                if (obj.GetType() == typeof(int))
+                    return (int)obj == 1;
+                if (obj.GetType() == typeof(bool))
+                    return (bool)obj;
+                return def;
             }
             catch (Exception)
             {
@@ -1208,18 +1189,13 @@ namespace GenericUtilities
             try
             {
                 object obj = r[colName];
-                {
-                    if (obj.GetType() == typeof(DBNull))
-                        return def;
-                    if (obj.GetType() == typeof(int))
-                    {
-                        int val = (int)obj;
-                        return val == 1 ? true : false;
-                    }
-                    if (obj.GetType() == typeof(bool))
-                        return (bool)obj;
+                if (obj.GetType() == typeof(DBNull))
                     return def;
-                }
+                if (obj.GetType() == typeof(int))
+                    return (int)obj == 1;
+                if (obj.GetType() == typeof(bool))
+                    return (bool)obj;
+                return def;
             }
             catch (Exception)
             {
@@ -1235,15 +1211,12 @@ namespace GenericUtilities
         /// <returns>Event's result or null</returns>
         public static object InvokeWindowsControl(Control ctrl, Delegate evt, params object[] list)
         {
-            object res = null;
             try
             {
-                res = ctrl.Invoke(evt, list);
-                return res;
+                return ctrl.Invoke(evt, list);
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                string msg = ex.Message;
                 return null;
             }
         }
@@ -1254,8 +1227,7 @@ namespace GenericUtilities
                 throw new ApplicationException(string.Format("Registry path [{0}] can't be located", path));
             try
             {
-                string val = (string)rk.GetValue(key, def);
-                return val;
+                return (string)rk.GetValue(key, def);
             }
             catch (Exception)
             {
@@ -1270,8 +1242,7 @@ namespace GenericUtilities
                 throw new ApplicationException(string.Format("Registry path [{0}] can't be located", path));
             try
             {
-                int val = (int)rk.GetValue(key);
-                return val;
+                return (int)rk.GetValue(key);
             }
             catch (Exception)
             {
@@ -1301,8 +1272,7 @@ namespace GenericUtilities
                 return -1;
             try
             {
-                double dbl = double.Parse(value);
-                return dbl;
+                return double.Parse(value);
             }
             catch (Exception)
             {
@@ -1368,37 +1338,37 @@ namespace GenericUtilities
             char[] destFileNameChars = destFileNameString.ToCharArray();
             char[] sourceFileNameChars = sourceFileNameString.ToCharArray();
             StringBuilder generatedFileNameBuilder = new StringBuilder();
-            int sourcePeriodCount = sourceFileNameString.LastIndexOf(".");
-            int destPeriodCount = destFileNameString.LastIndexOf(".");
+            int sourcePeriodIndex = sourceFileNameString.LastIndexOf(".");
+            int destPeriodIndex = destFileNameString.LastIndexOf(".");
 
             int periodCount = 0;
             int inputIndex = 0;
-            int byteCounter = 0;
-            while (byteCounter < destFileNameChars.Length)
+            int destIndex = 0;
+            while (destIndex < destFileNameChars.Length)
             {
-                char ba = destFileNameChars[byteCounter++];
-                if (ba == '?')
+                char destChar = destFileNameChars[destIndex++];
+                if (destChar == '?')
                 {
                     if (inputIndex < sourceFileNameChars.Length)
                     {
                         if (sourceFileNameChars[inputIndex] == '.')
                         {
-                            if (inputIndex == sourcePeriodCount)
+                            if (inputIndex == sourcePeriodIndex)
                                 generatedFileNameBuilder.Append(sourceFileNameChars[inputIndex++]);
                         }
                         else
                             generatedFileNameBuilder.Append(sourceFileNameChars[inputIndex++]);
                     }
                 }
-                else if (ba == '*')
+                else if (destChar == '*')
                 {
                     while (true)
                     {
                         if (inputIndex >= sourceFileNameChars.Length)
                             break;
 
-                        if (byteCounter < destFileNameChars.Length && sourceFileNameChars[inputIndex] == destFileNameChars[byteCounter] &&
-                            (byteCounter != destPeriodCount || inputIndex == sourcePeriodCount))
+                        if (destIndex < destFileNameChars.Length && sourceFileNameChars[inputIndex] == destFileNameChars[destIndex] &&
+                            (destIndex != destPeriodIndex || inputIndex == sourcePeriodIndex))
                             break;
                         if (sourceFileNameChars[inputIndex] == '.')
                         {
@@ -1416,12 +1386,12 @@ namespace GenericUtilities
                 }
                 else
                 {
-                    generatedFileNameBuilder.Append(ba);
+                    generatedFileNameBuilder.Append(destChar);
                     if (inputIndex < sourceFileNameChars.Length)
                     {
                         if (sourceFileNameChars[inputIndex] == '.')
                         {
-                            if (ba == '.')
+                            if (destChar == '.')
                             {
                                 inputIndex++;
                                 periodCount++;
@@ -1432,8 +1402,7 @@ namespace GenericUtilities
                     }
                 }
             }
-            destFileNameString = generatedFileNameBuilder.ToString();
-            return destFileNameString;
+            return generatedFileNameBuilder.ToString();
         }
 
         public static string GetSystemSymbol(string name)
@@ -1496,8 +1465,7 @@ namespace GenericUtilities
                 string val = (string)_systemSymbols[name];
                 if (str.Contains(val))
                 {
-                    string ret = str.Replace(val, string.Format("${{{0}}}", name));
-                    return ret;
+                    return str.Replace(val, string.Format("${{{0}}}", name));
                 }
             }
             foreach (string name in _userSymbols.Keys)
@@ -1505,8 +1473,7 @@ namespace GenericUtilities
                 string val = (string)_userSymbols[name];
                 if (str.Contains(val))
                 {
-                    string ret = str.Replace(val, string.Format("${{{0}}}", name));
-                    return ret;
+                    return str.Replace(val, string.Format("${{{0}}}", name));
                 }
             }
             return str;
@@ -1556,8 +1523,7 @@ namespace GenericUtilities
             try
             {
                 AppSettingsReader asr = new AppSettingsReader();
-                string value = (string)asr.GetValue(key, typeof(string));
-                return value;
+                return (string)asr.GetValue(key, typeof(string));
             }
             catch (Exception ex)
             {
@@ -1572,8 +1538,7 @@ namespace GenericUtilities
             try
             {
                 AppSettingsReader asr = new AppSettingsReader();
-                bool value = (bool)asr.GetValue(key, typeof(bool));
-                return value;
+                return (bool)asr.GetValue(key, typeof(bool));
             }
             catch (Exception ex)
             {
@@ -1588,8 +1553,7 @@ namespace GenericUtilities
             try
             {
                 AppSettingsReader asr = new AppSettingsReader();
-                int value = (int)asr.GetValue(key, typeof(int));
-                return value;
+                return (int)asr.GetValue(key, typeof(int));
             }
             catch (Exception ex)
             {
@@ -1606,8 +1570,7 @@ namespace GenericUtilities
             int endInx = body.IndexOf(end, stInx + st.Length);
             if (endInx == -1)
                 return string.Empty;
-            string result = body.Substring(stInx + st.Length, endInx - stInx - st.Length);
-            return result;
+            return body.Substring(stInx + st.Length, endInx - stInx - st.Length);
         }
 
         public static string GetDirectoryName(string str)

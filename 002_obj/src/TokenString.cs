@@ -154,8 +154,7 @@ namespace GenericUtilities
         {
             get
             {
-                int cnt = _items.Count();
-                return cnt;
+                return _items.Count();
             }
         }
 
@@ -163,8 +162,7 @@ namespace GenericUtilities
         {
             get
             {
-                String ret = Get(x);
-                return ret;
+                return Get(x);
             }
         }
 
@@ -879,8 +877,7 @@ namespace GenericUtilities
                 return string.Empty;
             }
 
-            String str = Encoding.ASCII.GetString(_bufferEx, 0, x);
-            return str;
+            return Encoding.ASCII.GetString(_bufferEx, 0, x);
         }
 
         public String Right(int x)
@@ -895,9 +892,7 @@ namespace GenericUtilities
                 return string.Empty;
             }
 
-            String str = Encoding.ASCII.GetString(_bufferEx, _bufferSizeEx - x, x);
-
-            return str;
+            return Encoding.ASCII.GetString(_bufferEx, _bufferSizeEx - x, x);
         }
 
         public String Substring(int x, int cnt)
@@ -914,8 +909,7 @@ namespace GenericUtilities
 
             if (cnt == 0)
             {
-                String st = Encoding.ASCII.GetString(_bufferEx, x, _bufferSizeEx - x);
-                return st;
+                return Encoding.ASCII.GetString(_bufferEx, x, _bufferSizeEx - x);
             }
 
             if ((x + cnt) > _bufferSizeEx)
@@ -923,8 +917,7 @@ namespace GenericUtilities
                 return "";
             }
 
-            String str = Encoding.ASCII.GetString(_bufferEx, x, cnt);
-            return str;
+            return Encoding.ASCII.GetString(_bufferEx, x, cnt);
         }
 
         public String Get(int x)
@@ -945,8 +938,7 @@ namespace GenericUtilities
                 return string.Empty;
             }
 
-            String str = _items[x];
-            return str;
+            return _items[x];
         }
 
         public int GetIntegerAt(int x)
@@ -992,8 +984,7 @@ namespace GenericUtilities
                 return string.Empty;
             }
 
-            string delim = _delimiters[x];
-            return delim;
+            return _delimiters[x];
         }
 
         public int GetDelimiterCount()
@@ -1003,8 +994,7 @@ namespace GenericUtilities
                 return 0;
             }
 
-            int cnt = _delimiters.Count;
-            return cnt;
+            return _delimiters.Count;
         }
 
         public bool IsEqual(int x, String pStr)

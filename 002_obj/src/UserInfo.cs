@@ -224,8 +224,7 @@ namespace GenericUtilities
 		//! *Find an item property picking up the string of the value.
 		public string GetItemProperty(string name)
 		{
-			string result = GetStringValue(_itemNode, name, false);
-			return result;
+			return GetStringValue(_itemNode, name, false);
 		}
 
 		// get multiple items from one hiearchy; (e.g., recent stuff)

@@ -251,8 +251,7 @@ namespace GenericUtilities
 			}
 
 			// put together new name w/ version#
-			string finalName = string.Format("{0}_[{1}]{2}", basicName, ver, extName);
-			return finalName;
+			return string.Format("{0}_[{1}]{2}", basicName, ver, extName);
 		}
 
 		// search for a specific file and if version#, pass it back
