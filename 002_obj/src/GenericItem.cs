@@ -10,7 +10,7 @@ namespace GenericUtilities
     {
         public enum ItemTypes { invalid, folderItem, objectItem, rootItem, ruleSetItem, userItem, }
 
-        #region Variabless
+        #region Variables
         // Starting with the easiest:
         protected object _tag;
         protected string _oldDescription;

@@ -88,13 +88,13 @@ namespace GenericUtilities
 
         public JSONObjectBase GetObject()
         {
-            JSONObjectProperty bb = (JSONObjectProperty)this;
+            JSONObjectProperty property = (JSONObjectProperty)this;
             if (ObjectPath)
             {
-                return bb.Parent;
+                return property.Parent;
             }
 
-            return bb;
+            return property;
         }
     }
 
@@ -126,13 +126,13 @@ namespace GenericUtilities
 
         public JSONObjectProperty Add(string name, object val, JSONObjectBase.ValueType type)
         {
-            JSONObjectProperty bb = new JSONObjectProperty(this);
-            bb.Name = name;
-            bb.Value = val;
-            bb.Type = type;
-            bb.Path = string.Format("{0}/{1}", _path, name);
-            _properties.Add(bb);
-            return bb;
+            JSONObjectProperty property = new JSONObjectProperty(this);
+            property.Name = name;
+            property.Value = val;
+            property.Type = type;
+            property.Path = string.Format("{0}/{1}", _path, name);
+            _properties.Add(property);
+            return property;
         }
 
         public JSONObjectProperty Add(JSONObjectProperty prop)
