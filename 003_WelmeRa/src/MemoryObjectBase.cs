@@ -259,13 +259,11 @@ namespace WelmeRa {
     }
 
     public static MemoryObjectBase CreateObject(string pValue1, string pValue2, string pValue3) {
-      MemoryObjectBase pObj = null;
-      return pObj;
+      return null;
     }
 
     public static MemoryObjectBase CreateObject(MemoryObjectBase pObj) {
-      MemoryObjectBase pObj1 = null;
-      return pObj1;
+      return null;
     }
   }
 }

@@ -59,8 +59,7 @@ namespace WelmeRa
         {
             if (x <= 0)
                 throw new ApplicationException(string.Format("LINE {0}: an argument of the built-in function is missing", _runtime.LineNumber));
-            SilToken token = _runtime.CallStack[_runtime.CallSP - x];
-            return token;
+            return _runtime.CallStack[_runtime.CallSP - x];
         }
 
         protected string _getStringArgument(int x, SilSymbol argSym = null)

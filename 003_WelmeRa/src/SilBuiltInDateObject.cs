@@ -296,8 +296,7 @@ namespace WelmeRa
       /// <returns>String value</returns>
       public override string GetString()
       {
-         string val = _object.GetString(true);
-         return val;
+         return _object.GetString(true);
       }
 
       /// <summary>

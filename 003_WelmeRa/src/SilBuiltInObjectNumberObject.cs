@@ -103,8 +103,7 @@ namespace WelmeRa
         /// <returns>The property.</returns>
         public override string GetString()
         {
-            string s = _object.GetString(true);
-            return s;
+            return _object.GetString(true);
         }
 
         /// <summary>

@@ -209,8 +209,7 @@ namespace WelmeRa
             int index = (inx == -1 ? _stack.Count - 1 : inx);
             if (index < 0)
                 return null;
-            StackFrame frame = _stack.ElementAt(index);
-            return frame;
+            return _stack.ElementAt(index);
         }
 
         public StackFrame AllocateStackFrame(bool cleanUpSymbols = true)

@@ -111,8 +111,7 @@ namespace WelmeRa
         }
         public override string GetString()
         {
-            string retVal = _object.GetString(true);
-            return retVal;
+            return _object.GetString(true);
         }
         public void Length(int nArgs, SilSymbol res, SilSymbol sym)
         {
