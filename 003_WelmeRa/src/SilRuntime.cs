@@ -10,13 +10,13 @@ namespace WelmeRa
 {
     public class SilRuntime : SilRuntimeBase
     {
-        private const int IncrementOperator = 22;
-        private const int UndefinedCheckOperator = 1;
+        private const int IncrementOperator = (int)TokenType.type_incr;
+        private const int UndefinedCheckOperator = (int)SymbolDataValue.val_eq;
         private const long InvertResultFlag = 33554432L;
         private const long RefStatExtern = 262144L;
         private const long RefStatPredefinedLocal = 32768L;
         private const long RefStatConst = 8388608L;
-        private const long RefStatClass = 2048L;
+        private const long RefStatNull = (long)SymbolFlags.sym_dattyp_null;
 
         public SilRuntime()
         {
@@ -1739,7 +1739,7 @@ namespace WelmeRa
             {
                 var2.ValueObject = new MemoryObjectMorph("undefined");
             }
-            if((var1.Symbol.sym_flags & RefStatClass) != 0)
+            if((var1.Symbol.sym_flags & RefStatNull) != 0)
 	            var2.ValueObject.SetValue("object", (string)null, (string)null);
 			else if(var1.ValueObject == null)
 	            var2.ValueObject.SetValue("undefined", (string)null, (string)null);

@@ -1216,7 +1216,7 @@ public class SilRuntimeBase
 				CloseEverything(true);
 			}
 			
-			if ((p2.Symbol.sym_flags & 2048L) != 0) {
+			if ((p2.Symbol.sym_flags & (long)SymbolFlags.sym_dattyp_null) != 0) {
 				p1.ClearValue();
 			} else {
 				if (p2.ValueObject == null) {
@@ -1227,7 +1227,7 @@ public class SilRuntimeBase
 			}
 		}
 
-		if (p2.Symbol.sym_type == 108) {
+		if (p2.Symbol.sym_type == (int)TokenType.type_string_con) {
 			if (_debugging) {
 				if (p1.ValueObject != null) {
 					ShowMessage(string.Format("\t______ {0} ({1}) = \"{2}\"", p1.Name, p1.ValueObject.GetString(true), p2.Name)); 
@@ -1346,8 +1346,7 @@ public class SilRuntimeBase
 			CloseEverything(true);
 		}
 		
-		SilToken t2 = _callStack[_callSP - x];
-		return t2;
+		return _callStack[_callSP - x];
 	}
 	protected bool _cleanUpCallStack()
 	{
@@ -1375,7 +1374,7 @@ public class SilRuntimeBase
 			if (sympFound != null)
 				return sympFound;
 
-			if ((sym.Symbol.sym_flags & 14681088L) != 0)
+			if ((sym.Symbol.sym_flags & (long)(SymbolFlags.sym_dattyp_math | SymbolFlags.sym_dattyp_logic | SymbolFlags.sym_dattyp_param | SymbolFlags.sym_dattyp_var)) != 0)
 				break;
 			
 			sf = _runningObject.StackFrames.Peek(--sp);
@@ -1457,12 +1456,12 @@ public class SilRuntimeBase
 		
 		if (_callSP > 0) {
 			if (symbol.LocalSymbol == false) {
-				if (symbol.Symbol.sym_type != 101 && symbol.Symbol.sym_type != 108) {
+				if (symbol.Symbol.sym_type != (int)TokenType.type_const && symbol.Symbol.sym_type != (int)TokenType.type_string_con) {
 					SilSymbol localSym = _runningObject.ObjectFrame.FindSymbol(symbol.Name);
 					if (localSym != null) {
 						symbol = localSym;
 					} else {
-						if ((symbol.Symbol.sym_flags & 10486784L) != 0) {
+						if ((symbol.Symbol.sym_flags & (long)(SymbolFlags.sym_dattyp_math | SymbolFlags.sym_dattyp_logic | SymbolFlags.sym_dattyp_var)) != 0) {
 							localSym = new SilSymbol(++_symbolCount, symbol, false);
 							localSym.LocalSymbol = true;
 							_runningObject.ObjectFrame.Symbols.Add(localSym.Name, localSym);
@@ -1774,7 +1773,7 @@ public class SilRuntimeBase
 					if (bOptimize && icode.Token.type == TokenType.type_negate) {
 						SilSymbol p11 = icode.Token.op1;
 						SilSymbol p13 = icode.Token.res;
-						if (p13.Name.StartsWith("MTH$") && p11.Symbol.sym_type == 101) {
+						if (p13.Name.StartsWith("MTH$") && p11.Symbol.sym_type == (int)TokenType.type_const) {
 							p11.Name = string.Format("-{0}", p11.Name);
 							icode.Token.op1 = _allocateVariable(functionInfo, icode.Token.op1, icode);
 							if (icode.Token.op1 != null)
@@ -1829,12 +1828,12 @@ public class SilRuntimeBase
 					}
 						
 					if (icode.Token.type == TokenType.type_if) {
-						if (icode.Token.op == 1 || icode.Token.op == 4) {
-							if ((icode.Token.op2.Symbol.sym_flags & 2048L) != 0) {
+						if (icode.Token.op == (int)SymbolDataValue.val_eq || icode.Token.op == (int)SymbolDataValue.val_ne) {
+							if ((icode.Token.op2.Symbol.sym_flags & (long)SymbolFlags.sym_dattyp_null) != 0) {
 								icode.Token.op2 = null;
 								icode.Token.type = TokenType.type_if_null;
 							} else {
-								if ((icode.Token.op1.Symbol.sym_flags & 2048L) != 0) {
+								if ((icode.Token.op1.Symbol.sym_flags & (long)SymbolFlags.sym_dattyp_null) != 0) {
 									icode.Token.op1 = icode.Token.op2;
 									icode.Token.op2 = null;
 									icode.Token.type = TokenType.type_if_null;
@@ -1879,11 +1878,11 @@ public class SilRuntimeBase
 		Dictionary<string, SilSymbol> symbols = null;
 		SilSymbol symp = null;
 		
-		if (sym.Symbol.sym_type == 108) {
+		if (sym.Symbol.sym_type == (int)TokenType.type_string_con) {
 			bGlobalScope = true;
 			symbols = _constantsText;
 		} else
-		if (sym.Symbol.sym_type == 101 || sym.Symbol.sym_data_type == (int)SymbolDataType.sym_dattyp_con || sym.Symbol.sym_data_type == (int)SymbolDataType.sym_dattyp_boolean) {
+		if (sym.Symbol.sym_type == (int)TokenType.type_const || sym.Symbol.sym_data_type == (int)SymbolDataType.sym_dattyp_con || sym.Symbol.sym_data_type == (int)SymbolDataType.sym_dattyp_boolean) {
 			bGlobalScope = true;
 			symbols = _constantsNumeric;
 		} else if (funcInfo != null) {
@@ -1900,7 +1899,7 @@ public class SilRuntimeBase
 			symName = sym.Name;
 		}
 		
-		if ((sym.Symbol.sym_flags & 32768L) != 0) {
+		if ((sym.Symbol.sym_flags & (long)SymbolFlags.sym_dattyp_func) != 0) {
 			symName = string.Format("{0}_{1}", sym.Name, icode.Token.num_of_arg);
 		}
 	
@@ -1930,7 +1929,7 @@ public class SilRuntimeBase
 				}
 			} else {
 				string forcedValue = sym.Name;
-				if (sym.Symbol.sym_type == 108) {
+				if (sym.Symbol.sym_type == (int)TokenType.type_string_con) {
 					if (forcedValue == "$EMPTY_STRING$")
 						forcedValue = string.Empty;
 				} else {
@@ -1939,7 +1938,7 @@ public class SilRuntimeBase
 					}
 				}
 
-				if ((sym.Symbol.sym_flags & 2048L) != 0) {
+				if ((sym.Symbol.sym_flags & (long)SymbolFlags.sym_dattyp_null) != 0) {
 					symp.ClearValue();
 				
 				} else {
@@ -1970,7 +1969,7 @@ public class SilRuntimeBase
 				continue;
 			}
 			foreach (SilSymbol sym in new SilSymbol[] { icode.Token.op1, icode.Token.op2, icode.Token.res, icode.Token.sym })
-				if (sym != null && sym.Symbol.sym_type != 108 && sym.Name == name)
+				if (sym != null && sym.Symbol.sym_type != (int)TokenType.type_string_con && sym.Name == name)
 					return true;
 		}
 		return false;
@@ -2153,7 +2152,7 @@ public class SilRuntimeBase
 		if (sym == null)
 			return;
 
-		if (sym.Symbol.sym_type == 53) {	// We skip constants
+		if (sym.Symbol.sym_type == (int)TokenType.type_ident) {	// We skip constants
 			string symID = sym.ID.ToString();
 			SilSymbol watchedSym = null;
 			if (!_watchList.TryGetValue(symID, out watchedSym)) {
