@@ -1155,7 +1155,7 @@ public class SilRuntimeBase
 					if (_checkAccessRightsEvent != null) {
 						IEnumerable<Attribute> attributes = t.GetCustomAttributes(typeof(ObjectAccessRights));
 						foreach (Attribute a in attributes) {
-							ObjectAccessRights objRights = (ObjectAccessRights)(object)a;
+							ObjectAccessRights objRights = (ObjectAccessRights)a;
 							if (!(bool)_checkAccessRightsEvent(objRights, objRights.Change)) {
 								_lineNumber = _icode.Token.line_n;
 								string exceptionText = string.Format("LINE {0}: user does not have 'change' rights to class [{1}]", _icode.Token.line_n, t.Name);
@@ -1521,7 +1521,7 @@ public class SilRuntimeBase
 						if (_checkAccessRightsEvent != null) {
 							IEnumerable<Attribute> attributes = t.GetCustomAttributes(typeof(ObjectAccessRights));
 							foreach (Attribute a in attributes) {
-								ObjectAccessRights objRights = (ObjectAccessRights)(object)a;
+								ObjectAccessRights objRights = (ObjectAccessRights)a;
 								if (!(bool)_checkAccessRightsEvent(objRights, objRights.Read)) {
 									_lineNumber = _icode.Token.line_n;
 									string exceptionText = string.Format("LINE {0}: user does not have 'read' rights to class [{1}]", _icode.Token.line_n, t.Name);
@@ -2132,9 +2132,8 @@ public class SilRuntimeBase
 		string watchList = string.Empty;
 		string watchListEncoded = HttpUtility.HtmlEncode(sb.ToString());
 		
-		string s_ = "<execution><cmd name=\"{0}\"{1}{2}{3}{4}{5}/>{6}{7}</execution>";
-		string r = string.Format(s_, cmd, icodeAttr, lineAttr, callSpAttr, execIpAttr, errorTextAttr, watchList, watchListEncoded);
-		AddStatusOutput(r);
+		AddStatusOutput(string.Format("<execution><cmd name=\"{0}\"{1}{2}{3}{4}{5}/>{6}{7}</execution>",
+			cmd, icodeAttr, lineAttr, callSpAttr, execIpAttr, errorTextAttr, watchList, watchListEncoded));
 	}
 	
 	protected SilToken _findIcodeByLine(int line)
