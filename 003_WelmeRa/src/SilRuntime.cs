@@ -12,9 +12,9 @@ namespace WelmeRa
     {
         private const int IncrementOperator = (int)TokenType.type_incr;
         private const int UndefinedCheckOperator = (int)SymbolDataValue.val_eq;
-        private const long InvertResultFlag = 33554432L;
-        private const long RefStatExtern = 262144L;
-        private const long RefStatPredefinedLocal = 32768L;
+        private const long InvertResultFlag = (long)SymbolFlags.sym_dattyp_not;
+        private const long RefStatExtern = (long)SymbolFlags.sym_dattyp_xref;
+        private const long RefStatPredefinedLocal = (long)SymbolFlags.sym_dattyp_func;
         private const long RefStatConst = 8388608L;
         private const long RefStatNull = (long)SymbolFlags.sym_dattyp_null;
 
@@ -1890,7 +1890,7 @@ namespace WelmeRa
             SilSymbol varIndex	= _checkSymbol(ref _icode.Token.op2, 2, false);		// Index
             SilSymbol varDest	= _checkSymbol(ref _icode.Token.sym, 4, false);		// Item[Index]
 	
-            if((_icode.Token.tok_flags & 4) != 0)
+            if((_icode.Token.tok_flags & (long)SymbolFlags.sym_dattyp_subinx) != 0)
             {
                 varDest.Reference					= true;
                 varDest.ReferenceToSource			= varSource;
