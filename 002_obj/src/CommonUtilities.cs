@@ -216,7 +216,7 @@ namespace GenericUtilities
                 altDiskInfo = string.Format("{0}:", Char.ToUpper(diskInfo[0]));
 
             StringBuilder sb = new StringBuilder();
-            int partIndex = 1;                  // with no disk matched, parts[1] is empty: the path starts with \\ again
+            int partIndex = 1;              // with no disk matched, parts[1] is empty: the path starts with \\ again
             ManagementScope scope = new ManagementScope(string.Format(@"\\{0}\root\CIMV2", machine), null);
             ObjectQuery query = new ObjectQuery("SELECT * FROM Win32_LogicalDisk WHERE DriveType=3");
             ManagementObjectSearcher searcher = new ManagementObjectSearcher(scope, query);
